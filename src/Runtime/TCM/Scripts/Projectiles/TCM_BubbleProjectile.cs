@@ -1,0 +1,25 @@
+using MoreMountains.CorgiEngine;
+using UnityEngine;
+
+namespace SyviNo
+{
+    public class TCM_BubbleProjectile : Projectile
+    {
+        [Header("Y Settings")] 
+        public float YAmplitude;
+        public float YSpeed;
+        
+        private Vector3 tempLocale = Vector3.zero;
+        
+        private float elapsedTime = 0;
+        
+        public override void Movement()
+        {
+            elapsedTime += (Time.deltaTime * YSpeed);
+            tempLocale.y = ((YAmplitude / 10f) * Mathf.Sin(elapsedTime));
+            _movement = (Direction + tempLocale) * (Speed / 10f) * Time.deltaTime;
+            transform.Translate(_movement);
+            Speed += Acceleration * Time.deltaTime;
+        }
+    }
+}
