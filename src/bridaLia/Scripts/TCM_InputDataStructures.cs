@@ -5,18 +5,18 @@ using UnityEngine;
 namespace SyviNo
 {
     [System.Serializable]
-    public class DRAROVO_InputData
+    public class TCM_InputData
     {
-        public DRAROVO_InputDatabase.InputID InputID;
+        public TCM_InputDatabase.InputID InputID;
         public KeyCode KeyboardID;
         public KeyCode ControllerID;
         public string AxisName;
         public float AxisDirection;
         public KeyCode[] AltKeys;
         
-        public DRAROVO_InputData()
+        public TCM_InputData()
         {
-            InputID = DRAROVO_InputDatabase.InputID.None;
+            InputID = TCM_InputDatabase.InputID.None;
             KeyboardID = KeyCode.None;
             ControllerID = KeyCode.None;
             AxisName = "";
@@ -24,7 +24,7 @@ namespace SyviNo
             AltKeys = new KeyCode[0];
         }
 
-        public DRAROVO_InputData(DRAROVO_InputDatabase.InputID inputID, KeyCode keyboardID, KeyCode controllerID, string axisName = "", float axisDirection = 0f, KeyCode[] altKeys = null)
+        public TCM_InputData(TCM_InputDatabase.InputID inputID, KeyCode keyboardID, KeyCode controllerID, string axisName = "", float axisDirection = 0f, KeyCode[] altKeys = null)
         {
             InputID = inputID;
             KeyboardID = keyboardID;
@@ -34,21 +34,21 @@ namespace SyviNo
             AltKeys = altKeys != null ? altKeys : new KeyCode[0];
         }
 
-        public DRAROVO_InputData Clone()
+        public TCM_InputData Clone()
         {
-            return new DRAROVO_InputData(InputID, KeyboardID, ControllerID, AxisName, AxisDirection, AltKeys);
+            return new TCM_InputData(InputID, KeyboardID, ControllerID, AxisName, AxisDirection, AltKeys);
         }
 
         // Validation method
         public bool IsValid()
         {
-            return InputID != DRAROVO_InputDatabase.InputID.None &&
+            return InputID != TCM_InputDatabase.InputID.None &&
                    (KeyboardID != KeyCode.None || ControllerID != KeyCode.None || !string.IsNullOrEmpty(AxisName));
         }
     }
 
     [System.Serializable]
-    public class DRAROVO_InputDatabase
+    public class TCM_InputDatabase
     {
         [System.Serializable]
         public enum InputID
@@ -80,69 +80,69 @@ namespace SyviNo
             None
         }
 
-        public DRAROVO_InputData Up;
-        public DRAROVO_InputData Down;
-        public DRAROVO_InputData Left;
-        public DRAROVO_InputData Right;
-        public DRAROVO_InputData Jump;
-        public DRAROVO_InputData Swim;
-        public DRAROVO_InputData Glide;
-        public DRAROVO_InputData Interact;
-        public DRAROVO_InputData Jetpack;
-        public DRAROVO_InputData Run;
-        public DRAROVO_InputData Dash;
-        public DRAROVO_InputData Fly;
-        public DRAROVO_InputData Shoot;
-        public DRAROVO_InputData SecondaryShoot;
-        public DRAROVO_InputData Reload;
-        public DRAROVO_InputData SwitchWeapon;
-        public DRAROVO_InputData SwitchWeaponPrev;
-        public DRAROVO_InputData Pause;
-        public DRAROVO_InputData Push;
-        public DRAROVO_InputData SwitchCharacter;
-        public DRAROVO_InputData TimeControl;
-        public DRAROVO_InputData Grab;
-        public DRAROVO_InputData Throw;
-        public DRAROVO_InputData Melee;
+        public TCM_InputData Up;
+        public TCM_InputData Down;
+        public TCM_InputData Left;
+        public TCM_InputData Right;
+        public TCM_InputData Jump;
+        public TCM_InputData Swim;
+        public TCM_InputData Glide;
+        public TCM_InputData Interact;
+        public TCM_InputData Jetpack;
+        public TCM_InputData Run;
+        public TCM_InputData Dash;
+        public TCM_InputData Fly;
+        public TCM_InputData Shoot;
+        public TCM_InputData SecondaryShoot;
+        public TCM_InputData Reload;
+        public TCM_InputData SwitchWeapon;
+        public TCM_InputData SwitchWeaponPrev;
+        public TCM_InputData Pause;
+        public TCM_InputData Push;
+        public TCM_InputData SwitchCharacter;
+        public TCM_InputData TimeControl;
+        public TCM_InputData Grab;
+        public TCM_InputData Throw;
+        public TCM_InputData Melee;
 
-        protected List<DRAROVO_InputData> _inputList;
-        public List<DRAROVO_InputData> InputList
+        protected List<TCM_InputData> _inputList;
+        public List<TCM_InputData> InputList
         {
             get { return _inputList; }
         }
 
-        public DRAROVO_InputDatabase()
+        public TCM_InputDatabase()
         {
         }
 
-        public static DRAROVO_InputDatabase Default()
+        public static TCM_InputDatabase Default()
         {
-            DRAROVO_InputDatabase database = new DRAROVO_InputDatabase
+            TCM_InputDatabase database = new TCM_InputDatabase
             {
-                Up = new DRAROVO_InputData(InputID.Up, KeyCode.UpArrow, KeyCode.None, "Vertical", -1f),
-                Down = new DRAROVO_InputData(InputID.Down, KeyCode.DownArrow, KeyCode.None, "Vertical", 1f),
-                Left = new DRAROVO_InputData(InputID.Left, KeyCode.LeftArrow, KeyCode.None, "Horizontal", -1f),
-                Right = new DRAROVO_InputData(InputID.Right, KeyCode.RightArrow, KeyCode.None, "Horizontal", 1f),
-                Jump = new DRAROVO_InputData(InputID.Jump, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
-                Swim = new DRAROVO_InputData(InputID.Swim, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
-                Glide = new DRAROVO_InputData(InputID.Glide, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
-                Interact = new DRAROVO_InputData(InputID.Interact, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
-                Jetpack = new DRAROVO_InputData(InputID.Jetpack, KeyCode.LeftControl, KeyCode.Joystick1Button1, "", 0f),
-                Run = new DRAROVO_InputData(InputID.Run, KeyCode.LeftShift, KeyCode.Joystick1Button2, "", 0f),
-                Dash = new DRAROVO_InputData(InputID.Dash, KeyCode.Z, KeyCode.Joystick1Button1, "", 0f),
-                Fly = new DRAROVO_InputData(InputID.Fly, KeyCode.V, KeyCode.Joystick1Button6, "", 0f),
-                Shoot = new DRAROVO_InputData(InputID.Shoot, KeyCode.C, KeyCode.Joystick1Button3, "", 0f),
-                Melee = new DRAROVO_InputData(InputID.Melee, KeyCode.X, KeyCode.Joystick1Button2, "", 0f),
-                Reload = new DRAROVO_InputData(InputID.Reload, KeyCode.R, KeyCode.None, "", 0f),
-                SecondaryShoot = new DRAROVO_InputData(InputID.Secondary_Shoot, KeyCode.LeftAlt, KeyCode.None, "", 0f),
-                SwitchWeapon = new DRAROVO_InputData(InputID.Switch_Weapon, KeyCode.LeftShift, KeyCode.Joystick1Button5, "", 0f),
-                SwitchWeaponPrev = new DRAROVO_InputData(InputID.Switch_Weapon_Prev, KeyCode.LeftControl, KeyCode.Joystick1Button4, "", 0f),
-                Pause = new DRAROVO_InputData(InputID.Pause, KeyCode.Escape, KeyCode.Joystick1Button7, "", 0f),
-                Push = new DRAROVO_InputData(InputID.Push, KeyCode.None, KeyCode.None, "", 0f),
-                SwitchCharacter = new DRAROVO_InputData(InputID.Switch_Character, KeyCode.P, KeyCode.None, "", 0f),
-                TimeControl = new DRAROVO_InputData(InputID.Time_Control, KeyCode.None, KeyCode.None, "", 0f),
-                Grab = new DRAROVO_InputData(InputID.Grab, KeyCode.None, KeyCode.None, "", 0f),
-                Throw = new DRAROVO_InputData(InputID.Throw, KeyCode.None, KeyCode.None, "", 0f),
+                Up = new TCM_InputData(InputID.Up, KeyCode.UpArrow, KeyCode.None, "Vertical", -1f),
+                Down = new TCM_InputData(InputID.Down, KeyCode.DownArrow, KeyCode.None, "Vertical", 1f),
+                Left = new TCM_InputData(InputID.Left, KeyCode.LeftArrow, KeyCode.None, "Horizontal", -1f),
+                Right = new TCM_InputData(InputID.Right, KeyCode.RightArrow, KeyCode.None, "Horizontal", 1f),
+                Jump = new TCM_InputData(InputID.Jump, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
+                Swim = new TCM_InputData(InputID.Swim, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
+                Glide = new TCM_InputData(InputID.Glide, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
+                Interact = new TCM_InputData(InputID.Interact, KeyCode.Space, KeyCode.Joystick1Button0, "", 0f),
+                Jetpack = new TCM_InputData(InputID.Jetpack, KeyCode.LeftControl, KeyCode.Joystick1Button1, "", 0f),
+                Run = new TCM_InputData(InputID.Run, KeyCode.LeftShift, KeyCode.Joystick1Button2, "", 0f),
+                Dash = new TCM_InputData(InputID.Dash, KeyCode.Z, KeyCode.Joystick1Button1, "", 0f),
+                Fly = new TCM_InputData(InputID.Fly, KeyCode.V, KeyCode.Joystick1Button6, "", 0f),
+                Shoot = new TCM_InputData(InputID.Shoot, KeyCode.C, KeyCode.Joystick1Button3, "", 0f),
+                Melee = new TCM_InputData(InputID.Melee, KeyCode.X, KeyCode.Joystick1Button2, "", 0f),
+                Reload = new TCM_InputData(InputID.Reload, KeyCode.R, KeyCode.None, "", 0f),
+                SecondaryShoot = new TCM_InputData(InputID.Secondary_Shoot, KeyCode.LeftAlt, KeyCode.None, "", 0f),
+                SwitchWeapon = new TCM_InputData(InputID.Switch_Weapon, KeyCode.LeftShift, KeyCode.Joystick1Button5, "", 0f),
+                SwitchWeaponPrev = new TCM_InputData(InputID.Switch_Weapon_Prev, KeyCode.LeftControl, KeyCode.Joystick1Button4, "", 0f),
+                Pause = new TCM_InputData(InputID.Pause, KeyCode.Escape, KeyCode.Joystick1Button7, "", 0f),
+                Push = new TCM_InputData(InputID.Push, KeyCode.None, KeyCode.None, "", 0f),
+                SwitchCharacter = new TCM_InputData(InputID.Switch_Character, KeyCode.P, KeyCode.None, "", 0f),
+                TimeControl = new TCM_InputData(InputID.Time_Control, KeyCode.None, KeyCode.None, "", 0f),
+                Grab = new TCM_InputData(InputID.Grab, KeyCode.None, KeyCode.None, "", 0f),
+                Throw = new TCM_InputData(InputID.Throw, KeyCode.None, KeyCode.None, "", 0f),
             };
             
             // Initialize the list after setting all properties
@@ -152,7 +152,7 @@ namespace SyviNo
 
         public void Initialize()
         {
-            _inputList = new List<DRAROVO_InputData>
+            _inputList = new List<TCM_InputData>
             {
                 Up, Down, Left, Right, Jump, Swim, Glide, Interact, Jetpack, Run, 
                 Dash, Fly, Shoot, SecondaryShoot, Reload, SwitchWeapon, SwitchWeaponPrev,
@@ -160,9 +160,9 @@ namespace SyviNo
             };
         }
 
-        public DRAROVO_InputDatabase Clone()
+        public TCM_InputDatabase Clone()
         {
-            DRAROVO_InputDatabase clone = new DRAROVO_InputDatabase
+            TCM_InputDatabase clone = new TCM_InputDatabase
             {
                 Up = Up.Clone(),
                 Down = Down.Clone(),
@@ -196,7 +196,7 @@ namespace SyviNo
         }
 
         // Helper method to get input data by ID
-        public DRAROVO_InputData GetInputData(InputID inputID)
+        public TCM_InputData GetInputData(InputID inputID)
         {
             switch (inputID)
             {
@@ -224,7 +224,7 @@ namespace SyviNo
                 case InputID.Grab: return Grab;
                 case InputID.Throw: return Throw;
                 case InputID.Melee: return Melee;
-                default: return new DRAROVO_InputData();
+                default: return new TCM_InputData();
             }
         }
 
@@ -235,12 +235,12 @@ namespace SyviNo
                 return false;
 
             bool found = false;
-            DRAROVO_InputData inputData = GetInputData(inputID);
+            TCM_InputData inputData = GetInputData(inputID);
             
             if (inputData != null)
             {
                 // Check if the new key conflicts with alt keys
-                foreach (DRAROVO_InputData input in _inputList)
+                foreach (TCM_InputData input in _inputList)
                 {
                     foreach (KeyCode altKey in input.AltKeys)
                     {
@@ -252,7 +252,7 @@ namespace SyviNo
                 // Swap existing keys if requested
                 if (swapExistingKeys && newKey != KeyCode.None)
                 {
-                    foreach (DRAROVO_InputData existingInput in _inputList)
+                    foreach (TCM_InputData existingInput in _inputList)
                     {
                         if (existingInput.InputID != inputID && existingInput.KeyboardID == newKey)
                         {
@@ -275,12 +275,12 @@ namespace SyviNo
                 return false;
 
             bool found = false;
-            DRAROVO_InputData inputData = GetInputData(inputID);
+            TCM_InputData inputData = GetInputData(inputID);
             
             if (inputData != null)
             {
                 // Check if the new key conflicts with alt keys
-                foreach (DRAROVO_InputData input in _inputList)
+                foreach (TCM_InputData input in _inputList)
                 {
                     foreach (KeyCode altKey in input.AltKeys)
                     {
@@ -292,7 +292,7 @@ namespace SyviNo
                 // Swap existing keys if requested
                 if (swapExistingKeys && newKey != KeyCode.None)
                 {
-                    foreach (DRAROVO_InputData existingInput in _inputList)
+                    foreach (TCM_InputData existingInput in _inputList)
                     {
                         if (existingInput.InputID != inputID && existingInput.ControllerID == newKey)
                         {
@@ -320,14 +320,14 @@ namespace SyviNo
         public bool SetAxisInput(InputID inputID, string axisName, float axisDirection, bool swapExistingKeys = false)
         {
             bool found = false;
-            DRAROVO_InputData inputData = GetInputData(inputID);
+            TCM_InputData inputData = GetInputData(inputID);
             
             if (inputData != null)
             {
                 // Swap existing keys if requested
                 if (swapExistingKeys)
                 {
-                    foreach (DRAROVO_InputData existingInput in _inputList)
+                    foreach (TCM_InputData existingInput in _inputList)
                     {
                         if (existingInput.InputID != inputID && existingInput.AxisName == axisName)
                         {
@@ -355,7 +355,7 @@ namespace SyviNo
         public bool SetAltKeysInput(InputID inputID, KeyCode[] altKeys)
         {
             bool found = false;
-            DRAROVO_InputData inputData = GetInputData(inputID);
+            TCM_InputData inputData = GetInputData(inputID);
             
             if (inputData != null)
             {
