@@ -11,6 +11,7 @@ namespace SyviNo
         public enum DetectRayMethod
         {
             RAY,
+            RAYCAST = RAY,
             WIDE_RAY
         }
         public enum DetectRayDirection
@@ -141,7 +142,7 @@ namespace SyviNo
 
         }
 
-        public virtual void Appear(Vector2 appearFrom, Vector2 appearTo, float appearSpeed)
+        public virtual void Appear(Vector2 appearFrom, Vector2 appearTo, float appearSpeed = 10f)
         {
             if (!IsAppeared())
             {
@@ -187,7 +188,7 @@ namespace SyviNo
             _appearRoutine = null;
         }
 
-        public virtual void Disappear(Vector2 disappearTo, float disappearSpeed)
+        public virtual void Disappear(Vector2 disappearTo, float disappearSpeed = 10f)
         {
             if (IsAppeared())
             {
@@ -301,7 +302,7 @@ namespace SyviNo
             _health.Invulnerable = yes;
         }
 
-        public virtual void ImmuneToKnockback(bool yes)
+        public virtual void ImmuneToKnockback(bool yes = true)
         {
             _health.ImmuneToKnockback = yes;
         }
@@ -672,7 +673,7 @@ namespace SyviNo
             return false;
         }
 
-        public virtual bool DetectWall(bool detectForward, bool detectBackward, Vector2 detectionOffset, float raycastLength, string wallTag)
+        public virtual bool DetectWall(bool detectForward, bool detectBackward = false, Vector2 detectionOffset = default, float raycastLength = 1f, string wallTag = "")
         {
             if (detectForward)
             {
@@ -817,7 +818,7 @@ namespace SyviNo
             bool DetectUp, 
             bool DetectDown,
             LayerMask targetLayer,
-            LayerMask obstacleLayer)
+            LayerMask obstacleLayer = default)
         {
             bool isTargetDetected = false;
             float targetDistance = 0f;

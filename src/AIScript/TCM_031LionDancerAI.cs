@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using HeathenEngineering.Events;
 using MoreMountains.Feedbacks;
 using FMODUnity;
 

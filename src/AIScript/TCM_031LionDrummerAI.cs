@@ -5,7 +5,6 @@ using UnityEngine;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using MoreMountains.Feedbacks;
-using HeathenEngineering.Events;
 using UnityEngine.Events;
 using FMODUnity;
 

@@ -4,7 +4,6 @@ using MoreMountains.CorgiEngine;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace SyviNo
 {

@@ -44,6 +44,13 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return _keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _keys.Contains(key) && !_previousKeys.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !_keys.Contains(key) && _previousKeys.Contains(key); }
+        /// <summary>Keys by name, as "joystick 1 button 3" or "space".</summary>
+        public static bool GetKeyDown(string name)
+        {
+            string id = name.Replace("joystick 1 button ", "Joystick1Button").Replace(" ", "");
+            return Enum.TryParse(id, true, out KeyCode key) && GetKeyDown(key);
+        }
+        internal static IEnumerable<KeyCode> KeysDown() { return new List<KeyCode>(_keys).FindAll(k => !_previousKeys.Contains(k)); }
         public static float GetAxis(string axisName) { return _axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static bool GetButton(string buttonName) { return GetAxis(buttonName) != 0f; }
@@ -78,6 +85,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8f) { } }
     [AttributeUsage(AttributeTargets.Class)] public class ExecuteInEditMode : Attribute { }
+    /// <summary>Scripts with a lower order run their messages first in each frame.</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DefaultExecutionOrder : Attribute
+    {
+        public int order { get; }
+        public DefaultExecutionOrder(int order) { this.order = order; }
+    }
+    public class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute
     {

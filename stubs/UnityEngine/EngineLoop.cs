@@ -44,8 +44,16 @@ namespace UnityEngine
             _pendingScene = null; _inFrame = false; _fixedAccumulator = 0f;
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0; Time.timeScale = 1f;
-            Input.Reset(); Random.Reset(); SceneManager.Reset();
+            Input.Reset(); Random.Reset(); SceneManager.Reset(); Physics2D.Reset();
+            if (System.IO.Directory.Exists(Application.persistentDataPath)) System.IO.Directory.Delete(Application.persistentDataPath, true);
             Resetting?.Invoke();
+        }
+
+        /// <summary>Application.Quit: every script hears OnApplicationQuit, then every object is destroyed.</summary>
+        internal static void Quit()
+        {
+            foreach (Behaviour b in Behaviours()) if (b._awoken && !b._destroyed) Message(b, "OnApplicationQuit");
+            foreach (GameObject go in _objects.ToList()) if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
         }
 
         static void Frame()
@@ -66,7 +74,7 @@ namespace UnityEngine
                 _fixedAccumulator -= Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
-                FixedStep?.Invoke(Time.fixedDeltaTime);
+                Physics2D.SendTriggerMessages();
                 ResumeCoroutines(c => c._waitFor is WaitForFixedUpdate);
             }
             Time.deltaTime = frameDelta;
@@ -75,15 +83,19 @@ namespace UnityEngine
             ResumeCoroutines(c => !(c._waitFor is WaitForFixedUpdate) && !(c._waitFor is WaitForEndOfFrame) && c._yieldFrame < Time.frameCount && Ready(c));
             RunInvokes();
             Broadcast("LateUpdate");
+            foreach (KeyCode key in Input.KeysDown())
+            {
+                Event.current = new Event { isKey = true, keyCode = key };
+                Broadcast("OnGUI");
+            }
+            Event.current = new Event();
+            Broadcast("OnGUI");
             ResumeCoroutines(c => c._waitFor is WaitForEndOfFrame);
             ProcessDestroys();
             if (_pendingScene != null) LoadPendingScene();
             Input.EndFrame();
             _inFrame = false;
         }
-
-        /// <summary>The physics step that stand-ins hook in after FixedUpdate.</summary>
-        internal static event Action<float> FixedStep;
 
         internal static IEnumerable<GameObject> AllObjects() { return _objects.Where(o => !o._destroyed).ToList(); }
 
@@ -100,7 +112,15 @@ namespace UnityEngine
                 if (!go._destroyed && go.activeInHierarchy)
                     foreach (Component c in go._components.ToList())
                         if (c is Behaviour b && !b._destroyed) list.Add(b);
-            return list;
+            return list.OrderBy(b => Order(b.GetType())).ToList();
+        }
+
+        static readonly Dictionary<Type, int> _orders = new Dictionary<Type, int>();
+        static int Order(Type type)
+        {
+            if (!_orders.TryGetValue(type, out int order))
+                _orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
         }
 
         static void StartPass()

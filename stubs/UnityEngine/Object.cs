@@ -254,12 +254,26 @@ namespace UnityEngine
 
         public bool CompareTag(string value) { return tag == value; }
 
+        /// <summary>As Unity does for a UI element: the Transform becomes a RectTransform.</summary>
+        void UseRectTransform()
+        {
+            if (transform is RectTransform) return;
+            Transform old = transform;
+            var rect = new RectTransform { gameObject = this, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale, _parent = old._parent };
+            rect._children.AddRange(old._children);
+            foreach (Transform child in rect._children) child._parent = rect;
+            if (old._parent != null) old._parent._children[old._parent._children.IndexOf(old)] = rect;
+            _components[0] = rect;
+            old._destroyed = true;
+        }
+
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
                 foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                    if (needed == typeof(RectTransform)) UseRectTransform();
+                    else if (needed != null && GetComponent(needed) == null) AddComponent(needed);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             _components.Add(c);

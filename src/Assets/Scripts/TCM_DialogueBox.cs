@@ -41,7 +41,7 @@ public class TCM_DialogueBox : DialogueBox
             }
 
             if(foundPortrait) {
-                if(portrait.orientation == Orientation.Left) {
+                if(portrait.orientation == PortraitInfo.Orientation.Left) {
                     RightPortrait.color = Color.clear;
                     LeftPortrait.color = Color.clear;
 

@@ -2,11 +2,9 @@ using System.Xml.Serialization;
 using UnityEngine;
 using FMOD.Studio;
 using FMODUnity;
-using DG.Tweening;
 
 using MoreMountains.Tools;
 using MoreMountains.CorgiEngine;
-using HeathenEngineering.SteamworksIntegration;
 
 using SyviNo;
 

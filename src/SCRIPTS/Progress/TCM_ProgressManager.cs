@@ -1,14 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 using FMOD.Studio;
-using HeathenEngineering.SteamworksIntegration;
+using FMODUnity;
 using MoreMountains.CorgiEngine;
 using MoreMountains.InventoryEngine;
 using MoreMountains.Tools;
 using SyviNo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Yarn.Unity;
 
 namespace SyviNo
 {

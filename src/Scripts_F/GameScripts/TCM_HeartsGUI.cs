@@ -117,6 +117,14 @@ namespace SyviNo
 		/// <param name="minHealth"></param>
 		/// <param name="maxHealth"></param>
 		/// <param name="playerID"></param>
+		/// <summary>
+		/// Shows a count (the coupons) on all the hearts of this display
+		/// </summary>
+		public virtual void UpdateHearts(float count)
+		{
+			UpdateHearts(count, 0f, HeartProvision * UnitsPerHeart, PlayerID);
+		}
+
 		public virtual void UpdateHearts(float currentHealth, float minHealth, float maxHealth, string playerID)
 		{			
 			if (PlayerID != playerID)

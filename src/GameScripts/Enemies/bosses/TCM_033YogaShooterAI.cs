@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using HeathenEngineering.Events.CustomEvents;
 using FMODUnity;
 namespace SyviNo
 {

@@ -2,10 +2,8 @@ using System.Collections;
 using UnityEngine;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using HeathenEngineering.Bridge.API;
 using FMODUnity;
 using System.Collections.Generic;
-using SyviNo.Persistence;
 
 namespace SyviNo
 {

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using UnityEngine;
 using FMOD.Studio;
 using FMODUnity;
-using DG.Tweening;
 
 using MoreMountains.Tools;
 using MoreMountains.CorgiEngine;

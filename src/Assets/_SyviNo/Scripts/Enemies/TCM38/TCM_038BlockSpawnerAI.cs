@@ -4,7 +4,6 @@ using FMODUnity;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
 using UnityEngine;
-using static TCM_Core;
 
 namespace SyviNo
 {

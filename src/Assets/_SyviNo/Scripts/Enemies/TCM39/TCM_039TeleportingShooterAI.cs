@@ -4,7 +4,6 @@ using MoreMountains.Tools;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static TCM_Core;
 
 namespace SyviNo
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using DG.Tweening;
 using FMODUnity;
 using MoreMountains.CorgiEngine;
 using MoreMountains.Feedbacks;

@@ -1,0 +1,11 @@
+using MoreMountains.CorgiEngine;
+
+namespace SyviNo
+{
+    /// <summary>
+    /// The player's jump, which the game unlocks
+    /// </summary>
+    public class TCM_CharacterJump : CharacterJump
+    {
+    }
+}

@@ -1,0 +1,177 @@
+// Stand-in for the Corgi Engine's managers (LevelManager, CheckPoint, GameManager, GUIManager,
+// LoadingSceneManager, SoundManager): not the real Corgi Engine. The level manager lists the level's
+// player characters, kills and respawns them; the game manager pauses time and counts lives.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using MoreMountains.Tools;
+
+namespace MoreMountains.CorgiEngine
+{
+    public class LevelManager : MMSingleton<LevelManager>
+    {
+        /// the player characters to instantiate at the level's start, when none are in the scene
+        public Character[] PlayerPrefabs = new Character[0];
+        /// the player characters already in the scene
+        public List<Character> SceneCharacters = new List<Character>();
+        public float IntroFadeDuration = 1f;
+        public float OutroFadeDuration = 1f;
+        public int FaderID = 0;
+        public MMTweenType FadeTween;
+        public float RespawnDelay = 2f;
+        public float RespawnFullBlack = 0f;
+
+        public List<Character> Players { get; protected set; } = new List<Character>();
+        public CheckPoint CurrentCheckPoint { get; protected set; }
+        protected DateTime _started;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            BuildPlayerList();
+        }
+
+        /// <summary>The scene's characters, else clones of the prefabs at the first checkpoint.</summary>
+        protected virtual void BuildPlayerList()
+        {
+            Players = new List<Character>();
+            if (SceneCharacters != null && SceneCharacters.Count > 0) { Players.AddRange(SceneCharacters.Where(c => c != null)); return; }
+            CheckPoint spawn = FindObjectOfType<CheckPoint>();
+            foreach (Character prefab in PlayerPrefabs ?? new Character[0])
+            {
+                if (prefab == null) continue;
+                Character player = Instantiate(prefab, spawn != null ? spawn.transform.position : prefab.transform.position, Quaternion.identity);
+                player.name = prefab.name;
+                Players.Add(player);
+            }
+        }
+
+        public virtual void Start()
+        {
+            CurrentCheckPoint = FindObjectOfType<CheckPoint>();
+            _started = DateTime.UtcNow;
+            CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelStart);
+            MMFadeOutEvent.Trigger(IntroFadeDuration, FadeTween, FaderID);
+        }
+
+        public virtual void SetCurrentCheckpoint(CheckPoint newCheckPoint) { CurrentCheckPoint = newCheckPoint; }
+
+        /// <summary>Kills a player character; with one player the solo restart follows.</summary>
+        public virtual void KillPlayer(Character player)
+        {
+            Health characterHealth = player.GetComponent<Health>();
+            if (characterHealth == null) return;
+            characterHealth.Kill();
+            CorgiEngineEvent.Trigger(CorgiEngineEventTypes.PlayerDeath);
+            if (Players.Count < 2) StartCoroutine(SoloModeRestart());
+        }
+
+        protected virtual IEnumerator SoloModeRestart()
+        {
+            yield return new WaitForSeconds(RespawnDelay);
+            if (CurrentCheckPoint != null) CurrentCheckPoint.SpawnPlayer(Players[0]);
+            CorgiEngineEvent.Trigger(CorgiEngineEventTypes.Respawn);
+        }
+
+        public virtual void FreezeCharacters() { foreach (Character player in Players) player.Freeze(); }
+        public virtual void UnFreezeCharacters() { foreach (Character player in Players) player.UnFreeze(); }
+
+        public virtual void GotoLevel(string levelName) { GotoLevel(levelName, 0); }
+
+        public virtual void GotoLevel(string levelName, int loadingScene)
+        {
+            CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelEnd);
+            MMGameEvent.Trigger("Save");
+            LoadingSceneManager.LoadScene(levelName, loadingScene);
+        }
+
+        /// <summary>The camera's level bounds: no camera follows the level here, so there is nothing to reset.</summary>
+        public virtual void ResetLevelBoundsToOriginalBounds() { }
+    }
+
+    /// <summary>Where a dead player comes back.</summary>
+    public class CheckPoint : MonoBehaviour
+    {
+        public Character.FacingDirections FacingDirection = Character.FacingDirections.Right;
+        public virtual void SpawnPlayer(Character player) { player.RespawnAt(transform, FacingDirection); }
+    }
+
+    public enum PauseMethods { PauseMenu, NoPauseMenu }
+
+    public class GameManager : MMPersistentSingleton<GameManager>, MMEventListener<CorgiEngineEvent>
+    {
+        public int MaximumLives = 0;
+        public int CurrentLives = 0;
+        public string GameOverScene;
+        public bool Paused { get; set; }
+
+        protected float _timeScaleBeforePause = 1f;
+
+        protected virtual void OnEnable() { this.MMEventStartListening<CorgiEngineEvent>(); }
+        protected virtual void OnDisable() { this.MMEventStopListening<CorgiEngineEvent>(); }
+
+        /// <summary>Stops game time; with the pause menu the GUI shows its pause screen.</summary>
+        public virtual void Pause(PauseMethods pauseMethod = PauseMethods.PauseMenu)
+        {
+            if (Paused) return;
+            _timeScaleBeforePause = Time.timeScale;
+            Time.timeScale = 0f;
+            Paused = true;
+            if (pauseMethod == PauseMethods.PauseMenu) FindObjectOfType<GUIManager>()?.SetPause(true);
+        }
+
+        public virtual void UnPause(PauseMethods pauseMethod = PauseMethods.PauseMenu)
+        {
+            if (!Paused) return;
+            Time.timeScale = _timeScaleBeforePause;
+            Paused = false;
+            if (pauseMethod == PauseMethods.PauseMenu) FindObjectOfType<GUIManager>()?.SetPause(false);
+        }
+
+        public virtual void LoseLife() { CurrentLives--; }
+
+        public virtual void OnMMEvent(CorgiEngineEvent engineEvent)
+        {
+            if (engineEvent.EventType != CorgiEngineEventTypes.TogglePause) return;
+            if (Paused) UnPause(); else Pause();
+        }
+    }
+
+    public class GUIManager : MMSingleton<GUIManager>
+    {
+        public GameObject PauseScreen;
+
+        protected virtual void Start() { }
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+
+        public virtual void SetPause(bool state)
+        {
+            if (PauseScreen != null) PauseScreen.SetActive(state);
+        }
+
+        public virtual void UpdateHealthBar(float currentHealth, float minHealth, float maxHealth, string playerID) { }
+    }
+
+    public static class LoadingSceneManager
+    {
+        public static void LoadScene(string sceneToLoad) { SceneManager.LoadScene(sceneToLoad); }
+        /// <summary>The loading screen is not shown here: the scene itself loads.</summary>
+        public static void LoadScene(string sceneToLoad, int loadingScene) { SceneManager.LoadScene(sceneToLoad); }
+    }
+
+    public class SoundManager : MMPersistentSingleton<SoundManager>
+    {
+        protected virtual void OnEnable() { }
+        protected virtual void OnDisable() { }
+    }
+
+    public class LevelSelector : MonoBehaviour
+    {
+        public string LevelName;
+        public virtual void GoToLevel() { LevelManager.Instance.GotoLevel(LevelName); }
+    }
+}
