@@ -84,7 +84,8 @@ namespace MoreMountains.CorgiEngine
             if (MovementForbidden) { _controller.SetHorizontalForce(0f); return; }
             if (_flipTowardsMovement && Mathf.Abs(_horizontalMovement) > 0.1f)
                 _character.Face(_horizontalMovement > 0f ? Character.FacingDirections.Right : Character.FacingDirections.Left);
-            _controller.SetHorizontalForce(_horizontalMovement * MovementSpeed * MovementSpeedMultiplier);
+            float acceleration = _controller.State.IsGrounded ? _controller.Parameters.SpeedAccelerationOnGround : _controller.Parameters.SpeedAccelerationInAir;
+            _controller.SetHorizontalForce(Mathf.Lerp(_controller.Speed.x, _horizontalMovement * MovementSpeed * MovementSpeedMultiplier, acceleration * Time.deltaTime));
             if (_controller.State.IsGrounded && (_movement.CurrentState == CharacterStates.MovementStates.Idle || _movement.CurrentState == CharacterStates.MovementStates.Walking))
                 _movement.ChangeState(Mathf.Abs(_horizontalMovement) > 0.1f ? CharacterStates.MovementStates.Walking : CharacterStates.MovementStates.Idle);
         }
@@ -228,17 +229,6 @@ namespace MoreMountains.CorgiEngine
         }
     }
 
-    public class CharacterHandleWeapon : CharacterAbility
-    {
-        public Weapon InitialWeapon;
-        public Transform WeaponAttachment;
-        public Weapon CurrentWeapon;
-
-        public virtual void ShootStart() { }
-        public virtual void ShootStop() { }
-        public virtual void ChangeWeapon(Weapon newWeapon, string weaponID, bool combo = false) { }
-    }
-
     /// <summary>The pause button of a player toggles the game's pause.</summary>
     public class CharacterPause : CharacterAbility
     {
@@ -247,11 +237,6 @@ namespace MoreMountains.CorgiEngine
             if (_inputManager.PauseButton.State.CurrentState == MMInput.ButtonStates.ButtonDown)
                 CorgiEngineEvent.Trigger(CorgiEngineEventTypes.TogglePause);
         }
-    }
-
-    public class CharacterInventory : CharacterAbility
-    {
-        public virtual void SwitchWeapon() { }
     }
 
     /// <summary>Lets a player activate the ButtonActivated zone it stands in with the interact button.</summary>

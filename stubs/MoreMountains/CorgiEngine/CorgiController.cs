@@ -19,6 +19,9 @@ namespace MoreMountains.CorgiEngine
     public class CorgiControllerParameters
     {
         public float Gravity = -30f;
+        /// how fast the horizontal speed reaches the wanted one, on the ground and in the air
+        public float SpeedAccelerationOnGround = 20f;
+        public float SpeedAccelerationInAir = 5f;
         public Vector2 MaxVelocity = new Vector2(100f, 100f);
         public float MaximumSlopeAngle = 30f;
     }

@@ -72,4 +72,15 @@ namespace MoreMountains.CorgiEngine
     {
         public virtual void Initialize(Vector3 destination, float speed) { }
     }
+
+    public class CharacterHandleWeapon : CharacterAbility
+    {
+        public Weapon InitialWeapon;
+        public Transform WeaponAttachment;
+        public Weapon CurrentWeapon;
+
+        public virtual void ShootStart() { }
+        public virtual void ShootStop() { }
+        public virtual void ChangeWeapon(Weapon newWeapon, string weaponID, bool combo = false) { }
+    }
 }

@@ -1,6 +1,5 @@
-// Stand-in for the Corgi Engine's managers (LevelManager, CheckPoint, GameManager, GUIManager,
-// LoadingSceneManager, SoundManager): not the real Corgi Engine. The level manager lists the level's
-// player characters, kills and respawns them; the game manager pauses time and counts lives.
+// Stand-in for the Corgi Engine's LevelManager, CheckPoint and LoadingSceneManager: not the real Corgi
+// Engine. The level manager lists the level's player characters, kills and respawns them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -99,63 +98,6 @@ namespace MoreMountains.CorgiEngine
         public virtual void SpawnPlayer(Character player) { player.RespawnAt(transform, FacingDirection); }
     }
 
-    public enum PauseMethods { PauseMenu, NoPauseMenu }
-
-    public class GameManager : MMPersistentSingleton<GameManager>, MMEventListener<CorgiEngineEvent>
-    {
-        public int MaximumLives = 0;
-        public int CurrentLives = 0;
-        public string GameOverScene;
-        public bool Paused { get; set; }
-
-        protected float _timeScaleBeforePause = 1f;
-
-        protected virtual void OnEnable() { this.MMEventStartListening<CorgiEngineEvent>(); }
-        protected virtual void OnDisable() { this.MMEventStopListening<CorgiEngineEvent>(); }
-
-        /// <summary>Stops game time; with the pause menu the GUI shows its pause screen.</summary>
-        public virtual void Pause(PauseMethods pauseMethod = PauseMethods.PauseMenu)
-        {
-            if (Paused) return;
-            _timeScaleBeforePause = Time.timeScale;
-            Time.timeScale = 0f;
-            Paused = true;
-            if (pauseMethod == PauseMethods.PauseMenu) FindObjectOfType<GUIManager>()?.SetPause(true);
-        }
-
-        public virtual void UnPause(PauseMethods pauseMethod = PauseMethods.PauseMenu)
-        {
-            if (!Paused) return;
-            Time.timeScale = _timeScaleBeforePause;
-            Paused = false;
-            if (pauseMethod == PauseMethods.PauseMenu) FindObjectOfType<GUIManager>()?.SetPause(false);
-        }
-
-        public virtual void LoseLife() { CurrentLives--; }
-
-        public virtual void OnMMEvent(CorgiEngineEvent engineEvent)
-        {
-            if (engineEvent.EventType != CorgiEngineEventTypes.TogglePause) return;
-            if (Paused) UnPause(); else Pause();
-        }
-    }
-
-    public class GUIManager : MMSingleton<GUIManager>
-    {
-        public GameObject PauseScreen;
-
-        protected virtual void Start() { }
-        protected virtual void OnEnable() { }
-        protected virtual void OnDisable() { }
-
-        public virtual void SetPause(bool state)
-        {
-            if (PauseScreen != null) PauseScreen.SetActive(state);
-        }
-
-        public virtual void UpdateHealthBar(float currentHealth, float minHealth, float maxHealth, string playerID) { }
-    }
-
     public static class LoadingSceneManager
     {
         public static void LoadScene(string sceneToLoad) { SceneManager.LoadScene(sceneToLoad); }
@@ -163,15 +105,4 @@ namespace MoreMountains.CorgiEngine
         public static void LoadScene(string sceneToLoad, int loadingScene) { SceneManager.LoadScene(sceneToLoad); }
     }
 
-    public class SoundManager : MMPersistentSingleton<SoundManager>
-    {
-        protected virtual void OnEnable() { }
-        protected virtual void OnDisable() { }
-    }
-
-    public class LevelSelector : MonoBehaviour
-    {
-        public string LevelName;
-        public virtual void GoToLevel() { LevelManager.Instance.GotoLevel(LevelName); }
-    }
 }

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using FMODUnity;
+using MoreMountains.CorgiEngine;
+using SyviNo;
+using UnityEngine;
+
+namespace Tests
+{
+    /// <summary>Builds what a level's scene holds: the floor, walls, the player and characters with their usual parts.
+    /// Objects are built inactive, set up, then activated, as a scene loads them.</summary>
+    public static class Scene
+    {
+        public const int PlatformLayer = 8, PlayerLayer = 9, EnemyLayer = 13;
+        public static readonly LayerMask Platforms = 1 << PlatformLayer, PlayerMask = 1 << PlayerLayer, EnemyMask = 1 << EnemyLayer;
+
+        /// <summary>A solid box; by default the floor, whose top is at y = 0.</summary>
+        public static GameObject Block(Vector2 center, Vector2 size, string name = "Floor")
+        {
+            var go = new GameObject(name) { layer = PlatformLayer };
+            go.transform.position = center;
+            go.AddComponent<BoxCollider2D>().size = size;
+            return go;
+        }
+
+        public static GameObject Floor(float width = 60f) { return Block(new Vector2(0f, -0.5f), new Vector2(width, 1f)); }
+
+        /// <summary>A character with a 1x1 box standing at the position: CorgiController, Character, TCM_Health,
+        /// horizontal movement, animator and sprite; then the given setup, then it wakes.</summary>
+        public static GameObject Character(string name, Vector2 position, int layer, Character.CharacterTypes type, Action<GameObject> setup = null)
+        {
+            var go = new GameObject(name) { layer = layer };
+            go.SetActive(false);
+            go.transform.position = position + new Vector2(0f, 0.5f);
+            go.AddComponent<CorgiController>().PlatformMask = Platforms;
+            go.GetComponent<BoxCollider2D>().isTrigger = true;
+            var character = go.AddComponent<Character>();
+            character.CharacterType = type;
+            character.PlayerID = "Player1";
+            go.AddComponent<TCM_Health>();
+            go.AddComponent<CharacterHorizontalMovement>();
+            go.AddComponent<Animator>();
+            go.AddComponent<SpriteRenderer>();
+            setup?.Invoke(go);
+            go.SetActive(true);
+            return go;
+        }
+
+        /// <summary>The player, listed by a level manager.</summary>
+        public static Character Player(Vector2 position, Action<GameObject> setup = null)
+        {
+            Character player = Character("Player", position, PlayerLayer, MoreMountains.CorgiEngine.Character.CharacterTypes.Player, setup).GetComponent<Character>();
+            var level = new GameObject("Level Manager");
+            level.SetActive(false);
+            level.AddComponent<LevelManager>().SceneCharacters = new List<Character> { player };
+            level.SetActive(true);
+            return player;
+        }
+
+        /// <summary>An enemy AI on a character that hurts the player on touch.</summary>
+        public static T Enemy<T>(Vector2 position, Action<T> setup = null) where T : TCM_EntityAI
+        {
+            T ai = null;
+            Character("Enemy", position, EnemyLayer, MoreMountains.CorgiEngine.Character.CharacterTypes.AI, go =>
+            {
+                var touch = go.AddComponent<TCM_DamageOnTouch>();
+                touch.TargetLayerMask = PlayerMask;
+                touch.DamageCaused = 1;
+                touch.DamagedTakenKnockbackDirection = DamageOnTouch.KnockbackDirections.BasedOnSelf;
+                ai = go.AddComponent<T>();
+                setup?.Invoke(ai);
+            });
+            return ai;
+        }
+
+        /// <summary>Sound emitters on child objects, as an AI's SoundObjects list holds them.</summary>
+        public static List<StudioEventEmitter> Emitters(Component owner, int count)
+        {
+            var list = new List<StudioEventEmitter>();
+            for (int i = 0; i < count; i++) list.Add(Child(owner, "Sound " + i).AddComponent<StudioEventEmitter>());
+            return list;
+        }
+
+        public static GameObject Child(Component owner, string name, Vector2 localPosition = default)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(owner.transform, false);
+            child.transform.localPosition = localPosition;
+            return child;
+        }
+
+        /// <summary>A melee attack whose damage box, in front of the character, hurts the target layers.</summary>
+        public static TCM_CharacterMeleeAttack Melee(GameObject character, LayerMask targets, int damage = 1)
+        {
+            GameObject box = Child(character.transform, "Melee Box", new Vector2(0.8f, 0f));
+            box.layer = character.layer;
+            var collider = box.AddComponent<BoxCollider2D>();
+            collider.isTrigger = true;
+            var touch = box.AddComponent<TCM_DamageOnTouch>();
+            touch.TargetLayerMask = targets;
+            touch.DamageCaused = damage;
+            touch.DamagedTakenKnockbackDirection = DamageOnTouch.KnockbackDirections.BasedOnSelf;
+            var melee = character.AddComponent<TCM_CharacterMeleeAttack>();
+            melee.DamageArea = box;
+            return melee;
+        }
+    }
+}
