@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using FMODUnity;
 using MoreMountains.CorgiEngine;
+using MoreMountains.InventoryEngine;
 using SyviNo;
 using UnityEngine;
 
@@ -57,6 +59,30 @@ namespace Tests
             return player;
         }
 
+        /// <summary>The game's managers, which the player, the GUI and the menus find in a level: the game manager
+        /// with its main, weapon and shop inventories, and the GUI manager.</summary>
+        public static TCM_GameManager Managers()
+        {
+            var managers = new GameObject("Game Manager");
+            managers.SetActive(false);
+            var game = managers.AddComponent<TCM_GameManager>();
+            foreach (string name in new[] { "Main", "Weapon", "Shop" })
+            {
+                var inventory = Child(game, name + " Inventory").AddComponent<Inventory>();
+                inventory.Content = new InventoryItem[4];
+                Set(game, "_" + name.ToLower() + "Inventory", inventory);
+            }
+            managers.SetActive(true);
+            new GameObject("GUI Manager").AddComponent<TCM_GUIManager>();
+            return game;
+        }
+
+        /// <summary>Sets a serialized field that the inspector would, as the scene's data does.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
         /// <summary>An enemy AI on a character that hurts the player on touch.</summary>
         public static T Enemy<T>(Vector2 position, Action<T> setup = null) where T : TCM_EntityAI
         {
@@ -66,7 +92,6 @@ namespace Tests
                 var touch = go.AddComponent<TCM_DamageOnTouch>();
                 touch.TargetLayerMask = PlayerMask;
                 touch.DamageCaused = 1;
-                touch.DamagedTakenKnockbackDirection = DamageOnTouch.KnockbackDirections.BasedOnSelf;
                 ai = go.AddComponent<T>();
                 setup?.Invoke(ai);
             });
@@ -99,7 +124,6 @@ namespace Tests
             var touch = box.AddComponent<TCM_DamageOnTouch>();
             touch.TargetLayerMask = targets;
             touch.DamageCaused = damage;
-            touch.DamagedTakenKnockbackDirection = DamageOnTouch.KnockbackDirections.BasedOnSelf;
             var melee = character.AddComponent<TCM_CharacterMeleeAttack>();
             melee.DamageArea = box;
             return melee;

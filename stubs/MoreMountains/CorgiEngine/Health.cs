@@ -199,17 +199,18 @@ namespace MoreMountains.CorgiEngine
     public class DamageOnTouch : MonoBehaviour
     {
         public enum KnockbackStyles { NoKnockback, SetForce, AddForce }
+        /// <summary>Knockback away from the damaging object's motion (other), or from its owner's position (self).</summary>
         public enum KnockbackDirections { BasedOnOther, BasedOnSelf }
 
         public LayerMask TargetLayerMask;
         public int DamageCaused = 10;
         public KnockbackStyles DamageCausedKnockbackType = KnockbackStyles.SetForce;
-        public KnockbackDirections DamageCausedKnockbackDirection = KnockbackDirections.BasedOnOther;
+        public KnockbackDirections DamageCausedKnockbackDirection = KnockbackDirections.BasedOnSelf;
         public Vector2 DamageCausedKnockbackForce = new Vector2(10, 2);
         public float InvincibilityDuration = 0.5f;
         public int DamageTakenEveryTime = 0;
         public int DamageTakenDamageable = 0;
-        public KnockbackDirections DamagedTakenKnockbackDirection = KnockbackDirections.BasedOnOther;
+        public KnockbackDirections DamagedTakenKnockbackDirection = KnockbackDirections.BasedOnSelf;
         public float FreezeFramesOnHitDuration = 0f;
         public MMFeedbacks HitDamageableFeedback;
         /// the object that caused this damage area to exist, never damaged by it
