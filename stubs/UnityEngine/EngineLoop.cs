@@ -56,6 +56,12 @@ namespace UnityEngine
             foreach (GameObject go in _objects.ToList()) if (!go._destroyed && go.transform._parent == null) DestroyNow(go);
         }
 
+        /// <summary>Stand-in only: the host's window gains or loses focus; every active script hears OnApplicationFocus.</summary>
+        public static void SetFocus(bool hasFocus)
+        {
+            foreach (Behaviour b in Behaviours()) if (b._awoken && !b._destroyed) Message(b, "OnApplicationFocus", hasFocus);
+        }
+
         static void Frame()
         {
             _inFrame = true;
