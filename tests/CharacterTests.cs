@@ -82,7 +82,8 @@ namespace Tests
             camera.AddComponent<Camera>();
             var shake = camera.AddComponent<CameraShake>();
             var played = new List<string>();
-            FmodAudioEvent.Register((e, at, delay) => played.Add(e));
+            FmodAudioEvent.Delegate listen = (e, at, delay) => played.Add(e);
+            FmodAudioEvent.Register(listen);
             TCM_Health health = null;
             int hits = 0, deaths = 0;
             Scene.Character("Crate", Vector2.zero, Scene.EnemyLayer, Character.CharacterTypes.AI, go =>
@@ -108,6 +109,7 @@ namespace Tests
 
             Assert.Equal(0, health.CurrentHealth);
             Assert.Equal(1, deaths);
+            FmodAudioEvent.Unregister(listen);
             Assert.Equal(new[] { "event:/Death" }, played);
             Assert.Single(shake.Shakes);
             EngineLoop.Step();
