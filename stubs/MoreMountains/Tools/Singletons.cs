@@ -4,6 +4,16 @@ using UnityEngine;
 
 namespace MoreMountains.Tools
 {
+    static class SingletonLookup
+    {
+        /// <summary>The one in the scene, else a new object carrying it.</summary>
+        internal static T FindOrCreate<T>() where T : Component
+        {
+            T found = Object.FindObjectOfType<T>();
+            return found != null ? found : new GameObject(typeof(T).Name + "_AutoCreated").AddComponent<T>();
+        }
+    }
+
     public class MMSingleton<T> : MonoBehaviour where T : Component
     {
         protected static T _instance;
@@ -12,11 +22,7 @@ namespace MoreMountains.Tools
         {
             get
             {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<T>();
-                    if (_instance == null) _instance = new GameObject(typeof(T).Name + "_AutoCreated").AddComponent<T>();
-                }
+                if (_instance == null) _instance = SingletonLookup.FindOrCreate<T>();
                 return _instance;
             }
         }
@@ -33,11 +39,7 @@ namespace MoreMountains.Tools
         {
             get
             {
-                if (_instance == null)
-                {
-                    _instance = FindObjectOfType<T>();
-                    if (_instance == null) _instance = new GameObject(typeof(T).Name + "_AutoCreated").AddComponent<T>();
-                }
+                if (_instance == null) _instance = SingletonLookup.FindOrCreate<T>();
                 return _instance;
             }
         }

@@ -74,19 +74,11 @@ namespace MoreMountains.Tools
 
     public static class MMFade
     {
-        public static IEnumerator FadeImage(Image target, float duration, Color color)
-        {
-            if (target == null) yield break;
-            Color start = target.color;
-            for (float t = 0f; t < duration; t += Time.deltaTime)
-            {
-                target.color = Color.Lerp(start, color, t / duration);
-                yield return null;
-            }
-            target.color = color;
-        }
+        public static IEnumerator FadeImage(Image target, float duration, Color color) { return Fade(target, duration, color); }
+        public static IEnumerator FadeText(Text target, float duration, Color color) { return Fade(target, duration, color); }
 
-        public static IEnumerator FadeText(Text target, float duration, Color color)
+        /// <summary>Turns the graphic's colour to the given one over the duration (game time).</summary>
+        static IEnumerator Fade(Graphic target, float duration, Color color)
         {
             if (target == null) yield break;
             Color start = target.color;
