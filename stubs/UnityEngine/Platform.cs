@@ -15,11 +15,14 @@ namespace UnityEngine
         public static void Quit() { EngineLoop.Quit(); }
     }
 
+    /// <summary>The display: a full screen of 1920x1080 at start (and after EngineLoop.Reset).</summary>
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
+
+        static Screen() { EngineLoop.Resetting += () => SetResolution(1920, 1080, true); }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -35,6 +38,8 @@ namespace UnityEngine
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
+
+        static Cursor() { EngineLoop.Resetting += () => { visible = true; lockState = CursorLockMode.None; }; }
     }
 
     public static class QualitySettings

@@ -1,5 +1,6 @@
-// Stand-in for the Corgi Engine's GUIManager: not the real Corgi Engine. It shows the pause screen
-// and receives the player's health.
+// Stand-in for the Corgi Engine's GUIManager: not the real Corgi Engine. SetPause shows or hides the
+// pause screen; the player's Health hands its health to UpdateHealthBar, which here has no bar of its
+// own to fill (the game's GUI manager overrides it).
 using UnityEngine;
 using MoreMountains.Tools;
 

@@ -125,6 +125,7 @@ namespace SyviNo
 		protected virtual void OnEnable()
 		{
 			DeselectAll();
+			sfxBus = FMODUnity.RuntimeManager.GetBus("bus:/SFX");
 			sfxBus.setPaused(true);
 		}
 		
