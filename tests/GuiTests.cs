@@ -91,7 +91,7 @@ namespace Tests
             pauseScreen.SetActive(false);
             var menu = pauseScreen.AddComponent<TCM_GUIMenu>();
             menu.Selectables = new[] { Entry(pauseScreen.transform, "Resume", Vector2.zero).gameObject };
-            var gui = Make<TCM_GUIManager>("GUI", g => g.PauseScreen = pauseScreen);
+            Make<TCM_GUIManager>("GUI", g => g.PauseScreen = pauseScreen);
             Scene.Player(Vector2.zero, p => p.AddComponent<CharacterPause>());
             EngineLoop.Step(10);
             Assert.False(Cursor.visible);
