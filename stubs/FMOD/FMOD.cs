@@ -1,12 +1,12 @@
 // Stand-in for FMOD for Unity (FMODUnity.RuntimeManager, StudioEventEmitter, FMOD.Studio VCA, Bus,
-// EventInstance): not the real FMOD. No sound is made: it keeps what it was asked (which events
+// EventInstance): not the real FMOD. A handle not got from RuntimeManager is invalid and does nothing. No sound is made: it keeps what it was asked (which events
 // play, their parameters, volumes, paused buses) and answers from that record.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace FMOD
 {
-    public enum RESULT { OK }
+    public enum RESULT { OK, ERR_INVALID_HANDLE }
 }
 
 namespace FMOD.Studio
@@ -14,10 +14,17 @@ namespace FMOD.Studio
     public struct VCA
     {
         internal string _path;
-        public RESULT setVolume(float volume) { FMODUnity.RuntimeManager._volumes[_path ?? ""] = volume; return RESULT.OK; }
+        public RESULT setVolume(float volume)
+        {
+            if (_path == null) return RESULT.ERR_INVALID_HANDLE;
+            FMODUnity.RuntimeManager._volumes[_path] = volume;
+            return RESULT.OK;
+        }
         public RESULT getVolume(out float volume)
         {
-            if (!FMODUnity.RuntimeManager._volumes.TryGetValue(_path ?? "", out volume)) volume = 1f;
+            volume = 0f;
+            if (_path == null) return RESULT.ERR_INVALID_HANDLE;
+            if (!FMODUnity.RuntimeManager._volumes.TryGetValue(_path, out volume)) volume = 1f;
             return RESULT.OK;
         }
     }
@@ -25,10 +32,17 @@ namespace FMOD.Studio
     public struct Bus
     {
         internal string _path;
-        public RESULT setPaused(bool paused) { FMODUnity.RuntimeManager._pausedBuses[_path ?? ""] = paused; return RESULT.OK; }
+        public RESULT setPaused(bool paused)
+        {
+            if (_path == null) return RESULT.ERR_INVALID_HANDLE;
+            FMODUnity.RuntimeManager._pausedBuses[_path] = paused;
+            return RESULT.OK;
+        }
         public RESULT getPaused(out bool paused)
         {
-            FMODUnity.RuntimeManager._pausedBuses.TryGetValue(_path ?? "", out paused);
+            paused = false;
+            if (_path == null) return RESULT.ERR_INVALID_HANDLE;
+            FMODUnity.RuntimeManager._pausedBuses.TryGetValue(_path, out paused);
             return RESULT.OK;
         }
     }
