@@ -245,6 +245,12 @@ namespace MoreMountains.CorgiEngine
         public ButtonActivated ButtonActivatedZone { get; set; }
         public bool InButtonActivatedZone { get; set; }
 
+        /// <summary>As in Corgi, the button also works while the character is frozen (a dialogue freezes it).</summary>
+        protected override bool CanAct
+        {
+            get { return base.CanAct || (_abilityInitialized && AbilityPermitted && _character != null && _condition.CurrentState == CharacterStates.CharacterConditions.Frozen); }
+        }
+
         protected override void HandleInput()
         {
             if (InButtonActivatedZone && ButtonActivatedZone != null
