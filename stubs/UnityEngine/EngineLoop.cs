@@ -355,7 +355,7 @@ namespace UnityEngine
                 IEnumerator top = c._stack.Peek();
                 if (!top.MoveNext())
                 {
-                    c._stack.Pop();
+                    if (!c._done) c._stack.Pop();   // a routine that stopped itself has an empty stack
                     continue;
                 }
                 if (c._done) return;

@@ -232,6 +232,12 @@ namespace MoreMountains.CorgiEngine
     /// <summary>The pause button of a player toggles the game's pause.</summary>
     public class CharacterPause : CharacterAbility
     {
+        /// <summary>As in Corgi, pause reads its button even while the input manager's detection is off.</summary>
+        public override void EarlyProcessAbility()
+        {
+            if (_inputManager != null && CanAct) HandleInput();
+        }
+
         protected override void HandleInput()
         {
             if (_inputManager.PauseButton.State.CurrentState == MMInput.ButtonStates.ButtonDown)

@@ -151,6 +151,9 @@ namespace SyviNo
 				{
 					AxisValue = 0f;
 				}
+
+				//A held axis went down on its first frame only
+				if (AxisValue == 2f && button.State.CurrentState == MMInput.ButtonStates.ButtonPressed) AxisValue = 1f;
 			}
 
 			//Alt Keys
@@ -174,7 +177,7 @@ namespace SyviNo
 			HighestValue = HighestValue > AltKeyValue ? HighestValue : AltKeyValue;
 
 			//Check for button state
-			if (InputDetectionActive)
+			if (InputDetectionActive || button == PauseButton)
 			{
 				switch (HighestValue)
 				{

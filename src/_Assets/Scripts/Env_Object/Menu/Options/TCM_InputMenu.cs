@@ -283,6 +283,8 @@ namespace SyviNo
         /// <param name="inputButtonInfo">The assigned input's Button info</param>
         public virtual IEnumerator AssignKeyboardInputCoroutine(InputButtonInfo inputButtonInfo)
         {
+            // One frame delay, as for the controller: the key that chose this entry is still going down
+            yield return null;
             _assigningKey = true;
             _waitingForKey = true;
             _pressedKey = KeyCode.None;
