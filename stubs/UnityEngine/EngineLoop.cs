@@ -361,7 +361,7 @@ namespace UnityEngine
                 IEnumerator top = c._stack.Peek();
                 if (!top.MoveNext())
                 {
-                    if (c._done) return;
+                    if (c._done) return;   // a routine that stopped itself has an empty stack
                     c._stack.Pop();
                     continue;
                 }
