@@ -206,7 +206,7 @@ namespace SyviNo
                         }
                         else
                         {
-                            Destroy(_projectiles[i]);
+                            Destroy(_projectiles[i].gameObject);
                         }
                     }
                 }

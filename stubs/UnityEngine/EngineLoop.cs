@@ -355,6 +355,7 @@ namespace UnityEngine
                 IEnumerator top = c._stack.Peek();
                 if (!top.MoveNext())
                 {
+                    if (c._done) return;
                     c._stack.Pop();
                     continue;
                 }

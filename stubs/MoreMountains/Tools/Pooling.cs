@@ -1,6 +1,7 @@
 // Stand-in for MoreMountains.Tools pooling (MMObjectPooler, MMSimpleObjectPooler, MMPoolableObject):
 // not the real MoreMountains library. A pooler hands out inactive clones of its prefab; a poolable
 // object goes back to the pool by deactivating itself.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -56,9 +57,16 @@ namespace MoreMountains.Tools
 
         protected virtual void Update() { }
 
+        /// <summary>Each life lasts LifeTime; the count stops when the object goes back to the pool.</summary>
         protected virtual void OnEnable()
         {
-            if (LifeTime > 0f) Invoke("Destroy", LifeTime);
+            if (LifeTime > 0f) StartCoroutine(LifeTimeCountdown());
+        }
+
+        protected virtual IEnumerator LifeTimeCountdown()
+        {
+            yield return new WaitForSeconds(LifeTime);
+            Destroy();
         }
 
         protected virtual void OnDisable() { }

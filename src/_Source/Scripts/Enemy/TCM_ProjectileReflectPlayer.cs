@@ -28,6 +28,15 @@ namespace SyviNo
             }            
         }
 
+        /// <summary>
+        /// Each life from the pool looks for the player again
+        /// </summary>
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            b_doOnce = false;
+        }
+
         protected override void Update()
         {
             if (!b_doOnce)
