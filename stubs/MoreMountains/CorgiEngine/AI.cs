@@ -11,8 +11,7 @@ namespace MoreMountains.CorgiEngine
     {
         public List<AIState> States = new List<AIState>();
         public Transform Target;
-        public AIState CurrentState { get; protected set; }
-
+        protected AIState _currentState;
         protected AIDecision[] _decisions;
 
         protected virtual void Awake()
@@ -24,26 +23,25 @@ namespace MoreMountains.CorgiEngine
         /// <summary>The brain enters its first state on its first frame, once its actions and decisions have started.</summary>
         protected virtual void Update()
         {
-            if (CurrentState == null) ResetBrain();
-            if (CurrentState == null) return;
-            CurrentState.PerformActions();
-            CurrentState.EvaluateTransitions();
+            if (_currentState == null) ResetBrain();
+            if (_currentState == null) return;
+            _currentState.PerformActions();
+            _currentState.EvaluateTransitions();
         }
 
-        public virtual void ResetBrain()
+        protected virtual void ResetBrain()
         {
             foreach (AIDecision decision in _decisions) decision.Initialization();
-            CurrentState?.ExitState();
-            CurrentState = States.Count > 0 ? States[0] : null;
-            CurrentState?.EnterState();
+            _currentState = States.Count > 0 ? States[0] : null;
+            _currentState?.EnterState();
         }
 
         public virtual void TransitionToState(string newStateName)
         {
-            if (CurrentState != null && newStateName == CurrentState.StateName) return;
-            CurrentState?.ExitState();
-            CurrentState = States.Find(state => state.StateName == newStateName);
-            CurrentState?.EnterState();
+            if (_currentState != null && newStateName == _currentState.StateName) return;
+            _currentState?.ExitState();
+            _currentState = States.Find(state => state.StateName == newStateName);
+            _currentState?.EnterState();
         }
     }
 
