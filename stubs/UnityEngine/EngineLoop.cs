@@ -363,7 +363,6 @@ namespace UnityEngine
                 {
                     if (c._done) return;   // a routine that stopped itself has an empty stack
                     c._stack.Pop();
-                    c._stack.Pop();
                     continue;
                 }
                 if (c._done) return;
