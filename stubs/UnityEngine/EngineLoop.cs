@@ -39,7 +39,9 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears time, input, events and singletons.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in _objects.ToList()) if (go.transform._parent == null) DestroyNow(go);
+            // objects that scripts create while being destroyed (a singleton asked for in OnDisable) go too
+            for (int pass = 0; pass < 3 && _objects.Count > 0; pass++)
+                foreach (GameObject go in _objects.ToList()) if (go.transform._parent == null) DestroyNow(go);
             _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroys.Clear();
             _pendingScene = null; _inFrame = false; _fixedAccumulator = 0f;
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0f;

@@ -15,7 +15,8 @@ namespace MoreMountains.CorgiEngine
         protected List<Image> Hearts;
         protected virtual void Start() { }
         protected virtual void Update() { }
-        protected virtual void Initialization() { }
+        /// <summary>Draws the hearts.</summary>
+        protected virtual void Initialization() { DrawHearts(); }
         protected virtual void DrawHearts() { }
     }
 
