@@ -118,7 +118,7 @@ namespace SyviNo
                 {
                     if (_meleeDamage)
                     {
-                        _meleeDamage.TargetLayerMask += DelegationMask;
+                        _meleeDamage.TargetLayerMask |= DelegationMask;
                     }
                 }
             }

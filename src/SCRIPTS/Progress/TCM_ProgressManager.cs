@@ -597,6 +597,7 @@ namespace SyviNo
             }
 
             _savedLevelProgress = DefaultLevelProgress;
+            _currentGameLevel = "";
             _savedPlayTime = 0f;
             _lastSavedTime = Time.time;
 
