@@ -234,7 +234,7 @@ namespace Tests
         public void TheMenuShowsEachSlotsLevelAndPlayTimeAndLoadsIt()
         {
             Play("2-1", 1, 3f);
-            Play("1-1", 0, 60f);
+            Play("1-1", 0, 20f);
 
             TCM_SaveLoadMenu menu = Title();
             Assert.True(menu.ContinueButton.interactable);
@@ -244,7 +244,7 @@ namespace Tests
             Assert.Equal(new[] { "Lobby", "Accounting", "" }, new[] { slots[0].LevelText.text, slots[1].LevelText.text, slots[2].LevelText.text });
             Assert.Equal(new[] { true, true, false }, new[] { slots[0].SlotButton.interactable, slots[1].SlotButton.interactable, slots[2].SlotButton.interactable });
             Assert.Same(menu.ProfileIcons[2], slots[1].ProfileIcon.sprite);
-            Assert.InRange(_game.Infos[0].SaveData.PlayTime, 59.9f, 60.1f);
+            Assert.InRange(_game.Infos[0].SaveData.PlayTime, 19.9f, 20.1f);
             Assert.InRange(_game.Infos[1].SaveData.PlayTime, 2.9f, 3.1f);
 
             menu.SelectLoadSlot(1);
