@@ -13,40 +13,10 @@ namespace Tests
     /// <summary>Jobs C1-C7: weapons, projectiles, the projectile spawner and the ice blocks.</summary>
     public class ProjectileTests : EngineTest
     {
-        /// <summary>A prefab: active itself, but out of the scene, under an inactive holder.</summary>
-        static GameObject Prefab(string name)
-        {
-            var holder = new GameObject("Prefabs");
-            holder.SetActive(false);
-            var prefab = new GameObject(name);
-            prefab.transform.SetParent(holder.transform, false);
-            return prefab;
-        }
-
-        /// <summary>A projectile prefab with a trigger circle and a DamageOnTouch that hurts the player.</summary>
-        static T Shot<T>(float speed = 100f) where T : Projectile
-        {
-            GameObject prefab = Prefab("Shot");
-            prefab.layer = Scene.EnemyLayer;
-            prefab.AddComponent<CircleCollider2D>().isTrigger = true;
-            var touch = prefab.AddComponent<DamageOnTouch>();
-            touch.TargetLayerMask = Scene.PlayerMask;
-            touch.DamageCaused = 1;
-            T projectile = prefab.AddComponent<T>();
-            projectile.Speed = speed;
-            return projectile;
-        }
-
         /// <summary>An enemy holding a projectile weapon whose pooler holds the given projectile.</summary>
         static TCM_EntityAI Shooter(Projectile shot, bool facingRight, Action<TCM_ProjectileWeapon> setup = null)
         {
-            GameObject weaponPrefab = Prefab("Gun");
-            var pooler = weaponPrefab.AddComponent<MMSimpleObjectPooler>();
-            pooler.GameObjectToPool = shot.gameObject;
-            pooler.PoolSize = 1;
-            var weapon = weaponPrefab.AddComponent<TCM_ProjectileWeapon>();
-            weapon.ProjectileSpawnOffset = new Vector3(0.5f, 0f);
-            weapon.TimeBetweenUses = 0.5f;
+            TCM_ProjectileWeapon weapon = Scene.Gun(shot);
             setup?.Invoke(weapon);
             TCM_EntityAI enemy = Scene.Enemy<TCM_EntityAI>(Vector2.zero, ai =>
             {
@@ -85,7 +55,7 @@ namespace Tests
             var camera = new GameObject("Main Camera") { tag = "MainCamera" };
             camera.AddComponent<Camera>();
             CameraShake shake = camera.AddComponent<CameraShake>();
-            TCM_EntityAI enemy = Shooter(Shot<TCM_Projectile>(), false, weapon =>
+            TCM_EntityAI enemy = Shooter(Scene.Shot<TCM_Projectile>(), false, weapon =>
             {
                 weapon.ApplyCameraShakeOnShoot = true;
                 weapon.CameraShakeOnShoot = ScriptableObject.CreateInstance<TCM_CameraShakeObj>();
@@ -108,7 +78,7 @@ namespace Tests
         {
             Scene.Floor();
             Scene.Player(new Vector2(-20f, 0f));
-            TCM_EntityAI enemy = Shooter(Shot<TCM_Projectile>(20f), false);
+            TCM_EntityAI enemy = Shooter(Scene.Shot<TCM_Projectile>(20f), false);
 
             Projectile shot = Fire(enemy);
             EngineLoop.Step();
@@ -130,7 +100,7 @@ namespace Tests
         {
             Scene.Floor();
             Scene.Player(new Vector2(-20f, 0f));
-            var prefab = Shot<TCM_Projectile>(60f);
+            var prefab = Scene.Shot<TCM_Projectile>(60f);
             prefab.Acceleration = 300f;
             prefab.LifeTime = 0.3f;
             TCM_EntityAI enemy = Shooter(prefab, true);
@@ -152,7 +122,7 @@ namespace Tests
         {
             Scene.Floor();
             Character player = Scene.Player(new Vector2(-5f, 0f));
-            var prefab = Shot<TCM_ProjectileReflectPlayer>(20f);
+            var prefab = Scene.Shot<TCM_ProjectileReflectPlayer>(20f);
             prefab.LifeTime = 0.3f;
             TCM_EntityAI enemy = Shooter(prefab, false);
 
@@ -171,7 +141,7 @@ namespace Tests
         {
             Scene.Floor();
             Scene.Player(new Vector2(-20f, 0f));
-            var boomerang = Shot<TCM_Boomerang>();
+            var boomerang = Scene.Shot<TCM_Boomerang>();
             boomerang.TravelDistance = 4f;
             boomerang.MinSpeed = boomerang.MaxSpeed = 100f;
             boomerang.SpinDuration = 0.2f;
@@ -191,7 +161,7 @@ namespace Tests
         {
             Scene.Floor();
             Scene.Player(new Vector2(-20f, 0f));
-            var bubble = Shot<TCM_BubbleProjectile>(30f);
+            var bubble = Scene.Shot<TCM_BubbleProjectile>(30f);
             bubble.Acceleration = 60f;
             bubble.YAmplitude = 5f;
             bubble.YSpeed = 10f;
@@ -209,7 +179,7 @@ namespace Tests
         [Fact]
         public void SpawnerKeepsToItsMaximumAndDestroysAllOnDemand()
         {
-            PathedProjectile paper = Prefab("Paper").AddComponent<PathedProjectile>();
+            PathedProjectile paper = Scene.Prefab("Paper").AddComponent<PathedProjectile>();
             var go = new GameObject("Spawner");
             go.SetActive(false);
             var spawner = go.AddComponent<TCM_ProjectileSpawner>();
@@ -261,7 +231,7 @@ namespace Tests
             var go = new GameObject("Ice Spawner");
             go.SetActive(false);
             var spawner = go.AddComponent<DRAROVO_IceBlockSpawner>();
-            spawner.ProjectilePrefab = IceBlock(Prefab("Ice Block"), Vector2.zero).GetComponent<PathedProjectile>();
+            spawner.ProjectilePrefab = IceBlock(Scene.Prefab("Ice Block"), Vector2.zero).GetComponent<PathedProjectile>();
             spawner.InitialIceBlocks = new[] { placed.GetComponent<PathedProjectile>() };
             spawner.SpawnPoint = Scene.Child(spawner, "Spawn", new Vector2(2f, 6f)).transform;
             spawner.DestinationPoint = Scene.Child(spawner, "Destination", new Vector2(2f, -10f)).transform;

@@ -128,5 +128,42 @@ namespace Tests
             melee.DamageArea = box;
             return melee;
         }
+
+        /// <summary>A prefab: active itself, but out of the scene, under an inactive holder.</summary>
+        public static GameObject Prefab(string name)
+        {
+            var holder = new GameObject("Prefabs");
+            holder.SetActive(false);
+            var prefab = new GameObject(name);
+            prefab.transform.SetParent(holder.transform, false);
+            return prefab;
+        }
+
+        /// <summary>A projectile prefab with a trigger circle and a DamageOnTouch that hurts the player.</summary>
+        public static T Shot<T>(float speed = 100f) where T : Projectile
+        {
+            GameObject prefab = Prefab("Shot");
+            prefab.layer = EnemyLayer;
+            prefab.AddComponent<CircleCollider2D>().isTrigger = true;
+            var touch = prefab.AddComponent<DamageOnTouch>();
+            touch.TargetLayerMask = PlayerMask;
+            touch.DamageCaused = 1;
+            T projectile = prefab.AddComponent<T>();
+            projectile.Speed = speed;
+            return projectile;
+        }
+
+        /// <summary>A projectile weapon prefab whose pooler holds the given projectile, for CharacterHandleWeapon.InitialWeapon.</summary>
+        public static TCM_ProjectileWeapon Gun(Projectile shot)
+        {
+            GameObject weaponPrefab = Prefab("Gun");
+            var pooler = weaponPrefab.AddComponent<MoreMountains.Tools.MMSimpleObjectPooler>();
+            pooler.GameObjectToPool = shot.gameObject;
+            pooler.PoolSize = 1;
+            var weapon = weaponPrefab.AddComponent<TCM_ProjectileWeapon>();
+            weapon.ProjectileSpawnOffset = new Vector3(0.5f, 0f);
+            weapon.TimeBetweenUses = 0.5f;
+            return weapon;
+        }
     }
 }
