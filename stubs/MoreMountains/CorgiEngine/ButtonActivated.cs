@@ -47,7 +47,7 @@ namespace MoreMountains.CorgiEngine
         {
             OnActivation?.Invoke();
             _numberOfActivationsLeft--;
-            if (DisableAfterUse && !CheckNumberOfUses()) DisableZone();
+            if (DisableAfterUse && _numberOfActivationsLeft <= 0) DisableZone();
         }
 
         /// <summary>The zone refuses: its animator, if any, gets the Error trigger.</summary>
