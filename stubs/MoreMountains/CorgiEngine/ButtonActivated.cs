@@ -16,7 +16,7 @@ namespace MoreMountains.CorgiEngine
         public bool ActivableMoreThanOnce = true;
         public bool UnlimitedActivations = true;
         public int MaxNumberOfActivations = 0;
-        public UnityEvent OnActivation;
+        public UnityEvent OnActivation = new UnityEvent();
 
         protected Collider2D _collider;
         protected bool _staying = false;

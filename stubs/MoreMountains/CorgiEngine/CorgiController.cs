@@ -113,6 +113,9 @@ namespace MoreMountains.CorgiEngine
                 Bounds b = other.bounds;
                 bool oneWay = MoreMountains.Tools.MMLayers.LayerInLayerMask(other.gameObject.layer, OneWayPlatformMask | MovingOneWayPlatformMask);
                 if (oneWay && (horizontal || amount > 0f || previousBottom < b.max.y - 0.05f)) continue;
+                // ground that rose into the feet (a platform going up) is stood on, not bumped into
+                bool underFeet = b.max.y <= previousBottom + 0.05f;
+                if (horizontal && underFeet) continue;
 
                 Vector3 p = transform.position;
                 if (horizontal)
@@ -123,7 +126,7 @@ namespace MoreMountains.CorgiEngine
                 }
                 else
                 {
-                    if (amount < 0f)
+                    if (amount < 0f || underFeet)
                     {
                         p.y += b.max.y - (center.y - half.y);
                         State.IsCollidingBelow = true;
