@@ -1,5 +1,6 @@
 // Stand-in for the GRound analytics and sign-up SDK (CoreLogCollector): not the real SDK, and no
-// server is reached. It keeps each call made, in order.
+// server is reached. It keeps each call made, in order; the install referrer is the one the host set
+// (none unless set), as a launcher would pass it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -17,7 +18,10 @@ public class StorageCoreManager : MonoBehaviour
     /// <summary>The calls made to the SDK, e.g. "ConnectInfos ConnectDB Login Begin".</summary>
     public static readonly List<string> Calls = new List<string>();
 
-    static StorageCoreManager() { EngineLoop.Resetting += () => Calls.Clear(); }
+    /// <summary>The referrer the launcher passed at install (stand-in only: the host sets it; none by default).</summary>
+    public static string ReferrerName;
+
+    static StorageCoreManager() { EngineLoop.Resetting += () => { Calls.Clear(); ReferrerName = null; }; }
 
     public string memberID;
 
@@ -25,7 +29,7 @@ public class StorageCoreManager : MonoBehaviour
 
     public CoreApi GetApi() { return new CoreApi(); }
 
-    public static string GetReferrerName() { return "GRound"; }
+    public static string GetReferrerName() { return ReferrerName; }
 
     public class CoreApi
     {

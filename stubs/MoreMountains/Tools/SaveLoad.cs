@@ -27,6 +27,12 @@ namespace MoreMountains.Tools
             return File.Exists(path) ? JsonSerializer.Deserialize(File.ReadAllText(path), objectType, _options) : null;
         }
 
+        public static void DeleteSave(string fileName, string folderName = "")
+        {
+            string path = Path.Combine(Folder(folderName), fileName);
+            if (File.Exists(path)) File.Delete(path);
+        }
+
         public static void DeleteSaveFolder(string folderName)
         {
             string folder = Folder(folderName);
