@@ -14,17 +14,6 @@ namespace Tests
     /// <summary>Jobs J1, J2, J3: achievements saved and passed to Steam, the Steam overlay pause, the GRound sign-up panel.</summary>
     public class AchievementTests : EngineTest
     {
-        static TCM_ProgressManager Progress()
-        {
-            var go = new GameObject("Progress Manager");
-            go.SetActive(false);
-            var progress = go.AddComponent<TCM_ProgressManager>();
-            progress.DefaultInput = ScriptableObject.CreateInstance<TCM_InputPresetObj>();
-            progress.DefaultInput.Inputs = TCM_InputDatabase.Default();
-            go.SetActive(true);
-            return progress;
-        }
-
         static TCM_AchievementRules Rules() { return new GameObject("Achievement Rules").AddComponent<TCM_AchievementRules>(); }
 
         static bool SteamHas(string id)
@@ -45,7 +34,7 @@ namespace Tests
             SceneManager.LoadScene("0.1_Tutorial_Final");
             Scene.Managers();
             new GameObject("Input Manager").AddComponent<TCM_InputManager>();
-            Progress();
+            Scene.Progress();
             Rules();
             Scene.Player(Vector2.zero);
             EngineLoop.Step(10);
@@ -80,7 +69,7 @@ namespace Tests
         public void GameEndInTheLobbyRewardsFastPlayAndAPurchaseWithEverythingDoneRewardsTheSalaryman()
         {
             SceneManager.LoadScene("7.1_Lobby_Final");
-            TCM_ProgressManager progress = Progress();
+            TCM_ProgressManager progress = Scene.Progress();
             progress._savedPlayTime = 8f * 60f;
             Rules();
             CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelComplete);
@@ -161,7 +150,7 @@ namespace Tests
         [Fact]
         public void WithNoSavedEmailThePanelAsksForItSubmittingKeepsItLogsInAndTheNextStartSkipsIt()
         {
-            Progress();
+            Scene.Progress();
             var menu = new GameObject("Main Menu");
             var social = new GameObject("Social Media");
             TCM_GRound ground = SignUp();
@@ -183,7 +172,7 @@ namespace Tests
             Application.Quit();
             Assert.Equal("ConnectInfos ConnectDB Logout End", StorageCoreManager.Calls[^1]);
             StorageCoreManager.Calls.Clear();
-            Assert.Equal("jim@office.com", Progress().GRoundEmail);
+            Assert.Equal("jim@office.com", Scene.Progress().GRoundEmail);
             menu = new GameObject("Main Menu");
             ground = SignUp();
             EngineLoop.Step(2);

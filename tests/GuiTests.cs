@@ -29,11 +29,6 @@ namespace Tests
             return component;
         }
 
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         static void Key(KeyCode key)
         {
             Input.SetKey(key, true);
@@ -55,7 +50,7 @@ namespace Tests
         {
             Make<TCM_InputManager>("Input Manager");
             Make<EventSystem>("Event System");
-            return Make<TCM_GameManager>("Game Manager", gm => Set(gm, "_weaponInventory", Make<Inventory>("Weapons", i => i.Content = new[] { weapon })));
+            return Make<TCM_GameManager>("Game Manager", gm => Scene.Set(gm, "_weaponInventory", Make<Inventory>("Weapons", i => i.Content = new[] { weapon })));
         }
 
         static TCM_HeartsGUI Hearts(Transform parent = null)

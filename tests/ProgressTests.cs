@@ -58,9 +58,9 @@ namespace Tests
                 var go = new GameObject("GameManager");
                 go.SetActive(false);
                 game = go.AddComponent<TCM_GameManager>();
-                Set(game, "_mainInventory", Main = Inventory(go, "MainInventory", 5));
-                Set(game, "_weaponInventory", Weapons = Inventory(go, "WeaponInventory", 1));
-                Set(game, "_shopInventory", Shop = Inventory(go, "ShopInventory", 5));
+                Tests.Scene.Set(game, "_mainInventory", Main = Inventory(go, "MainInventory", 5));
+                Tests.Scene.Set(game, "_weaponInventory", Weapons = Inventory(go, "WeaponInventory", 1));
+                Tests.Scene.Set(game, "_shopInventory", Shop = Inventory(go, "ShopInventory", 5));
                 go.SetActive(true);
             }
             var managers = new GameObject("Managers");
@@ -98,11 +98,6 @@ namespace Tests
             Inventory inventory = Tests.Scene.Child(owner.transform, name).AddComponent<Inventory>();
             inventory.Content = new InventoryItem[size];
             return inventory;
-        }
-
-        public static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         public static string SaveFile(string name) { return Path.Combine(Application.persistentDataPath, "MMData", "SyviNo Saves", name); }

@@ -77,6 +77,18 @@ namespace Tests
             return game;
         }
 
+        /// <summary>A progress manager with the default key map as its input preset.</summary>
+        public static TCM_ProgressManager Progress()
+        {
+            var go = new GameObject("Progress Manager");
+            go.SetActive(false);
+            var progress = go.AddComponent<TCM_ProgressManager>();
+            progress.DefaultInput = ScriptableObject.CreateInstance<TCM_InputPresetObj>();
+            progress.DefaultInput.Inputs = TCM_InputDatabase.Default();
+            go.SetActive(true);
+            return progress;
+        }
+
         /// <summary>Sets a serialized field that the inspector would, as the scene's data does.</summary>
         public static void Set(object target, string field, object value)
         {

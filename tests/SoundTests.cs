@@ -19,17 +19,6 @@ namespace Tests
             return volume;
         }
 
-        static TCM_ProgressManager Progress()
-        {
-            var go = new GameObject("Progress Manager");
-            go.SetActive(false);
-            var progress = go.AddComponent<TCM_ProgressManager>();
-            progress.DefaultInput = ScriptableObject.CreateInstance<TCM_InputPresetObj>();
-            progress.DefaultInput.Inputs = TCM_InputDatabase.Default();
-            go.SetActive(true);
-            return progress;
-        }
-
         /// <summary>An MMFeedbacks whose one entry plays the FMOD event.</summary>
         static MMFeedbacks SoundFeedback(string fmodEvent, float delay, bool atFeedbackPosition, Transform parent = null)
         {
@@ -80,7 +69,7 @@ namespace Tests
         public void LosingFocusMutesTheMasterVcaAndRegainingItRestoresTheSavedVolume()
         {
             SoundManager();
-            Progress().MasterVolume = 0.6f;
+            Scene.Progress().MasterVolume = 0.6f;
 
             EngineLoop.SetFocus(false);
             Assert.Equal(0f, Volume("vca:/Main"));
@@ -113,7 +102,7 @@ namespace Tests
         [Fact]
         public void AudioMenuSlidersSetTheVcaVolumesAndTheSettingsFileKeepsThem()
         {
-            TCM_ProgressManager progress = Progress();
+            TCM_ProgressManager progress = Scene.Progress();
             progress.SfxVolume = 0.8f;
             var go = new GameObject("Audio Menu");
             go.SetActive(false);
@@ -135,7 +124,7 @@ namespace Tests
 
             go.SetActive(false);
             Object.Destroy(progress.gameObject);
-            TCM_ProgressManager next = Progress();
+            TCM_ProgressManager next = Scene.Progress();
             Assert.Equal(0.3f, next.MasterVolume);
             Assert.Equal(0.8f, next.SfxVolume);
             Assert.Equal(0.5f, next.BgmVolume);
