@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using FMODUnity;
 using MoreMountains.CorgiEngine;
 using MoreMountains.InventoryEngine;
