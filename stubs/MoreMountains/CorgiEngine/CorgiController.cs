@@ -80,9 +80,10 @@ namespace MoreMountains.CorgiEngine
             State.JustGotGrounded = State.IsGrounded && !wasGrounded;
         }
 
+        /// <summary>As Corgi casts its rays from the box's size and offset, a disabled box still stands and stops.</summary>
         protected virtual void Move(Vector2 delta)
         {
-            if (!_collisionsOn || _boxCollider == null || !_boxCollider.enabled)
+            if (!_collisionsOn || _boxCollider == null)
             {
                 transform.position += (Vector3)delta;
                 return;
