@@ -87,6 +87,15 @@ namespace Tests
             Assert.True(brother.soundObjects[0].IsPlaying());
             Assert.True(animator.GetBool("Melee"));
             Assert.True(HealthOf(player).CurrentHealth < health);
+
+            Scene.Block(new Vector2(0f, 1f), new Vector2(1f, 2f), "Wall");
+            player.transform.position = new Vector3(-1.5f, 0.5f);
+            var character = brother.GetComponent<Character>();
+            Assert.True(Until(() => !character.IsFacingRight, 3f));
+            Assert.True(Until(() => character.IsFacingRight, 3f));
+            Assert.Equal(1f, brother.transform.position.x, 1);
+            EngineLoop.Run(0.3f);
+            Assert.True(brother.transform.position.x > 1.5f);
         }
 
         [Fact]
@@ -127,10 +136,17 @@ namespace Tests
             Assert.True(HealthOf(spawner).ImmuneToKnockback);
             Assert.Equal(new Vector3(-6f, 0.5f), spawner.transform.position);
             Assert.Equal(0f, Param(spawner.SoundObjects[2], "Airborne"));
+            Assert.True(spawner.SoundObjects[2].IsPlaying());
             Assert.Contains(Active("Block"), b => b.transform.position.x == 0f);
 
             player.RespawnAt(player.transform, Character.FacingDirections.Right);
             Assert.Empty(Active("Block"));
+
+            player.transform.position = new Vector3(-3f, 0.5f);
+            Assert.True(Until(() => Active("Block").Any(), 2f));
+            player.transform.position = new Vector3(20f, 0.5f);
+            Assert.True(Until(() => spawner.transform.position.x == 0f, 3f));
+            Assert.Equal(new[] { -6f, -3f }, Active("Block").Select(b => b.transform.position.x).OrderBy(x => x));
         }
 
         [Fact]
@@ -177,6 +193,12 @@ namespace Tests
             float y = shooter.transform.position.y;
             EngineLoop.Run(1.2f);
             Assert.True(shooter.transform.position.y > y + 3.5f);
+
+            Assert.True(Until(() => shooter.transform.localScale.x == 2f, 2f));
+            shooter.gameObject.SetActive(false);
+            shooter.gameObject.SetActive(true);
+            EngineLoop.Step(2);
+            Assert.Equal(Vector3.one, shooter.transform.localScale);
         }
 
         [Fact]
@@ -232,6 +254,11 @@ namespace Tests
             Assert.True(Until(() => thrown() != null, 4f));
             EngineLoop.Run(1f);
             Assert.True(HealthOf(player).CurrentHealth < health);
+            GameObject second = thrown();
+            second.GetComponent<Health>().Kill();
+            Assert.True(second.activeSelf);
+            HealthOf(vampire).Kill();
+            Assert.False(second.activeSelf);
         }
 
         /// <summary>Boss William with what his fields name: walls to hang on, pools of wolves, tombstones, rocket arms and smoke.</summary>
@@ -469,6 +496,60 @@ namespace Tests
             Assert.Equal(22f, influencer.position.y);
             Assert.True(Until(() => at().y == 8f, 2f));
             Assert.False(machine.InfluencerBodyCollider.activeSelf);
+
+            Assert.True(Until(() => machine.ArmCollider.activeSelf, 4f));
+            player.RespawnAt(player.transform, Character.FacingDirections.Right);
+            Assert.False(machine.ArmCollider.activeSelf || machine.PlatformCollider.activeSelf);
+            HealthOf(machine).Kill();
+            Assert.False(influencer.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void WilliamDropsWhenHitInFlightAndOnDeathClearsHisTombstonesAndArms()
+        {
+            TCM_Player kid = LevelTests.Kid(Vector2.zero);
+            var william = William(new Vector2(-6f, 0f));
+            Assert.True(Until(() => Active("Tombstone").Any(), 6f));
+            HealthOf(william).Damage(1, kid.gameObject, 0f, 0f);
+            EngineLoop.Step();
+            float y = william.transform.position.y;
+            EngineLoop.Run(0.3f);
+            Assert.True(william.transform.position.y < y - 0.1f);
+            Assert.True(Until(() => Active("Arm-").Length == 2, 3f));
+
+            HealthOf(william).Kill();
+            Assert.Empty(Active("Tombstone"));
+            Assert.Empty(Active("Arm-"));
+            Assert.True(william.KillAllProj.activeSelf);
+            Assert.False(william.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void FrancisBetrayalKneelsAtTheEndWithHisHealthResetThenHeLeaves()
+        {
+            Scene.Floor();
+            Character player = Scene.Player(new Vector2(-2f, 0f));
+            var played = new System.Collections.Generic.List<string>();
+            FmodAudioEvent.Delegate listen = (e, at, delay) => played.Add(e);
+            FmodAudioEvent.Register(listen);
+            var francis = Francis(player);
+            Assert.True(Until(() => played.Contains("event:/Slam"), 3f));
+
+            francis.DeathBetrayal();
+            EngineLoop.Run(1f);
+            Assert.Equal(francis.endPoint.position, francis.transform.position);
+            Assert.True(francis.GetComponent<Animator>().GetBool("KneelDown"));
+            Assert.Equal(20, HealthOf(francis).CurrentHealth);
+            Assert.False(francis.GetComponent<TCM_DamageOnTouch>().enabled);
+            EngineLoop.Run(2f);
+            Assert.Equal(francis.endPoint.position, francis.transform.position);
+            francis.DeathBetrayal();
+            Assert.Contains("event:/Betrayal", played);
+            francis.DeathBetrayal();
+            EngineLoop.Run(3f);
+            Assert.False(francis.GetComponent<SpriteRenderer>().enabled);
+            Assert.Contains("event:/Kill", played);
+            FmodAudioEvent.Unregister(listen);
         }
     }
 }
