@@ -47,7 +47,7 @@ namespace Example
             SceneManager.LoadScene(Tutorial);
             Character player = LevelManager.Instance.Players[0];
             var telemarketer = UnityEngine.Object.FindObjectOfType<TCM_003TelemarketerAI>();
-            player.GetComponent<Health>().OnHit += () => Console.WriteLine($"{Time.time:F2} s: the telemarketer strikes, player health {player.GetComponent<Health>().CurrentHealth}");
+            player.GetComponent<Health>().OnHit += () => Console.WriteLine($"{Time.time:F2} s: the player is hit, health {player.GetComponent<Health>().CurrentHealth}");
             telemarketer.GetComponent<Health>().OnHit += () => Console.WriteLine($"{Time.time:F2} s: the player hits the telemarketer, its health {telemarketer.GetComponent<Health>().CurrentHealth}");
             EngineLoop.Step(5);
             SteamUserStats.GetAchievement("Clock In", out bool clockIn);
@@ -69,6 +69,7 @@ namespace Example
             overlay.Invoke(false);
             Console.WriteLine($"Steam overlay closes: paused {GameManager.Instance.Paused}");
             WalkTo(player, 15f);
+            EngineLoop.Run(1.5f);
             Hold(KeyCode.Space, 0.05f);
             EngineLoop.Run(2f);
 
@@ -123,7 +124,7 @@ namespace Example
             return managers;
         }
 
-        /// <summary>The tutorial: a floor, the player, a dialogue zone, a telemarketer and the elevator to the next level.</summary>
+        /// <summary>The tutorial: a floor, the player, a dialogue zone, a telemarketer, a paper thrower and the elevator to the next level.</summary>
         static void BuildTutorial()
         {
             var floor = new GameObject("Floor") { layer = PlatformLayer };
@@ -184,6 +185,27 @@ namespace Example
                 GameObject feedbacks = Child(go, "Death Feedbacks");
                 feedbacks.AddComponent<TCM_FeedbackFmod>().Event = "event:/SFX/Telemarketer_Down";
                 health.DeathFeedbacks = feedbacks.AddComponent<MMFeedbacks>();
+            });
+
+            var paper = Child(prefabs, "Paper");
+            paper.layer = EnemyLayer;
+            paper.AddComponent<CircleCollider2D>().isTrigger = true;
+            var cut = paper.AddComponent<DamageOnTouch>();
+            cut.TargetLayerMask = 1 << PlayerLayer;
+            cut.DamageCaused = 5;
+            paper.AddComponent<TCM_Projectile>().Speed = 12f;
+            var gun = Child(prefabs, "Paper Stack");
+            gun.AddComponent<MoreMountains.Tools.MMSimpleObjectPooler>().GameObjectToPool = paper;
+            gun.AddComponent<TCM_ProjectileWeapon>().TimeBetweenUses = 0.8f;
+            Build("Paper Thrower", new Vector2(20f, 0.5f), EnemyLayer, Character.CharacterTypes.AI, go =>
+            {
+                var ai = go.AddComponent<TCM_011PaperThrowerAdminAI>();
+                ai.TargetLayer = ai.playerLayer = 1 << PlayerLayer;
+                ai.DetectRadius = 7f;
+                ai.IdleDuration = 0.5f;
+                ai.soundObjects = Emitters(go, 3);
+                go.AddComponent<CharacterHandleWeapon>().InitialWeapon = gun.GetComponent<TCM_ProjectileWeapon>();
+                go.AddComponent<TCM_DamageOnTouch>().TargetLayerMask = 1 << PlayerLayer;
             });
 
             var elevator = new GameObject("Elevator");
