@@ -186,7 +186,7 @@ namespace MoreMountains.CorgiEngine
         public float FlySpeed = 5f;
         public bool AlwaysFlying;
 
-        protected bool _flying;
+        protected bool _flying, _alwaysFlyingBefore;
         protected float _horizontalMove, _verticalMove;
         protected bool _flipTowardsMovement = true;
 
@@ -222,6 +222,9 @@ namespace MoreMountains.CorgiEngine
         public override void ProcessAbility()
         {
             if (!_flying && AlwaysFlying && _abilityInitialized) StartFlight();
+            // turning AlwaysFlying off lands the character: its flight stops and gravity comes back
+            if (_flying && _alwaysFlyingBefore && !AlwaysFlying) StopFlight();
+            _alwaysFlyingBefore = AlwaysFlying;
             if (!_flying || !CanAct || _controller == null) return;
             if (_flipTowardsMovement && Mathf.Abs(_horizontalMove) > 0.1f)
                 _character.Face(_horizontalMove > 0f ? Character.FacingDirections.Right : Character.FacingDirections.Left);

@@ -1,6 +1,7 @@
 // Stand-in for the Corgi Engine's CorgiController: not the real Corgi Engine. It moves its object by
 // its speed each frame, falls under gravity unless gravity is off, and stops against the colliders of
 // its platform masks (one-way platforms only from above), reporting grounded and colliding sides.
+// Speed, gravity and sides are along the object's own axes: a rotated character walks along them.
 using UnityEngine;
 
 namespace MoreMountains.CorgiEngine
@@ -72,10 +73,12 @@ namespace MoreMountains.CorgiEngine
             _speed.x = Mathf.Clamp(_speed.x, -Parameters.MaxVelocity.x, Parameters.MaxVelocity.x);
             _speed.y = Mathf.Clamp(_speed.y, -Parameters.MaxVelocity.y, Parameters.MaxVelocity.y);
 
-            Vector2 delta = _speed * dt;
+            // the speed is along the object's own axes, as the real controller translates in its own space
+            Vector2 delta = transform.rotation * (Vector3)(_speed * dt);
             if (_platform != null && _platform.isActiveAndEnabled && wasGrounded) delta += (Vector2)_platform.CurrentSpeed * dt;
             State.Reset();
             Move(delta);
+            if (transform.rotation != Quaternion.identity) CollisionSidesToOwnAxes();
             State.IsFalling = !State.IsGrounded && _speed.y < 0f;
             State.JustGotGrounded = State.IsGrounded && !wasGrounded;
         }
@@ -96,6 +99,21 @@ namespace MoreMountains.CorgiEngine
                 MoveAxis(delta.y / steps, false);
             }
             if (delta.y == 0f && !State.IsCollidingBelow) MoveAxis(-0.01f, false, true);
+        }
+
+        /// <summary>A rotated object reports the sides it collides on along its own axes (the nearest one to each world side).</summary>
+        protected virtual void CollisionSidesToOwnAxes()
+        {
+            var hits = new[] { (State.IsCollidingRight, Vector3.right), (State.IsCollidingLeft, Vector3.left), (State.IsCollidingAbove, Vector3.up), (State.IsCollidingBelow, Vector3.down) };
+            State.IsCollidingRight = State.IsCollidingLeft = State.IsCollidingAbove = State.IsCollidingBelow = false;
+            foreach (var (hit, side) in hits)
+            {
+                if (!hit) continue;
+                Vector3 own = Quaternion.Inverse(transform.rotation) * side;
+                if (Mathf.Abs(own.x) > Mathf.Abs(own.y)) { if (own.x > 0f) State.IsCollidingRight = true; else State.IsCollidingLeft = true; }
+                else if (own.y > 0f) State.IsCollidingAbove = true;
+                else State.IsCollidingBelow = true;
+            }
         }
 
         /// <summary>Moves along one axis and stops at the first obstacle met.</summary>
