@@ -32,6 +32,43 @@ namespace Tests
             ai.gameObject.AddComponent<CharacterHandleWeapon>().InitialWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
         }
 
+        /// <summary>An MMFeedbacks on its own object whose one entry counts its plays.</summary>
+        static MMFeedbacks Feedback(Component owner, string name)
+        {
+            GameObject go = Scene.Child(owner, name);
+            go.AddComponent<Counted>();
+            return go.AddComponent<MMFeedbacks>();
+        }
+
+        class Counted : MMFeedback
+        {
+            public int Plays;
+            protected override void CustomPlayFeedback(Vector3 position, Vector3 scaling, float attenuation = 1f) { Plays++; }
+        }
+
+        static int Plays(MMFeedbacks feedbacks) { return feedbacks.GetComponent<Counted>().Plays; }
+
+        /// <summary>A projectile spawner on a child of the owner, shooting from and toward points given from the owner.</summary>
+        static TCM_ProjectileSpawner Spawner(Component owner, string name, PathedProjectile prefab, Vector2 from, Vector2 to, float speed = 10f)
+        {
+            var spawner = Scene.Child(owner, name).AddComponent<TCM_ProjectileSpawner>();
+            spawner.ProjectilePrefab = prefab;
+            spawner.SpawnPoint = Scene.Child(spawner, "Spawn", from).transform;
+            spawner.DestinationPoint = Scene.Child(spawner, "Destination", to).transform;
+            spawner.ProjectileSpeed = speed;
+            spawner.SpawnInterval = 0.2f;
+            return spawner;
+        }
+
+        static PathedProjectile Pathed(string name) { return Scene.Prefab(name).AddComponent<PathedProjectile>(); }
+
+        static int Count(string name) { return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name == name + "(Clone)"); }
+
+        static void Near(Vector2 expected, Component c, float tolerance = 0.3f)
+        {
+            Assert.True(Vector2.Distance(expected, c.transform.position) < tolerance, $"{c.name} at {c.transform.position}, not {expected}");
+        }
+
         static Animator Anim(Component c) { return c.GetComponent<Animator>(); }
 
         static float Param(FMODUnity.StudioEventEmitter emitter, string name)
@@ -217,6 +254,183 @@ namespace Tests
             EngineLoop.Run(0.5f);
             Assert.InRange(colleague.transform.position.x, 5.4f, 5.8f);
             Assert.True(colleague.transform.position.y < 3.5f);
+        }
+    
+        [Fact]
+        public void MechanicFliesUpAboveThePlayerDiveKicksItAndLandsAfterItsKicks()
+        {
+            Scene.Floor();
+            Character player = Scene.Player(Vector2.zero);
+            var mechanic = Scene.Enemy<TCM_025MechanicAI>(new Vector2(-5f, 0f), ai =>
+            {
+                ai.TargetLayer = Scene.PlayerMask;
+                ai.GroundLayer = Scene.Platforms;
+                ai.DetectRadius = 12f;
+                ai.OffsetPlayerTarget = new Vector3(0f, 6f);
+                ai.DetectOffset = new Vector2(1.5f, 3f);
+                ai.FlyHeight = 3f;
+                ai.IdleDuration = 0.5f;
+                ai.SteerInfluence = 30f;
+                ai.NumbersOfKick = 1;
+                ai.LandingLocale = new[] { Point(-10f, 0.5f) };
+                ai.LaunchFeedback = Feedback(ai, "Launch");
+                ai.LandingFeedback = Feedback(ai, "Landing");
+                ai.SoundObjects = Scene.Emitters(ai, 2);
+                ai.gameObject.AddComponent<CharacterFly>();
+                TCM_CharacterMeleeAttack kick = Scene.Melee(ai.gameObject, Scene.PlayerMask);
+                kick.DamageArea.transform.localPosition = new Vector2(0f, -0.8f);
+                kick.ActiveDuration = 2f;
+            });
+            FMODUnity.StudioEventEmitter engine = mechanic.SoundObjects[0];
+            int health = player.GetComponent<Health>().CurrentHealth;
+
+            Until(() => Plays(mechanic.LaunchFeedback) == 1);
+            Assert.True(engine.IsPlaying() && Param(engine, "Airborne") == 1f && Param(engine, "Charging") == 1f);
+            Until(() => Anim(mechanic).GetBool("KickStart"));
+            Assert.Equal(0f, mechanic.transform.position.x, 1.5f);
+            Assert.True(mechanic.transform.position.y > 3.5f);
+            Until(() => mechanic.transform.eulerAngles.z != 0f, 1f);
+            Assert.Equal(0f, Param(engine, "Airborne"));
+            Until(() => Plays(mechanic.LandingFeedback) == 1, 2f);
+            Assert.True(player.GetComponent<Health>().CurrentHealth < health);
+            Assert.Equal(0f, Param(engine, "Charging"));
+
+            Until(() => Plays(mechanic.LaunchFeedback) == 2);
+            Assert.Equal(0f, mechanic.transform.eulerAngles.z);
+            Until(() => Plays(mechanic.LandingFeedback) == 2);
+            Until(() => Plays(mechanic.LaunchFeedback) == 3);
+            Until(() => Anim(mechanic).GetBool("KickStart") && mechanic.transform.position.x < -8.5f);
+            Until(() => mechanic.IsGrounded() && mechanic.transform.eulerAngles.z == 0f);
+            Assert.Equal(-10f, mechanic.transform.position.x, 1.5f);
+        }
+    
+        const int IceLayer = 10;
+
+        /// <summary>Boss Nadia over a floor, with weighing scales of two pans (at x = -6 and 6) and the story ice.</summary>
+        static TCM_023BossNadiaAI Nadia(out TCM_WeighingScalesPlatform scales)
+        {
+            Scene.Floor();
+            var scalesObject = new GameObject("Weighing Scales");
+            var weighing = scales = scalesObject.AddComponent<TCM_WeighingScalesPlatform>();
+            weighing.LeftPan = Scene.Block(new Vector2(-6f, 1f), new Vector2(3f, 0.5f), "Left Pan").GetComponent<BoxCollider2D>();
+            weighing.RightPan = Scene.Block(new Vector2(6f, 1f), new Vector2(3f, 0.5f), "Right Pan").GetComponent<BoxCollider2D>();
+            weighing.WeightLayer = 1 << IceLayer;
+            GameObject ice = Scene.Prefab("Ice Block");
+            ice.layer = IceLayer;
+            Scene.Child(ice.transform, "Bottom");
+            ice.AddComponent<DRAROVO_IceBlock>().GroundedLayerMask = Scene.Platforms;
+            ice.GetComponent<DRAROVO_IceBlock>().GroundedRaycastLength = 0.1f;
+
+            return Scene.Enemy<TCM_023BossNadiaAI>(new Vector2(0f, 6f), ai =>
+            {
+                ai.StartActivated = false;
+                ai.TargetLayer = Scene.PlayerMask;
+                ai.PlatformLayer = Scene.Platforms;
+                ai.CenterPoint = Point(0f, 6f);
+                ai.LeftPoint = Point(-8f, 6f);
+                ai.RightPoint = Point(8f, 6f);
+                ai.MaximumHeightPoint = Point(0f, 10f);
+                ai.IdleDuration = 0.5f;
+                ai.SocialDistanceRange = 7f;
+                ai.SideDetectionRange = 2f;
+                ai.BackawaySpeed = ai.ForwardSpeed = 10f;
+                ai.WeighingScales = weighing;
+                ai.LeftIceBlockSpawnPoint = Point(-6f, 6f);
+                ai.RightIceBlockSpawnPoint = Point(6f, 6f);
+                ai.ShootIceBlockCooldown = 0.5f;
+                ai.IceBlockSpawner = Spawner(ai, "Ice Hand", ice.GetComponent<PathedProjectile>(), new Vector2(0f, -1.5f), new Vector2(0f, -30f), 3f);
+                GameObject gunHand = Scene.Child(ai, "Gun Hand");
+                ai.IceShardSpawner = Spawner(gunHand.transform, "Shard Gun", Pathed("Shard"), Vector2.right, new Vector2(30f, 0f));
+                ai.IceWaveSpawner = Spawner(gunHand.transform, "Wave Gun", Pathed("Wave"), Vector2.right, new Vector2(30f, 0f));
+                ai.ShootIceShardDuration = 1f;
+                ai.ShootRotationSpeed = 90f;
+                ai.ShootRotationWaveSpeed = 120f;
+                ai.JumpToDiveSmashDelay = ai.DiveSmashCooldown = 0.3f;
+                ai.LeftShockwaveSpawner = Spawner(ai, "Left Shockwave", Pathed("Shockwave"), new Vector2(0f, -0.3f), new Vector2(-30f, -0.3f));
+                ai.RightShockwaveSpawner = Spawner(ai, "Right Shockwave", Pathed("Shockwave"), new Vector2(0f, -0.3f), new Vector2(30f, -0.3f));
+                ai.IceShards = Scene.Prefab("Ice Shards");
+                ai.EffectDive = Scene.Child(ai, "Dive Effect");
+                ai.StuckDuration = 0.5f;
+                ai.SoundObjects = Scene.Emitters(ai, 5);
+                ai.DestroyStoryIce = new List<GameObject> { Scene.Block(new Vector2(-12f, 1f), Vector2.one, "Story Ice"), Scene.Block(new Vector2(12f, 1f), Vector2.one, "Story Ice") };
+                ai.gameObject.AddComponent<CharacterFly>().AlwaysFlying = true;
+                ai.gameObject.AddComponent<CharacterJump>();
+                Scene.Melee(ai.gameObject, Scene.PlayerMask);
+            });
+        }
+
+        [Fact]
+        public void NadiaComesDownDiveSmashesThenDropsAnIceBlockOnTheEmptyPanShootsShardsAndAWave()
+        {
+            TCM_023BossNadiaAI nadia = Nadia(out TCM_WeighingScalesPlatform scales);
+            Scene.Player(new Vector2(4f, 0f));
+            List<FMODUnity.StudioEventEmitter> sounds = nadia.SoundObjects;
+            Transform gunHand = nadia.IceShardSpawner.transform.parent;
+            EngineLoop.Step(3);
+            Assert.False(sounds[(int)AISFX.Move].IsPlaying());
+            nadia.Activate();
+            EngineLoop.Step(2);
+            Assert.True(sounds[(int)AISFX.Move].IsPlaying() && nadia.transform.position.y > 50f);
+            Until(() => nadia.transform.position.y < 6.01f, 4f);
+
+            Until(() => Anim(nadia).GetBool("Dive"));
+            Near(new Vector2(0f, 6f), nadia);
+            Assert.True(sounds[(int)AISFX.Smash].IsPlaying() && !sounds[(int)AISFX.Move].IsPlaying());
+            Until(() => Anim(nadia).GetBool("Stuck"), 2f);
+            Assert.Equal(0.5f, nadia.transform.position.y, 0.05f);
+            EngineLoop.Step();
+            Assert.Equal(2, Count("Shockwave"));
+            Assert.Equal(1, Count("Ice Shards"));
+            Assert.All(GameObject.FindObjectsOfType<BoxCollider2D>(true).Where(b => b.name == "Story Ice"), b => Assert.False(b.gameObject.activeSelf));
+            Until(() => !Anim(nadia).GetBool("Stuck") && !Anim(nadia).GetBool("Dive"), 5f);
+            Assert.True(nadia.transform.position.y >= 6f && sounds[(int)AISFX.Move].IsPlaying());
+
+            Until(() => Anim(nadia).GetBool("IceBlock"));
+            Near(new Vector2(6f, 6f), nadia);
+            Assert.True(sounds[(int)AISFX.Block].IsPlaying());
+            Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right).Count == 1, 3f);
+            Assert.Empty(scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Left));
+
+            Until(() => Anim(nadia).GetBool("Shoot"));
+            Until(() => gunHand.eulerAngles.z != 0f, 0.2f);
+            Until(() => !Anim(nadia).GetBool("Shoot"), 1.1f);
+            Assert.Equal(0f, gunHand.eulerAngles.z);
+            Assert.True(Count("Shard") > 2);
+
+            Until(() => Anim(nadia).GetBool("Shoot"));
+            Near(new Vector2(8f, 6f), nadia);
+            Until(() => Count("Wave") > 2, 1f);
+
+            Until(() => Anim(nadia).GetBool("Stuck"));
+            EngineLoop.Step();
+            Assert.Empty(scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right));
+        }
+    
+        [Fact]
+        public void NadiaLoadsTheLeftPanWhenTheRightIsFullBacksAwayFromAPlayerTooCloseAndRisesAwayAtTheEnd()
+        {
+            TCM_023BossNadiaAI nadia = Nadia(out TCM_WeighingScalesPlatform scales);
+            nadia.IdleDuration = 3f;
+            Character player = Scene.Player(new Vector2(4f, 0f));
+            var weight = Scene.Block(new Vector2(6f, 1.75f), Vector2.one, "Weight");
+            weight.layer = IceLayer;
+            EngineLoop.Step(3);
+            nadia.Activate();
+
+            Until(() => Anim(nadia).GetBool("IceBlock"), 20f);
+            Near(new Vector2(-6f, 6f), nadia);
+            Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Left).Count == 1, 3f);
+            player.transform.position = new Vector3(-6f, 3f);
+            EngineLoop.Step();
+            Assert.True(Vector2.Distance(nadia.transform.position, player.transform.position) < 5f);
+            EngineLoop.Run(1f);
+            Assert.True(Vector2.Distance(nadia.transform.position, player.transform.position) > 6f && nadia.transform.position.y > 6.5f);
+
+            nadia.TCM_RunDisappear();
+            Assert.False(nadia.EffectDive.activeSelf);
+            EngineLoop.Run(3.1f);
+            Assert.False(nadia.gameObject.activeSelf);
+            Assert.False(nadia.SoundObjects[(int)AISFX.Move].IsPlaying());
         }
     }
 }
