@@ -180,6 +180,35 @@ namespace Tests
         }
     
         [Fact]
+        public void CentaurSleepsWhileThePlayerIsFarAndJumpsBackBeforeAWallAhead()
+        {
+            Scene.Floor();
+            Scene.Block(new Vector2(9f, 2f), new Vector2(1f, 4f), "Wall");
+            Character player = Scene.Player(new Vector2(-20f, 0f));
+            var centaur = Scene.Enemy<TCM_030CentaurAI>(new Vector2(3f, 0f), ai =>
+            {
+                ai.TargetLayer = Scene.PlayerMask;
+                ai.DetectPlayerRadius = 10f;
+                ai.IdleDuration = 0f;
+                ai.WallHoleDetectDistance = 1f;
+                ai.WalkFrontSpeed = 6f;
+                ai.DurationInBetweenShots = 5f;
+                ai.JumpSpeed = 10f;
+                ai.SoundObjects = Scene.Emitters(ai, 5);
+                ai.gameObject.AddComponent<CharacterJump>();
+            });
+            EngineLoop.Run(1f);
+            Assert.Equal(3f, centaur.transform.position.x, 0.01f);
+
+            player.transform.position = new Vector3(0f, 0.5f);
+            Until(() => Anim(centaur).GetBool("Jump"));
+            Assert.InRange(centaur.transform.position.x, 6.5f, 7.5f);
+            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 1f, 1f);
+            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 0f);
+            Assert.True(centaur.transform.position.x < 2f);
+        }
+
+        [Fact]
         public void MadScientistFliesItsRouteDropsAPotionOnThePlayerThenLandsAndGoesDown()
         {
             Scene.Floor();
@@ -218,7 +247,7 @@ namespace Tests
         }
     
         [Fact]
-        public void FartColleagueFartsAlongTheFloorTurnsUpAWallAndOverItsTop()
+        public void FartColleagueFartsAlongTheFloorAndCrawlsUpOverAndDownAWall()
         {
             Scene.Floor();
             Scene.Block(new Vector2(4f, 2f), new Vector2(2f, 4f), "Wall");
@@ -254,6 +283,8 @@ namespace Tests
             EngineLoop.Run(0.5f);
             Assert.InRange(colleague.transform.position.x, 5.4f, 5.8f);
             Assert.True(colleague.transform.position.y < 3.5f);
+            Until(() => Anim(colleague).GetBool("Turn"), 1f);
+            Assert.Equal(0.5f, colleague.transform.position.y, 0.05f);
         }
     
         [Fact]
@@ -431,6 +462,92 @@ namespace Tests
             EngineLoop.Run(3.1f);
             Assert.False(nadia.gameObject.activeSelf);
             Assert.False(nadia.SoundObjects[(int)AISFX.Move].IsPlaying());
+        }
+    
+        /// <summary>Boss Boba on his glider, over a floor with acid pools at its ends; the player stands in the middle.</summary>
+        static TCM_029BossBobaAI Boba(out Character player)
+        {
+            Scene.Floor(40f);
+            player = Scene.Player(Vector2.zero);
+            return Scene.Enemy<TCM_029BossBobaAI>(new Vector2(-10f, 8f), ai =>
+            {
+                ai.GliderObj = Scene.Child(ai, "Glider");
+                ai.GliderObj.AddComponent<Animator>();
+                ai.KillProjectileBox = Scene.Child(ai, "Kill Projectile Box");
+                ai.TargetLayer = Scene.PlayerMask;
+                ai.ObstacleLayer = Scene.Platforms;
+                ai.IdleDuration = ai.TurnDelay = ai.LaserShootDuration = 0.3f;
+                ai.ThrowBombPoint = new[] { Point(-10f, 8f), Point(10f, 8f) };
+                ai.BombSpawner = Spawner(ai, "Bomb Spawner", Pathed("Bomb"), Vector2.down, new Vector2(0f, -30f));
+                ai.LaserWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
+                ai.PlungerWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
+                ai.LaserAttachment = ai.PlungerAttachment = ai.transform;
+                ai.TurretObj = Scene.Prefab("Turret");
+                ai.TurretObj.AddComponent<TCM_EnvironmentRotateTowardsPlayer>();
+                ai.SummonPoint = new[] { Point(-6f, 5f), Point(6f, 5f) };
+                ai.HealthPercent = new[] { 0.5f, 0.25f };
+                ai.SpawnTurretHeight = 2f;
+                ai.TurretMoveSpeed = 10f;
+                ai.AcidPool = new[] { Point(-16f, 0.8f), Point(16f, 0.8f) };
+                ai.PlungerLandingPoint = new[] { Point(-8f, 0.5f), Point(8f, 0.5f) };
+                ai.JumpDuration = 0.4f;
+                ai.JumpHeightCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+                ai.LandingDuration = ai.AfterShootDelay = ai.DisappearDuration = 0.2f;
+                ai.SoundObjects = Scene.Emitters(ai, 7);
+                ai.gameObject.AddComponent<CharacterFly>().AlwaysFlying = true;
+                ai.gameObject.AddComponent<CharacterHandleWeapon>();
+            });
+        }
+
+        [Fact]
+        public void BobaFliesInOnHisGliderThenBombsLasersAndThrowsPlungersEachOnceInTurn()
+        {
+            TCM_029BossBobaAI boba = Boba(out Character player);
+            Animator glider = boba.GliderObj.GetComponent<Animator>();
+            int health = player.GetComponent<Health>().CurrentHealth;
+            Until(() => glider.GetBool("Flying"), 0.1f);
+            Assert.True(boba.transform.position.x < -35f);
+            Until(() => boba.transform.position.x == -10f, 1.1f);
+
+            var attacks = new List<string>();
+            bool bombs = false, plungerLanded = false;
+            for (int i = 0; i < 40 * 60 && (attacks.Count(a => a != null) < 3 || attacks.Last() != null); i++)
+            {
+                EngineLoop.Step();
+                string attack = glider.GetBool("ThrowBomb") ? "bombs" : Anim(boba).GetBool("PrepareLaser") ? "laser" : Anim(boba).GetBool("Jump") ? "plunger" : null;
+                if (attacks.LastOrDefault() != attack) attacks.Add(attack);
+                bombs |= Count("Bomb") > 0;
+                plungerLanded |= attack == "plunger" && boba.GliderObj.transform.parent == null && Anim(boba).GetBool("Landed");
+            }
+            attacks.RemoveAll(a => a == null);
+            Assert.Equal(new[] { "bombs", "laser", "plunger" }, attacks.OrderBy(a => a));
+            Assert.True(bombs && plungerLanded && Anim(boba).GetBool("ThrowPlunger") && Anim(boba).GetBool("FireLaser"));
+            Assert.True(player.GetComponent<Health>().CurrentHealth < health);
+            Assert.Same(boba.transform, boba.GliderObj.transform.parent);
+        }
+
+        [Fact]
+        public void BobaBelowHalfHealthSummonsATurretThatAimsAtThePlayerOncePlacedAndRisesAwayAtTheEnd()
+        {
+            TCM_029BossBobaAI boba = Boba(out Character player);
+            EngineLoop.Step(2);
+            boba.GetComponent<Health>().Damage(6, player.gameObject, 0f, 0f);
+
+            Until(() => Anim(boba).GetBool("SummonTurret"), 2f);
+            var turret = UnityEngine.Object.FindObjectOfType<TCM_EnvironmentRotateTowardsPlayer>();
+            Assert.Equal(0f, turret.DetectionRadius);
+            Assert.True(boba.SoundObjects[2].IsPlaying());
+            Until(() => !Anim(boba).GetBool("SummonTurret"), 3f);
+            Near(new Vector2(-6f, 5f), turret, 0.01f);
+            EngineLoop.Step();
+            Assert.Equal(100f, turret.DetectionRadius);
+            Assert.True(Vector2.Angle(turret.transform.right, player.transform.position - turret.transform.position) < 1f);
+
+            boba.TCM_RunDisappear();
+            EngineLoop.Step();
+            Assert.True(boba.KillProjectileBox.activeSelf && turret == null);
+            EngineLoop.Run(1.6f);
+            Assert.False(boba.gameObject.activeSelf);
         }
     }
 }
