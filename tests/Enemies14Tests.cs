@@ -139,7 +139,7 @@ namespace Tests
             Until(() => worker.transform.position.x < -2f);
             Assert.Equal(0.5f, worker.transform.position.y, 0.05f);
         }
-    
+
         [Fact]
         public void CentaurRunsAwayShootingThenJumpsAtThePlayer()
         {
@@ -178,7 +178,7 @@ namespace Tests
             Assert.True(centaur.transform.position.x < x - 2f);
             Until(() => Anim(centaur).GetBool("TurnBack"), 1f);
         }
-    
+
         [Fact]
         public void CentaurSleepsWhileThePlayerIsFarAndJumpsBackBeforeAWallAhead()
         {
@@ -245,7 +245,7 @@ namespace Tests
             EngineLoop.Run(0.6f);
             Assert.Equal(0.5f, scientist.transform.position.y, 0.05f);
         }
-    
+
         [Fact]
         public void FartColleagueFartsAlongTheFloorAndCrawlsUpOverAndDownAWall()
         {
@@ -286,7 +286,7 @@ namespace Tests
             Until(() => Anim(colleague).GetBool("Turn"), 1f);
             Assert.Equal(0.5f, colleague.transform.position.y, 0.05f);
         }
-    
+
         [Fact]
         public void MechanicFliesUpAboveThePlayerDiveKicksItAndLandsAfterItsKicks()
         {
@@ -323,6 +323,7 @@ namespace Tests
             Until(() => mechanic.transform.eulerAngles.z != 0f, 1f);
             Assert.Equal(0f, Param(engine, "Airborne"));
             Until(() => Plays(mechanic.LandingFeedback) == 1, 2f);
+            Assert.Equal(0f, mechanic.transform.position.x, 0.8f);
             Assert.True(player.GetComponent<Health>().CurrentHealth < health);
             Assert.Equal(0f, Param(engine, "Charging"));
 
@@ -334,7 +335,7 @@ namespace Tests
             Until(() => mechanic.IsGrounded() && mechanic.transform.eulerAngles.z == 0f);
             Assert.Equal(-10f, mechanic.transform.position.x, 1.5f);
         }
-    
+
         const int IceLayer = 10;
 
         /// <summary>Boss Nadia over a floor, with weighing scales of two pans (at x = -6 and 6) and the story ice.</summary>
@@ -436,7 +437,7 @@ namespace Tests
             EngineLoop.Step();
             Assert.Empty(scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right));
         }
-    
+
         [Fact]
         public void NadiaLoadsTheLeftPanWhenTheRightIsFullBacksAwayFromAPlayerTooCloseAndRisesAwayAtTheEnd()
         {
@@ -463,7 +464,7 @@ namespace Tests
             Assert.False(nadia.gameObject.activeSelf);
             Assert.False(nadia.SoundObjects[(int)AISFX.Move].IsPlaying());
         }
-    
+
         /// <summary>Boss Boba on his glider, over a floor with acid pools at its ends; the player stands in the middle.</summary>
         static TCM_029BossBobaAI Boba(out Character player)
         {

@@ -8,6 +8,8 @@ namespace SyviNo
 	/// </summary>
 	public class TCM_EnvironmentRotateTowardsPlayer : MonoBehaviour
 	{
+		[Header("Detection")]
+		/// the distance within which the object follows the player; 0 keeps it still
 		public float DetectionRadius = 100f;
 
 		protected virtual void Update()
