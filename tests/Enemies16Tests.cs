@@ -511,10 +511,7 @@ namespace Tests
             var william = William(new Vector2(-6f, 0f));
             Assert.True(Until(() => Active("Tombstone").Any(), 6f));
             HealthOf(william).Damage(1, kid.gameObject, 0f, 0f);
-            EngineLoop.Step();
-            float y = william.transform.position.y;
-            EngineLoop.Run(0.3f);
-            Assert.True(william.transform.position.y < y - 0.1f);
+            Assert.True(Until(() => william.GetComponent<CorgiController>().Speed.y < -1f, 0.4f));
             Assert.True(Until(() => Active("Arm-").Length == 2, 3f));
 
             HealthOf(william).Kill();
