@@ -14,8 +14,6 @@ namespace UnityEngine
     {
         internal bool _destroyed;
         internal string _name;
-        private static int _nextId;
-        private readonly int _id = ++_nextId;
 
         public string name
         {
@@ -23,7 +21,6 @@ namespace UnityEngine
             set { if (this is Component c && !ReferenceEquals(c.gameObject, null)) c.gameObject._name = value; else _name = value; }
         }
 
-        public int GetInstanceID() { return _id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
@@ -371,7 +368,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) { EngineLoop.Invoke(this, methodName, time); }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

@@ -37,7 +37,6 @@ namespace MoreMountains.CorgiEngine
         public MMInput.IMButton MeleeButton { get; protected set; }
 
         public Vector2 PrimaryMovement { get { return _primaryMovement; } }
-        public Vector2 SecondaryMovement { get { return _secondaryMovement; } }
         public float ShootAxis { get; protected set; }
 
         protected Vector2 _primaryMovement = Vector2.zero;

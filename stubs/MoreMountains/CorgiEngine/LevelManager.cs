@@ -56,7 +56,6 @@ namespace MoreMountains.CorgiEngine
             MMFadeOutEvent.Trigger(IntroFadeDuration, FadeTween, FaderID);
         }
 
-        public virtual void SetCurrentCheckpoint(CheckPoint newCheckPoint) { CurrentCheckPoint = newCheckPoint; }
 
         /// <summary>Kills a player character; with one player the solo restart follows.</summary>
         public virtual void KillPlayer(Character player)

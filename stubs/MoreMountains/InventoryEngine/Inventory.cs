@@ -92,16 +92,6 @@ namespace MoreMountains.InventoryEngine
             return true;
         }
 
-        /// <summary>Takes a quantity from the item in a slot; the slot empties when none is left.</summary>
-        public virtual bool RemoveItem(int i, int quantity)
-        {
-            if (i < 0 || i >= Content.Length || InventoryItem.IsNull(Content[i]) || quantity <= 0) return false;
-            Content[i].Quantity -= quantity;
-            if (Content[i].Quantity <= 0) Content[i] = null;
-            ContentChanged();
-            return true;
-        }
-
         public virtual void EmptyInventory()
         {
             Content = new InventoryItem[Content.Length];
