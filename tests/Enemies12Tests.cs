@@ -30,27 +30,8 @@ namespace Tests
         static bool Shown(Component c) { return c.GetComponent<SpriteRenderer>().enabled; }
         static bool FacingRight(Component c) { return c.GetComponent<Character>().IsFacingRight; }
 
-        static float Param(StudioEventEmitter emitter, string name)
-        {
-            emitter.EventInstance.getParameterByName(name, out float value);
-            return value;
-        }
 
-        /// <summary>Plays frames until the condition holds, for at most the given seconds.</summary>
-        static bool Until(Func<bool> condition, float seconds = 5f)
-        {
-            for (int frames = (int)(seconds * 60f); frames > 0 && !condition(); frames--) EngineLoop.Step();
-            return condition();
-        }
-
-        static void At(float time) { Until(() => Time.time >= time - 0.001f, 60f); }
-
-        static Transform Point(float x, float y = 0.5f)
-        {
-            var point = new GameObject("Point");
-            point.transform.position = new Vector3(x, y);
-            return point.transform;
-        }
+        static void At(float time) { Scene.Until(() => Time.time >= time - 0.001f, 60f); }
 
         /// <summary>Feedbacks that play one FMOD event, heard through the sound manager.</summary>
         static MMFeedbacks Sfx(Component owner, string fmodEvent)
@@ -86,16 +67,16 @@ namespace Tests
             Assert.True(Shown(twin) && Bool(twin, "Appear"));
             Assert.InRange(Y(twin), 2f, 5f);
 
-            Assert.True(Until(() => Bool(twin, "Notice")));
+            Assert.True(Scene.Until(() => Bool(twin, "Notice")));
             Assert.Equal(0.5f, Y(twin), 0.01f);
             Assert.True(twin.soundObjects[0].IsPlaying() && twin.soundObjects[4].IsPlaying());
             Assert.False(Bool(twin, "Appear") || FacingRight(twin));
 
-            Assert.True(Until(() => Bool(twin, "Tired")));
+            Assert.True(Scene.Until(() => Bool(twin, "Tired")));
             Assert.InRange(X(twin), -6.5f, -6f);
             Assert.True(Health(player) < health);
             Assert.True(twin.soundObjects[2].IsPlaying());
-            Assert.True(Until(() => Bool(twin, "Notice")));
+            Assert.True(Scene.Until(() => Bool(twin, "Notice")));
             Assert.False(Bool(twin, "Tired") || twin.soundObjects[2].IsPlaying());
             Assert.True(FacingRight(twin));
         }
@@ -116,21 +97,21 @@ namespace Tests
                 whip.transform.localPosition = new Vector3(2f, 0f);
             });
 
-            Assert.True(Until(() => Bool(twin, "Disappear")));
+            Assert.True(Scene.Until(() => Bool(twin, "Disappear")));
             Assert.True(twin.soundObjects[1].IsPlaying());
-            Assert.True(Until(() => !Shown(twin)));
+            Assert.True(Scene.Until(() => !Shown(twin)));
             Assert.Equal(5.5f, Y(twin), 0.01f);
 
-            Assert.True(Until(() => Bool(twin, "Warning")));
+            Assert.True(Scene.Until(() => Bool(twin, "Warning")));
             Assert.InRange(X(twin) - X(player), -2.5f, 1.5f);
             Assert.Equal(0.5f, Y(twin), 0.01f);
             Assert.True(twin.soundObjects[0].IsPlaying() && twin.soundObjects[4].IsPlaying());
             Assert.Equal(X(player) > X(twin), FacingRight(twin));
 
-            Assert.True(Until(() => Bool(twin, "AttackOverride")));
+            Assert.True(Scene.Until(() => Bool(twin, "AttackOverride")));
             int health = Health(player);
-            Assert.True(Until(() => Health(player) < health, 1f));
-            Assert.True(Until(() => Bool(twin, "Tired")));
+            Assert.True(Scene.Until(() => Health(player) < health, 1f));
+            Assert.True(Scene.Until(() => Bool(twin, "Tired")));
             Assert.False(Bool(twin, "AttackOverride"));
             Assert.True(twin.soundObjects[2].IsPlaying());
         }
@@ -147,7 +128,7 @@ namespace Tests
             a.TCM_RunDisappear();
             b.TCM_Tired();
             Assert.True(Bool(a, "Disappear") && a.soundObjects[1].IsPlaying());
-            Assert.True(Until(() => !a.gameObject.activeSelf));
+            Assert.True(Scene.Until(() => !a.gameObject.activeSelf));
             Assert.Equal(30.5f, Y(a), 0.01f);
 
             Assert.True(Bool(b, "Tired") && b.soundObjects[2].IsPlaying());
@@ -215,7 +196,7 @@ namespace Tests
             EngineLoop.Run(0.3f);
             player.transform.position = new Vector3(-0.5f, 0.5f);
 
-            Assert.True(Until(() => Bool(coworker, "Turn"), 3f));
+            Assert.True(Scene.Until(() => Bool(coworker, "Turn"), 3f));
             Assert.Equal(3.5f, X(coworker), 0.05f);
             Assert.False(FacingRight(coworker));
             EngineLoop.Run(1f);
@@ -229,7 +210,7 @@ namespace Tests
             new GameObject("Sound Manager").AddComponent<TCM_SoundManager>();
             Character player = Scene.Player(new Vector2(-3f, 0f));
             GameObject blast = Scene.Prefab("Explosion");
-            Transform[] points = { Point(-6f), Point(0f), Point(6f) };
+            Transform[] points = { Scene.Point(-6f), Scene.Point(0f), Scene.Point(6f) };
             var craig = Foe<TCM_007BossCraigAI>(3f, 7, ai =>
             {
                 ai.AttackPoints = points;
@@ -241,7 +222,7 @@ namespace Tests
                 ai.TakeOffEffect = Sfx(ai, "event:/TakeOff");
                 ai.LandingEffect = Sfx(ai, "event:/Landing");
                 ai.MeteorInternPrefab = Scene.Prefab("Intern").AddComponent<PathedProjectile>();
-                ai.MeteorInternSpawnLocation = Point(0f, 8f);
+                ai.MeteorInternSpawnLocation = Scene.Point(0f, 8f);
                 ai.MeteorInternSpawnMin = 3;
                 ai.MeteorInternSpawnInterval = 0.2f;
                 ai.MeteorInternFallSpeed = 10f;
@@ -251,38 +232,38 @@ namespace Tests
             });
             int health = Health(player);
 
-            Assert.True(Until(() => Bool(craig, "ChargeUp")));
-            Assert.Equal(1f, Param(craig.SoundObjects[0], "Charging"));
-            Assert.True(Until(() => !Bool(craig, "ChargeUp")));
+            Assert.True(Scene.Until(() => Bool(craig, "ChargeUp")));
+            Assert.Equal(1f, Scene.Param(craig.SoundObjects[0], "Charging"));
+            Assert.True(Scene.Until(() => !Bool(craig, "ChargeUp")));
             Assert.Equal(-6f, X(craig), 0.01f);
-            Assert.Equal(0f, Param(craig.SoundObjects[0], "Charging"));
+            Assert.Equal(0f, Scene.Param(craig.SoundObjects[0], "Charging"));
 
-            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<Projectile>() != null));
+            Assert.True(Scene.Until(() => UnityEngine.Object.FindObjectOfType<Projectile>() != null));
             Assert.True(craig.SoundObjects[1].IsPlaying());
-            Assert.True(Until(() => Health(player) < health));
+            Assert.True(Scene.Until(() => Health(player) < health));
 
-            Assert.True(Until(() => Bool(craig, "Fly") && Y(craig) > 4f, 10f));
+            Assert.True(Scene.Until(() => Bool(craig, "Fly") && Y(craig) > 4f, 10f));
             Assert.True(Heard("event:/TakeOff") && craig.SoundObjects[2].IsPlaying());
-            Assert.True(Until(() => !Shown(craig)));
-            Assert.True(Until(() => Shown(craig) && !Bool(craig, "Fly")));
+            Assert.True(Scene.Until(() => !Shown(craig)));
+            Assert.True(Scene.Until(() => Shown(craig) && !Bool(craig, "Fly")));
             Assert.Equal(new Vector3(6f, 0.5f), craig.transform.position);
-            Assert.True(Until(() => Heard("event:/Landing"), 0.1f));
-            Assert.Equal(1f, Param(craig.SoundObjects[2], "Airborne"));
+            Assert.True(Scene.Until(() => Heard("event:/Landing"), 0.1f));
+            Assert.Equal(1f, Scene.Param(craig.SoundObjects[2], "Airborne"));
 
-            Assert.True(Until(() => Bool(craig, "MeteorIntern")));
+            Assert.True(Scene.Until(() => Bool(craig, "MeteorIntern")));
             Assert.True(craig.SoundObjects[6].IsPlaying());
-            Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<PathedProjectile>().Length >= 3));
+            Assert.True(Scene.Until(() => UnityEngine.Object.FindObjectsOfType<PathedProjectile>().Length >= 3));
             PathedProjectile intern = UnityEngine.Object.FindObjectOfType<PathedProjectile>();
             float top = Y(intern);
             EngineLoop.Run(0.3f);
             Assert.InRange(top - Y(intern), 2f, 4f);
             Assert.InRange(X(intern), -2.5f, 2.5f);
 
-            Assert.True(Until(() => Bool(craig, "Sing"), 20f));
+            Assert.True(Scene.Until(() => Bool(craig, "Sing"), 20f));
             Assert.True(craig.SoundObjects[3].IsPlaying());
-            Assert.True(Until(() => GameObject.Find("Explosion(Clone)") != null));
+            Assert.True(Scene.Until(() => GameObject.Find("Explosion(Clone)") != null));
             Assert.Equal(craig.transform.position, GameObject.Find("Explosion(Clone)").transform.position);
-            Assert.True(Until(() => Bool(craig, "Tired")));
+            Assert.True(Scene.Until(() => Bool(craig, "Tired")));
             Assert.False(Bool(craig, "Sing"));
         }
 
@@ -296,8 +277,8 @@ namespace Tests
             {
                 ai.StartActivated = false;
                 ai.IntroAnim = true;
-                ai.IntroPoints = Point(1f);
-                ai.AttackPoints = new[] { Point(-6f), Point(0f), Point(6f) };
+                ai.IntroPoints = Scene.Point(1f);
+                ai.AttackPoints = new[] { Scene.Point(-6f), Scene.Point(0f), Scene.Point(6f) };
                 ai.FlyHeight = 8f;
                 ai.FlySpeed = 20f;
                 ai.FlyAnim = "Fly";
@@ -309,14 +290,14 @@ namespace Tests
 
             craig.TCM_RunAppear();
             Assert.True(Shown(craig) && Bool(craig, "Fly"));
-            Assert.True(Until(() => Heard("event:/Landing")));
+            Assert.True(Scene.Until(() => Heard("event:/Landing")));
             Assert.Equal(new Vector3(1f, 0.5f), craig.transform.position);
             Assert.False(Bool(craig, "Fly"));
 
             craig.Activate();
-            Assert.True(Until(() => Bool(craig, "ChargeUp")));
+            Assert.True(Scene.Until(() => Bool(craig, "ChargeUp")));
             craig.Deactivate();
-            Assert.True(Until(() => !Shown(craig)));
+            Assert.True(Scene.Until(() => !Shown(craig)));
             Assert.False(craig.SoundObjects[0].IsPlaying());
             Vector3 left = craig.transform.position;
             EngineLoop.Run(3f);
@@ -358,33 +339,33 @@ namespace Tests
             Assert.False(fish.GetComponent<BoxCollider2D>().enabled);
             Assert.True(fish.GetComponent<Health>().Invulnerable && fish.soundObjects[3].IsPlaying());
 
-            Assert.True(Until(() => Y(fish) >= 3.5f));
+            Assert.True(Scene.Until(() => Y(fish) >= 3.5f));
             Assert.InRange(X(fish), 4f, 5f);
             Assert.True(Bool(fish, "Flop") && fish.ExtendedJumpBox.activeSelf && fish.GetComponent<BoxCollider2D>().enabled);
             Assert.False(fish.GetComponent<Health>().Invulnerable);
-            Assert.Equal(1f, Param(fish.soundObjects[0], "Airborne"));
+            Assert.Equal(1f, Scene.Param(fish.soundObjects[0], "Airborne"));
             Assert.True(Health(player) < health);
 
-            Assert.True(Until(() => !Bool(fish, "Flop")));
+            Assert.True(Scene.Until(() => !Bool(fish, "Flop")));
             Assert.Equal(0.5f, Y(fish), 0.01f);
             Assert.True(fish.GetComponent<Health>().Invulnerable);
             Assert.False(fish.ExtendedJumpBox.activeSelf);
-            Assert.Equal(0f, Param(fish.soundObjects[0], "Airborne"));
+            Assert.Equal(0f, Scene.Param(fish.soundObjects[0], "Airborne"));
         }
 
         [Fact]
         public void PaperSwimmerHitInTheAirIsStrandedOnTheBankFlopsAndDies()
         {
             var fish = Pond(out Character player);
-            Assert.True(Until(() => Y(fish) >= 3.5f));
+            Assert.True(Scene.Until(() => Y(fish) >= 3.5f));
 
             player.GetComponent<TCM_CharacterMeleeAttack>().StartMeleeAttack();
             EngineLoop.Step(2);
             Assert.True(fish.soundObjects[4].IsPlaying());
-            Assert.True(Until(() => fish.GetComponent<CorgiController>().State.IsGrounded));
+            Assert.True(Scene.Until(() => fish.GetComponent<CorgiController>().State.IsGrounded));
             Assert.True(X(fish) < 2f);
-            Assert.True(Until(() => fish.GetComponent<Health>().Invulnerable, 0.1f));
-            Assert.True(Until(() => !fish.gameObject.activeSelf, 1f));
+            Assert.True(Scene.Until(() => fish.GetComponent<Health>().Invulnerable, 0.1f));
+            Assert.True(Scene.Until(() => !fish.gameObject.activeSelf, 1f));
             Assert.True(Bool(fish, "Death"));
         }
 
@@ -403,18 +384,18 @@ namespace Tests
             });
             int health = Health(player);
 
-            Assert.True(Until(() => Bool(chopper, "DashAttack"), 2f));
+            Assert.True(Scene.Until(() => Bool(chopper, "DashAttack"), 2f));
             Assert.True(X(chopper) < -1.5f);
             Assert.False(FacingRight(chopper));
             Assert.True(chopper.soundObjects[0].IsPlaying());
-            Assert.True(Until(() => Bool(chopper, "Dodge"), 2f));
+            Assert.True(Scene.Until(() => Bool(chopper, "Dodge"), 2f));
             Assert.False(Bool(chopper, "DashAttack"));
             Assert.True(chopper.soundObjects[2].IsPlaying());
             Assert.True(Health(player) <= health - 2);
             float x = X(chopper);
             EngineLoop.Run(0.4f);
             Assert.True(X(chopper) > x + 1f);
-            Assert.True(Until(() => !Bool(chopper, "Dodge"), 1f));
+            Assert.True(Scene.Until(() => !Bool(chopper, "Dodge"), 1f));
         }
 
         [Fact]

@@ -11,17 +11,6 @@ namespace Tests
     /// <summary>Job K2: enemies 012, 013, 018, 019, 020, 021 and 022, each in a small level as its scene holds it.</summary>
     public class Enemies13Tests : EngineTest
     {
-        /// <summary>Runs frames until the condition holds or the time is up; says whether it held.</summary>
-        static bool RunUntil(Func<bool> condition, float seconds)
-        {
-            for (int frame = 0; frame < seconds * 60f; frame++)
-            {
-                if (condition()) return true;
-                EngineLoop.Step();
-            }
-            return condition();
-        }
-
         static Health HealthOf(Component c) { return c.GetComponent<Health>(); }
 
         [Fact]
@@ -48,12 +37,12 @@ namespace Tests
             EngineLoop.Run(0.2f);
             Assert.True(ai.soundObjects[2].IsPlaying());
             Assert.True(ai.transform.position.x < -0.1f);
-            Assert.True(RunUntil(() => animator.GetBool("Jump"), 1f));
+            Assert.True(Scene.Until(() => animator.GetBool("Jump"), 1f));
             Assert.False(ai.soundObjects[2].IsPlaying());
             Assert.True(ai.soundObjects[0].IsPlaying());
-            Assert.True(RunUntil(() => ai.soundObjects[1].IsPlaying(), 1.5f));
+            Assert.True(Scene.Until(() => ai.soundObjects[1].IsPlaying(), 1.5f));
             Assert.True(ai.transform.position.y > 1f);
-            Assert.True(RunUntil(() => !animator.GetBool("Jump"), 1.5f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Jump"), 1.5f));
             Assert.Equal(0.5f, ai.transform.position.y, 0.05f);
             Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Splash") && t.gameObject.activeInHierarchy);
             Assert.True(HealthOf(player).CurrentHealth < health);
@@ -77,9 +66,9 @@ namespace Tests
             Assert.False(ai.soundObjects[2].IsPlaying());
 
             ai.Activate();
-            Assert.True(RunUntil(() => ai.transform.position.x < -1f, 1f));
+            Assert.True(Scene.Until(() => ai.transform.position.x < -1f, 1f));
             Assert.True(ai.soundObjects[2].IsPlaying());
-            Assert.True(RunUntil(() => ai.transform.position.x > 1f, 2f));
+            Assert.True(Scene.Until(() => ai.transform.position.x > 1f, 2f));
             Assert.True(ai.GetComponent<Character>().IsFacingRight);
         }
 
@@ -122,13 +111,13 @@ namespace Tests
             var animator = ai.GetComponent<Animator>();
             int health = HealthOf(player).CurrentHealth;
 
-            Assert.True(RunUntil(() => animator.GetBool("Jump"), 1f));
+            Assert.True(Scene.Until(() => animator.GetBool("Jump"), 1f));
             Assert.True(ai.SoundObjects[0].IsPlaying());
             Assert.Equal(1f, Airborne(ai.SoundObjects[0]));
-            Assert.True(RunUntil(() => ai.SoundObjects[1].IsPlaying(), 1f));
+            Assert.True(Scene.Until(() => ai.SoundObjects[1].IsPlaying(), 1f));
             Assert.Equal(new Vector3(2f, 3.5f), ai.transform.position);
-            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<Projectile>() != null, 0.2f));
-            Assert.True(RunUntil(() => !animator.GetBool("Jump"), 2f));
+            Assert.True(Scene.Until(() => UnityEngine.Object.FindObjectOfType<Projectile>() != null, 0.2f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Jump"), 2f));
             Assert.Equal(new Vector3(4f, 0.5f), ai.transform.position);
             Assert.Equal(0f, Airborne(ai.SoundObjects[0]));
             EngineLoop.Run(0.5f);
@@ -142,16 +131,16 @@ namespace Tests
             Character player = Scene.Player(new Vector2(-6f, 0f));
             TCM_021ExcelTeamAI ai = ExcelTeam();
             var animator = ai.GetComponent<Animator>();
-            Assert.True(RunUntil(() => ai.transform.position.y > 2f, 2f));
+            Assert.True(Scene.Until(() => ai.transform.position.y > 2f, 2f));
 
             HealthOf(ai).Damage(1, player.gameObject, 0f, 0f);
             EngineLoop.Step(2);
             Assert.False(ai.SoundObjects[0].IsPlaying());
             Assert.True(ai.SoundObjects[2].IsPlaying());
-            Assert.True(RunUntil(() => !animator.GetBool("Jump"), 2f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Jump"), 2f));
             Assert.Equal(0.5f, ai.transform.position.y, 0.01f);
             Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
-            Assert.True(RunUntil(() => animator.GetBool("Jump"), 1f));
+            Assert.True(Scene.Until(() => animator.GetBool("Jump"), 1f));
         }
 
         [Fact]
@@ -237,7 +226,7 @@ namespace Tests
             var animator = ai.GetComponent<Animator>();
             int health = HealthOf(player).CurrentHealth;
 
-            Assert.True(RunUntil(() => animator.GetBool("Cast"), 2f));
+            Assert.True(Scene.Until(() => animator.GetBool("Cast"), 2f));
             Assert.True(ai.transform.position.x < -0.3f);
             Assert.False(ai.GetComponent<Character>().IsFacingRight);
             Assert.True(ai.SoundObjects[0].IsPlaying());
@@ -247,11 +236,11 @@ namespace Tests
             Vector3 spawn = ai.SpawnPoint.position;
             Assert.Equal(spawn.x, wall.transform.position.x, 0.05f);
             Assert.False(wall.GetComponent<BoxCollider2D>().enabled);
-            Assert.True(RunUntil(() => animator.GetBool("Launch"), 0.3f));
+            Assert.True(Scene.Until(() => animator.GetBool("Launch"), 0.3f));
             EngineLoop.Run(0.3f);
             Assert.True(wall.GetComponent<BoxCollider2D>().enabled);
             Assert.True(wall.transform.position.x < spawn.x - 0.3f);
-            Assert.True(RunUntil(() => HealthOf(player).CurrentHealth < health, 2f));
+            Assert.True(Scene.Until(() => HealthOf(player).CurrentHealth < health, 2f));
         }
 
         [Fact]
@@ -263,8 +252,8 @@ namespace Tests
             TCM_020JudgyAccountantAI ai = Judgy();
             var animator = ai.GetComponent<Animator>();
 
-            Assert.True(RunUntil(() => ai.GetComponent<Character>().IsFacingRight && ai.transform.position.x > 1f, 2f));
-            Assert.False(RunUntil(() => animator.GetBool("Cast"), 2f));
+            Assert.True(Scene.Until(() => ai.GetComponent<Character>().IsFacingRight && ai.transform.position.x > 1f, 2f));
+            Assert.False(Scene.Until(() => animator.GetBool("Cast"), 2f));
             Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
         }
 
@@ -298,17 +287,17 @@ namespace Tests
             var animator = ai.GetComponent<Animator>();
             int health = HealthOf(player).CurrentHealth;
 
-            Assert.True(RunUntil(() => animator.GetFloat("FrontBack") == 1f, 1f));
-            Assert.True(RunUntil(() => animator.GetBool("Stuck"), 2f));
+            Assert.True(Scene.Until(() => animator.GetFloat("FrontBack") == 1f, 1f));
+            Assert.True(Scene.Until(() => animator.GetBool("Stuck"), 2f));
             Assert.False(ice.activeSelf);
             Assert.True(ai.SoundObjects[0].IsPlaying());
             Assert.True(ai.transform.position.x < -3f);
-            Assert.True(RunUntil(() => ai.SoundObjects[1].IsPlaying(), 1f));
+            Assert.True(Scene.Until(() => ai.SoundObjects[1].IsPlaying(), 1f));
             ai.SoundObjects[1].EventInstance.getParameterByName("019_Stuck", out float stuck);
             Assert.Equal(2f, stuck);
             Assert.True(HealthOf(player).CurrentHealth < health);
-            Assert.True(RunUntil(() => !animator.GetBool("Stuck"), 1f));
-            Assert.True(RunUntil(() => ai.transform.position.x >= 0f, 3f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Stuck"), 1f));
+            Assert.True(Scene.Until(() => ai.transform.position.x >= 0f, 3f));
             EngineLoop.Run(1f);
             Assert.InRange(ai.transform.position.x, 0f, 0.3f);
             Assert.False(ai.SoundObjects[1].IsPlaying());
@@ -321,7 +310,7 @@ namespace Tests
             Character player = Scene.Player(new Vector2(-4f, 0f));
             TCM_019GiantAccountantAI ai = Giant();
 
-            Assert.False(RunUntil(() => ai.GetComponent<Animator>().GetBool("Stuck"), 3f));
+            Assert.False(Scene.Until(() => ai.GetComponent<Animator>().GetBool("Stuck"), 3f));
             Assert.InRange(ai.transform.position.x, -0.5f, 0.5f);
             Assert.Equal(HealthOf(player).InitialHealth, HealthOf(player).CurrentHealth);
         }
@@ -355,18 +344,18 @@ namespace Tests
 
             EngineLoop.Step(2);
             Assert.True(animator.GetBool("Climbing"));
-            Assert.True(RunUntil(() => Airborne(ai.SoundObjects[0]) == 1f, 1f));
+            Assert.True(Scene.Until(() => Airborne(ai.SoundObjects[0]) == 1f, 1f));
             Assert.False(animator.GetBool("Climbing"));
-            Assert.True(RunUntil(() => ai.SoundObjects[3].IsPlaying(), 2f));
+            Assert.True(Scene.Until(() => ai.SoundObjects[3].IsPlaying(), 2f));
             Assert.Equal(0.5f, ai.transform.position.y, 0.01f);
             Assert.Equal(0f, Airborne(ai.SoundObjects[0]));
             Assert.True(animator.GetBool("StartDash"));
-            Assert.True(RunUntil(() => ai.transform.position.x < -2.5f, 1f));
+            Assert.True(Scene.Until(() => ai.transform.position.x < -2.5f, 1f));
             Assert.True(HealthOf(player).CurrentHealth < health);
-            Assert.True(RunUntil(() => animator.GetFloat("ClimbValue") == 2f, 2f));
+            Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 2f, 2f));
             Assert.True(animator.GetBool("Climbing"));
-            Assert.True(RunUntil(() => ai.transform.position.y > 4.8f, 2f));
-            Assert.True(RunUntil(() => Airborne(ai.SoundObjects[0]) == 1f, 1f));
+            Assert.True(Scene.Until(() => ai.transform.position.y > 4.8f, 2f));
+            Assert.True(Scene.Until(() => Airborne(ai.SoundObjects[0]) == 1f, 1f));
         }
 
         [Fact]
@@ -383,12 +372,12 @@ namespace Tests
             Assert.Equal(0f, animator.GetFloat("ClimbValue"));
 
             player.transform.position = new Vector3(6f, 0.5f);
-            Assert.True(RunUntil(() => animator.GetFloat("ClimbValue") == 1f, 0.5f));
+            Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 1f, 0.5f));
             HealthOf(ai).Damage(1, player.gameObject, 0f, 0f);
             Assert.True(ai.SoundObjects[4].IsPlaying());
-            Assert.True(RunUntil(() => ai.transform.position.y < 4f, 1f));
-            Assert.True(RunUntil(() => animator.GetFloat("ClimbValue") == 2f, 1f));
-            Assert.True(RunUntil(() => animator.GetFloat("ClimbValue") == 1f, 1f));
+            Assert.True(Scene.Until(() => ai.transform.position.y < 4f, 1f));
+            Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 2f, 1f));
+            Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 1f, 1f));
             Assert.True(ai.transform.position.y > 4.8f);
             Assert.Equal(0f, Airborne(ai.SoundObjects[0]));
         }
@@ -403,13 +392,6 @@ namespace Tests
             return spawner;
         }
 
-        static Transform Point(float x, float y)
-        {
-            var point = new GameObject("Point").transform;
-            point.position = new Vector3(x, y);
-            return point;
-        }
-
         /// <summary>Boss Evan in its arena: the paper pile on the left, boulder spawners above, the orchestra's spawner far right,
         /// the moving platform and its two ends; the player (with 100 health) at x = -4. It waits for Activate().</summary>
         static TCM_013BossEvanAI Evan()
@@ -417,14 +399,14 @@ namespace Tests
             Scene.Floor();
             Scene.Player(new Vector2(-4f, 0f), go => go.GetComponent<Health>().InitialHealth = 100);
             Scene.Block(new Vector2(-12f, 1f), new Vector2(1f, 2f), "Paper Pile").tag = "Paper Pile";
-            var platforms = new List<GameObject> { new GameObject("Platform"), Point(60f, 25f).gameObject, Point(80f, 25f).gameObject };
+            var platforms = new List<GameObject> { new GameObject("Platform"), Scene.Point(60f, 25f).gameObject, Scene.Point(80f, 25f).gameObject };
             TCM_ProjectileSpawner orchestra = Spawner(20f);
             return Scene.Enemy<TCM_013BossEvanAI>(new Vector2(0f, 0f), e =>
             {
                 e.StartActivated = false;
                 e.PlatformList = platforms;
                 e.IdleDuration = 0.3f;
-                e.TeleportPoints = new List<Transform> { Point(-10f, 3f), Point(10f, 3f) };
+                e.TeleportPoints = new List<Transform> { Scene.Point(-10f, 3f), Scene.Point(10f, 3f) };
                 e.TeleportDisappearDelay = e.TeleportWaitDelay = e.TeleportAppearDelay = 0.1f;
                 e.TeleportFxPrefab = e.SplashFxPrefab = e.SplashWarningPrefab = Scene.Prefab("Fx");
                 e.LoosePaperEffect = Scene.Child(e, "Paper").AddComponent<ParticleSystem>();
@@ -432,19 +414,19 @@ namespace Tests
                 e.SummonAmount = 3;
                 e.SummonInterval = 0.1f;
                 e.FindGroundMask = Scene.Platforms;
-                e.DiveStartPoint = Point(0f, 8f);
+                e.DiveStartPoint = Scene.Point(0f, 8f);
                 e.DiveDownDelay = e.DiveSwimDuration = e.DiveJumpDelay = e.DiveCooldown = 0.1f;
                 e.DiveJumpAmount = 1;
                 e.DiveJumpSpeed = e.FinalDiveUpSpeed = 50f;
                 e.FinalDiveUpHeight = 10f;
                 e.Diving = Scene.Child(e, "Diving").AddComponent<Cinemachine.CinemachineImpulseSource>();
                 e.Splash = Scene.Child(e, "Splash").AddComponent<Cinemachine.CinemachineImpulseSource>();
-                e.DashStartPoint = Point(8f, 0.5f);
+                e.DashStartPoint = Scene.Point(8f, 0.5f);
                 e.EnterExitPipeDelay = e.DashCooldown = 0.1f;
                 e.DashVFX = Scene.Child(e, "Dash Vfx");
                 e.ActionsCountToTriggerOrchestra = 3;
                 e.OrchestraStartDelay = e.OrchestraCooldown = 0.1f;
-                e.OrchestraStandPoint = Point(0f, 6f);
+                e.OrchestraStandPoint = Scene.Point(0f, 6f);
                 e.OrchestraEventSequence.Add(new TCM_013BossEvanAI.OrchestraWaveInfo { Spawners = new[] { orchestra }, SpawnDelays = new[] { 0.1f } });
                 e.SummonAnim = "Summon";
                 e.DiveAnim = "Dive";
@@ -497,7 +479,7 @@ namespace Tests
             health.DestroyOnDeath = health.CollisionsOffOnDeath = false;
             EngineLoop.Step(2);
             ai.Activate();
-            Assert.True(RunUntil(() => ai.DashVFX.activeSelf, 3f));
+            Assert.True(Scene.Until(() => ai.DashVFX.activeSelf, 3f));
             Assert.True(ai.SoundObjects[0].IsPlaying() && ai.LoosePaperEffect.emission.enabled);
 
             health.Damage(1000, LevelManager.Instance.Players[0].gameObject, 0f, 0f);
@@ -508,7 +490,7 @@ namespace Tests
             Assert.Equal(x, ai.transform.position.x);
 
             ai.TCM_TeleportEnd();
-            Assert.True(RunUntil(() => ai.GetComponent<Animator>().GetBool("DeathStuck"), 3f));
+            Assert.True(Scene.Until(() => ai.GetComponent<Animator>().GetBool("DeathStuck"), 3f));
             Assert.Equal(new Vector3(10f, 0.5f), ai.transform.position);
         }
     }

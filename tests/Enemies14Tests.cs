@@ -13,20 +13,6 @@ namespace Tests
     /// 027 Mad Scientist, 029 boss Boba, 030 Centaur.</summary>
     public class Enemies14Tests : EngineTest
     {
-        /// <summary>Plays frames until the condition holds; fails if it does not within the time.</summary>
-        static void Until(Func<bool> condition, float seconds = 10f)
-        {
-            for (int i = 0; i < seconds * 60f && !condition(); i++) EngineLoop.Step();
-            Assert.True(condition(), "the awaited moment never came");
-        }
-
-        static Transform Point(float x, float y)
-        {
-            var go = new GameObject("Point");
-            go.transform.position = new Vector3(x, y);
-            return go.transform;
-        }
-
         static void Gun(Component ai)
         {
             ai.gameObject.AddComponent<CharacterHandleWeapon>().InitialWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
@@ -71,11 +57,6 @@ namespace Tests
 
         static Animator Anim(Component c) { return c.GetComponent<Animator>(); }
 
-        static float Param(FMODUnity.StudioEventEmitter emitter, string name)
-        {
-            emitter.EventInstance.getParameterByName(name, out float value);
-            return value;
-        }
 
         [Fact]
         public void FactoryWorkerRunsThrowsABottleReloadsAndTeleportsAwayFromThePlayer()
@@ -91,13 +72,13 @@ namespace Tests
                 ai.ReloadDuration = ai.DelayBeforeTeleport = 0.5f;
                 ai.TeleportDuration = 0.3f;
                 ai.HideDuration = 0.5f;
-                ai.TeleportPoints = new[] { Point(-12f, 0.5f), Point(25f, 0.5f) };
+                ai.TeleportPoints = new[] { Scene.Point(-12f, 0.5f), Scene.Point(25f, 0.5f) };
                 ai.SoundObjects = Scene.Emitters(ai, 1);
                 Gun(ai);
             });
             int health = player.GetComponent<Health>().CurrentHealth;
 
-            Until(() => Anim(worker).GetBool("ThrowBottle"));
+            Assert.True(Scene.Until(() => Anim(worker).GetBool("ThrowBottle")));
             Assert.InRange(worker.transform.position.x, 5.5f, 7f);
             worker.ShootBottle();
             float x = worker.transform.position.x;
@@ -105,11 +86,11 @@ namespace Tests
             Assert.True(worker.transform.position.x < x - 0.5f);
             Assert.Equal(health - 1, player.GetComponent<Health>().CurrentHealth);
 
-            Until(() => Anim(worker).GetBool("Reload"));
+            Assert.True(Scene.Until(() => Anim(worker).GetBool("Reload")));
             Assert.True(worker.SoundObjects[0].IsPlaying());
-            Until(() => Anim(worker).GetBool("Teleport"));
-            Until(() => !worker.GetComponent<SpriteRenderer>().enabled, 1f);
-            Until(() => worker.GetComponent<SpriteRenderer>().enabled, 1f);
+            Assert.True(Scene.Until(() => Anim(worker).GetBool("Teleport")));
+            Assert.True(Scene.Until(() => !worker.GetComponent<SpriteRenderer>().enabled, 1f));
+            Assert.True(Scene.Until(() => worker.GetComponent<SpriteRenderer>().enabled, 1f));
             Assert.Equal(-12f, worker.transform.position.x, 0.1f);
         }
 
@@ -125,7 +106,7 @@ namespace Tests
                 ai.DetectRadius = 25f;
                 ai.IdleDuration = 0f;
                 ai.ShootDistance = 4f;
-                ai.TeleportPoints = new[] { Point(-3f, 0.5f), Point(16f, 0.5f) };
+                ai.TeleportPoints = new[] { Scene.Point(-3f, 0.5f), Scene.Point(16f, 0.5f) };
                 ai.SoundObjects = Scene.Emitters(ai, 1);
             });
             EngineLoop.Step(2);
@@ -134,9 +115,9 @@ namespace Tests
             Assert.Equal(0f, worker.transform.position.x, 0.01f);
 
             worker.Activate();
-            Until(() => Anim(worker).GetBool("Teleport"), 2f);
+            Assert.True(Scene.Until(() => Anim(worker).GetBool("Teleport"), 2f));
             Assert.InRange(worker.transform.position.x, 2f, 4.5f);
-            Until(() => worker.transform.position.x < -2f);
+            Assert.True(Scene.Until(() => worker.transform.position.x < -2f));
             Assert.Equal(0.5f, worker.transform.position.y, 0.05f);
         }
 
@@ -161,22 +142,22 @@ namespace Tests
                 Gun(ai);
             });
 
-            Until(() => Anim(centaur).GetBool("Shoot"));
+            Assert.True(Scene.Until(() => Anim(centaur).GetBool("Shoot")));
             Assert.True(Anim(centaur).GetBool("TurnForward"));
             Assert.True(centaur.transform.position.x > 4f);
             Assert.True(centaur.SoundObjects[4].IsPlaying());
             EngineLoop.Step(3);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Projectile>());
 
-            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 1f);
+            Assert.True(Scene.Until(() => Scene.Param(centaur.SoundObjects[1], "Airborne") == 1f));
             float x = centaur.transform.position.x;
             Assert.True(x > 8f && Anim(centaur).GetBool("Jump"));
             Assert.False(centaur.GetComponent<Character>().IsFacingRight);
             EngineLoop.Step(10);
             Assert.True(centaur.transform.position.y > 1f);
-            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 0f);
+            Assert.True(Scene.Until(() => Scene.Param(centaur.SoundObjects[1], "Airborne") == 0f));
             Assert.True(centaur.transform.position.x < x - 2f);
-            Until(() => Anim(centaur).GetBool("TurnBack"), 1f);
+            Assert.True(Scene.Until(() => Anim(centaur).GetBool("TurnBack"), 1f));
         }
 
         [Fact]
@@ -201,10 +182,10 @@ namespace Tests
             Assert.Equal(3f, centaur.transform.position.x, 0.01f);
 
             player.transform.position = new Vector3(0f, 0.5f);
-            Until(() => Anim(centaur).GetBool("Jump"));
+            Assert.True(Scene.Until(() => Anim(centaur).GetBool("Jump")));
             Assert.InRange(centaur.transform.position.x, 6.5f, 7.5f);
-            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 1f, 1f);
-            Until(() => Param(centaur.SoundObjects[1], "Airborne") == 0f);
+            Assert.True(Scene.Until(() => Scene.Param(centaur.SoundObjects[1], "Airborne") == 1f, 1f));
+            Assert.True(Scene.Until(() => Scene.Param(centaur.SoundObjects[1], "Airborne") == 0f));
             Assert.True(centaur.transform.position.x < 2f);
         }
 
@@ -217,28 +198,28 @@ namespace Tests
             {
                 ai.TargetLayer = Scene.PlayerMask;
                 ai.DetectRadius = 10f;
-                ai.FlightPoints = new[] { Point(-6f, 5f), Point(6f, 5f) };
+                ai.FlightPoints = new[] { Scene.Point(-6f, 5f), Scene.Point(6f, 5f) };
                 ai.FlightDuration = 4f;
                 ai.ShootCD = 0.5f;
                 ai.HoldAfterShootDuration = 0.3f;
                 ai.TurnDuration = 0.2f;
-                ai.landingPoints = new[] { Point(3f, 3f) };
+                ai.landingPoints = new[] { Scene.Point(3f, 3f) };
                 ai.SoundObjects = Scene.Emitters(ai, 5);
                 ai.gameObject.AddComponent<CharacterFly>().AlwaysFlying = true;
                 Gun(ai);
             });
 
-            Until(() => Anim(scientist).GetBool("Shoot"));
+            Assert.True(Scene.Until(() => Anim(scientist).GetBool("Shoot")));
             Assert.Equal(0f, scientist.transform.position.x, 0.6f);
             Assert.True(scientist.SoundObjects[1].IsPlaying() && scientist.SoundObjects[4].IsPlaying());
             EngineLoop.Step(3);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Projectile>());
 
-            Until(() => Anim(scientist).GetBool("Turn"));
+            Assert.True(Scene.Until(() => Anim(scientist).GetBool("Turn")));
             Assert.Equal(6f, scientist.transform.position.x, 0.6f);
             Assert.True(scientist.SoundObjects[2].IsPlaying());
 
-            Until(() => Anim(scientist).GetBool("Down"));
+            Assert.True(Scene.Until(() => Anim(scientist).GetBool("Down")));
             Assert.False(scientist.SoundObjects[1].IsPlaying());
             Assert.True(scientist.SoundObjects[0].IsPlaying());
             Assert.Equal(3f, scientist.transform.position.x, 0.1f);
@@ -265,25 +246,25 @@ namespace Tests
             });
             FMODUnity.StudioEventEmitter fart = colleague.SoundObjects[1];
 
-            Until(() => Anim(colleague).GetBool("Turn"));
+            Assert.True(Scene.Until(() => Anim(colleague).GetBool("Turn")));
             Assert.Equal(2.5f, colleague.transform.position.x, 0.05f);
-            Assert.Equal(1f, Param(fart, "Turning"));
+            Assert.Equal(1f, Scene.Param(fart, "Turning"));
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Projectile>());
-            Until(() => !Anim(colleague).GetBool("Turn"), 1f);
+            Assert.True(Scene.Until(() => !Anim(colleague).GetBool("Turn"), 1f));
             Assert.Equal(90f, colleague.transform.eulerAngles.z, 0.5f);
-            Assert.True(fart.IsPlaying() && Param(fart, "Turning") == 0f);
+            Assert.True(fart.IsPlaying() && Scene.Param(fart, "Turning") == 0f);
 
-            Until(() => colleague.transform.eulerAngles.z < 1f);
+            Assert.True(Scene.Until(() => colleague.transform.eulerAngles.z < 1f));
             Assert.Equal(2.5f, colleague.transform.position.x, 0.05f);
             Assert.InRange(colleague.transform.position.y, 4.4f, 5f);
-            Until(() => colleague.transform.position.x > 4.5f, 1f);
+            Assert.True(Scene.Until(() => colleague.transform.position.x > 4.5f, 1f));
             Assert.InRange(colleague.transform.position.y, 4.4f, 5f);
-            Until(() => Mathf.Abs(colleague.transform.eulerAngles.z - 270f) < 0.5f);
+            Assert.True(Scene.Until(() => Mathf.Abs(colleague.transform.eulerAngles.z - 270f) < 0.5f));
             Assert.InRange(colleague.transform.position.x, 5.4f, 5.8f);
             EngineLoop.Run(0.5f);
             Assert.InRange(colleague.transform.position.x, 5.4f, 5.8f);
             Assert.True(colleague.transform.position.y < 3.5f);
-            Until(() => Anim(colleague).GetBool("Turn"), 1f);
+            Assert.True(Scene.Until(() => Anim(colleague).GetBool("Turn"), 1f));
             Assert.Equal(0.5f, colleague.transform.position.y, 0.05f);
         }
 
@@ -303,7 +284,7 @@ namespace Tests
                 ai.IdleDuration = 0.5f;
                 ai.SteerInfluence = 30f;
                 ai.NumbersOfKick = 1;
-                ai.LandingLocale = new[] { Point(-10f, 0.5f) };
+                ai.LandingLocale = new[] { Scene.Point(-10f, 0.5f) };
                 ai.LaunchFeedback = Feedback(ai, "Launch");
                 ai.LandingFeedback = Feedback(ai, "Landing");
                 ai.SoundObjects = Scene.Emitters(ai, 2);
@@ -315,24 +296,24 @@ namespace Tests
             FMODUnity.StudioEventEmitter engine = mechanic.SoundObjects[0];
             int health = player.GetComponent<Health>().CurrentHealth;
 
-            Until(() => Plays(mechanic.LaunchFeedback) == 1);
-            Assert.True(engine.IsPlaying() && Param(engine, "Airborne") == 1f && Param(engine, "Charging") == 1f);
-            Until(() => Anim(mechanic).GetBool("KickStart"));
+            Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 1));
+            Assert.True(engine.IsPlaying() && Scene.Param(engine, "Airborne") == 1f && Scene.Param(engine, "Charging") == 1f);
+            Assert.True(Scene.Until(() => Anim(mechanic).GetBool("KickStart")));
             Assert.Equal(0f, mechanic.transform.position.x, 1.5f);
             Assert.True(mechanic.transform.position.y > 3.5f);
-            Until(() => mechanic.transform.eulerAngles.z != 0f, 1f);
-            Assert.Equal(0f, Param(engine, "Airborne"));
-            Until(() => Plays(mechanic.LandingFeedback) == 1, 2f);
+            Assert.True(Scene.Until(() => mechanic.transform.eulerAngles.z != 0f, 1f));
+            Assert.Equal(0f, Scene.Param(engine, "Airborne"));
+            Assert.True(Scene.Until(() => Plays(mechanic.LandingFeedback) == 1, 2f));
             Assert.Equal(0f, mechanic.transform.position.x, 0.8f);
             Assert.True(player.GetComponent<Health>().CurrentHealth < health);
-            Assert.Equal(0f, Param(engine, "Charging"));
+            Assert.Equal(0f, Scene.Param(engine, "Charging"));
 
-            Until(() => Plays(mechanic.LaunchFeedback) == 2);
+            Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 2));
             Assert.Equal(0f, mechanic.transform.eulerAngles.z);
-            Until(() => Plays(mechanic.LandingFeedback) == 2);
-            Until(() => Plays(mechanic.LaunchFeedback) == 3);
-            Until(() => Anim(mechanic).GetBool("KickStart") && mechanic.transform.position.x < -8.5f);
-            Until(() => mechanic.IsGrounded() && mechanic.transform.eulerAngles.z == 0f);
+            Assert.True(Scene.Until(() => Plays(mechanic.LandingFeedback) == 2));
+            Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 3));
+            Assert.True(Scene.Until(() => Anim(mechanic).GetBool("KickStart") && mechanic.transform.position.x < -8.5f));
+            Assert.True(Scene.Until(() => mechanic.IsGrounded() && mechanic.transform.eulerAngles.z == 0f));
             Assert.Equal(-10f, mechanic.transform.position.x, 1.5f);
         }
 
@@ -358,17 +339,17 @@ namespace Tests
                 ai.StartActivated = false;
                 ai.TargetLayer = Scene.PlayerMask;
                 ai.PlatformLayer = Scene.Platforms;
-                ai.CenterPoint = Point(0f, 6f);
-                ai.LeftPoint = Point(-8f, 6f);
-                ai.RightPoint = Point(8f, 6f);
-                ai.MaximumHeightPoint = Point(0f, 10f);
+                ai.CenterPoint = Scene.Point(0f, 6f);
+                ai.LeftPoint = Scene.Point(-8f, 6f);
+                ai.RightPoint = Scene.Point(8f, 6f);
+                ai.MaximumHeightPoint = Scene.Point(0f, 10f);
                 ai.IdleDuration = 0.5f;
                 ai.SocialDistanceRange = 7f;
                 ai.SideDetectionRange = 2f;
                 ai.BackawaySpeed = ai.ForwardSpeed = 10f;
                 ai.WeighingScales = weighing;
-                ai.LeftIceBlockSpawnPoint = Point(-6f, 6f);
-                ai.RightIceBlockSpawnPoint = Point(6f, 6f);
+                ai.LeftIceBlockSpawnPoint = Scene.Point(-6f, 6f);
+                ai.RightIceBlockSpawnPoint = Scene.Point(6f, 6f);
                 ai.ShootIceBlockCooldown = 0.5f;
                 ai.IceBlockSpawner = Spawner(ai, "Ice Hand", ice.GetComponent<PathedProjectile>(), new Vector2(0f, -1.5f), new Vector2(0f, -30f), 3f);
                 GameObject gunHand = Scene.Child(ai, "Gun Hand");
@@ -403,37 +384,37 @@ namespace Tests
             nadia.Activate();
             EngineLoop.Step(2);
             Assert.True(sounds[(int)AISFX.Move].IsPlaying() && nadia.transform.position.y > 50f);
-            Until(() => nadia.transform.position.y < 6.01f, 4f);
+            Assert.True(Scene.Until(() => nadia.transform.position.y < 6.01f, 4f));
 
-            Until(() => Anim(nadia).GetBool("Dive"));
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("Dive")));
             Near(new Vector2(0f, 6f), nadia);
             Assert.True(sounds[(int)AISFX.Smash].IsPlaying() && !sounds[(int)AISFX.Move].IsPlaying());
-            Until(() => Anim(nadia).GetBool("Stuck"), 2f);
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("Stuck"), 2f));
             Assert.Equal(0.5f, nadia.transform.position.y, 0.05f);
             EngineLoop.Step();
             Assert.Equal(2, Count("Shockwave"));
             Assert.Equal(1, Count("Ice Shards"));
             Assert.All(GameObject.FindObjectsOfType<BoxCollider2D>(true).Where(b => b.name == "Story Ice"), b => Assert.False(b.gameObject.activeSelf));
-            Until(() => !Anim(nadia).GetBool("Stuck") && !Anim(nadia).GetBool("Dive"), 5f);
+            Assert.True(Scene.Until(() => !Anim(nadia).GetBool("Stuck") && !Anim(nadia).GetBool("Dive"), 5f));
             Assert.True(nadia.transform.position.y >= 6f && sounds[(int)AISFX.Move].IsPlaying());
 
-            Until(() => Anim(nadia).GetBool("IceBlock"));
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("IceBlock")));
             Near(new Vector2(6f, 6f), nadia);
             Assert.True(sounds[(int)AISFX.Block].IsPlaying());
-            Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right).Count == 1, 3f);
+            Assert.True(Scene.Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right).Count == 1, 3f));
             Assert.Empty(scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Left));
 
-            Until(() => Anim(nadia).GetBool("Shoot"));
-            Until(() => gunHand.eulerAngles.z != 0f, 0.2f);
-            Until(() => !Anim(nadia).GetBool("Shoot"), 1.1f);
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("Shoot")));
+            Assert.True(Scene.Until(() => gunHand.eulerAngles.z != 0f, 0.2f));
+            Assert.True(Scene.Until(() => !Anim(nadia).GetBool("Shoot"), 1.1f));
             Assert.Equal(0f, gunHand.eulerAngles.z);
             Assert.True(Count("Shard") > 2);
 
-            Until(() => Anim(nadia).GetBool("Shoot"));
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("Shoot")));
             Near(new Vector2(8f, 6f), nadia);
-            Until(() => Count("Wave") > 2, 1f);
+            Assert.True(Scene.Until(() => Count("Wave") > 2, 1f));
 
-            Until(() => Anim(nadia).GetBool("Stuck"));
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("Stuck")));
             EngineLoop.Step();
             Assert.Empty(scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Right));
         }
@@ -449,9 +430,9 @@ namespace Tests
             EngineLoop.Step(3);
             nadia.Activate();
 
-            Until(() => Anim(nadia).GetBool("IceBlock"), 20f);
+            Assert.True(Scene.Until(() => Anim(nadia).GetBool("IceBlock"), 20f));
             Near(new Vector2(-6f, 6f), nadia);
-            Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Left).Count == 1, 3f);
+            Assert.True(Scene.Until(() => scales.GetWeights(TCM_WeighingScalesPlatform.PlatformType.Left).Count == 1, 3f));
             player.transform.position = new Vector3(-6f, 3f);
             EngineLoop.Step();
             Assert.True(Vector2.Distance(nadia.transform.position, player.transform.position) < 5f);
@@ -478,19 +459,19 @@ namespace Tests
                 ai.TargetLayer = Scene.PlayerMask;
                 ai.ObstacleLayer = Scene.Platforms;
                 ai.IdleDuration = ai.TurnDelay = ai.LaserShootDuration = 0.3f;
-                ai.ThrowBombPoint = new[] { Point(-10f, 8f), Point(10f, 8f) };
+                ai.ThrowBombPoint = new[] { Scene.Point(-10f, 8f), Scene.Point(10f, 8f) };
                 ai.BombSpawner = Spawner(ai, "Bomb Spawner", Pathed("Bomb"), Vector2.down, new Vector2(0f, -30f));
                 ai.LaserWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
                 ai.PlungerWeapon = Scene.Gun(Scene.Shot<TCM_Projectile>());
                 ai.LaserAttachment = ai.PlungerAttachment = ai.transform;
                 ai.TurretObj = Scene.Prefab("Turret");
                 ai.TurretObj.AddComponent<TCM_EnvironmentRotateTowardsPlayer>();
-                ai.SummonPoint = new[] { Point(-6f, 5f), Point(6f, 5f) };
+                ai.SummonPoint = new[] { Scene.Point(-6f, 5f), Scene.Point(6f, 5f) };
                 ai.HealthPercent = new[] { 0.5f, 0.25f };
                 ai.SpawnTurretHeight = 2f;
                 ai.TurretMoveSpeed = 10f;
-                ai.AcidPool = new[] { Point(-16f, 0.8f), Point(16f, 0.8f) };
-                ai.PlungerLandingPoint = new[] { Point(-8f, 0.5f), Point(8f, 0.5f) };
+                ai.AcidPool = new[] { Scene.Point(-16f, 0.8f), Scene.Point(16f, 0.8f) };
+                ai.PlungerLandingPoint = new[] { Scene.Point(-8f, 0.5f), Scene.Point(8f, 0.5f) };
                 ai.JumpDuration = 0.4f;
                 ai.JumpHeightCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
                 ai.LandingDuration = ai.AfterShootDelay = ai.DisappearDuration = 0.2f;
@@ -506,9 +487,9 @@ namespace Tests
             TCM_029BossBobaAI boba = Boba(out Character player);
             Animator glider = boba.GliderObj.GetComponent<Animator>();
             int health = player.GetComponent<Health>().CurrentHealth;
-            Until(() => glider.GetBool("Flying"), 0.1f);
+            Assert.True(Scene.Until(() => glider.GetBool("Flying"), 0.1f));
             Assert.True(boba.transform.position.x < -35f);
-            Until(() => boba.transform.position.x == -10f, 1.1f);
+            Assert.True(Scene.Until(() => boba.transform.position.x == -10f, 1.1f));
 
             var attacks = new List<string>();
             bool bombs = false, plungerLanded = false;
@@ -534,11 +515,11 @@ namespace Tests
             EngineLoop.Step(2);
             boba.GetComponent<Health>().Damage(6, player.gameObject, 0f, 0f);
 
-            Until(() => Anim(boba).GetBool("SummonTurret"), 2f);
+            Assert.True(Scene.Until(() => Anim(boba).GetBool("SummonTurret"), 2f));
             var turret = UnityEngine.Object.FindObjectOfType<TCM_EnvironmentRotateTowardsPlayer>();
             Assert.Equal(0f, turret.DetectionRadius);
             Assert.True(boba.SoundObjects[2].IsPlaying());
-            Until(() => !Anim(boba).GetBool("SummonTurret"), 3f);
+            Assert.True(Scene.Until(() => !Anim(boba).GetBool("SummonTurret"), 3f));
             Near(new Vector2(-6f, 5f), turret, 0.01f);
             EngineLoop.Step();
             Assert.Equal(100f, turret.DetectionRadius);

@@ -16,13 +16,6 @@ namespace Tests
     /// 035 boss Barrett, 036 Werewolf.</summary>
     public class Enemies15Tests : EngineTest
     {
-        static Transform Point(float x, float y = 0.5f)
-        {
-            var point = new GameObject("Point");
-            point.transform.position = new Vector3(x, y);
-            return point.transform;
-        }
-
         /// <summary>A feedback that plays an FMOD event where it is played, heard through the sound manager.</summary>
         static MMFeedbacks Puff(string fmodEvent)
         {
@@ -93,7 +86,7 @@ namespace Tests
         {
             Scene.Floor();
             Character player = Scene.Player(new Vector2(3f, 0f));
-            Transform[] points = { Point(-6f), Point(6f) };
+            Transform[] points = { Scene.Point(-6f), Scene.Point(6f) };
             var dancer = Scene.Enemy<TCM_031LionDancerAI>(new Vector2(-6f, 0f), ai =>
             {
                 ai.gameObject.AddComponent<CharacterJump>();
@@ -301,7 +294,7 @@ namespace Tests
                 Scene.Melee(ai.gameObject, Scene.PlayerMask);
                 ai.TargetLayer = Scene.PlayerMask;
                 ai.DetectRadius = 10f;
-                ai.FlyPoints = new[] { Point(-5f, 2.5f), Point(5f, 2.5f) };
+                ai.FlyPoints = new[] { Scene.Point(-5f, 2.5f), Scene.Point(5f, 2.5f) };
                 ai.SmashRadius = 0.5f;
                 ai.FlyDuration = 1f;
                 ai.PauseBeforeSmash = 0.2f;
@@ -369,11 +362,11 @@ namespace Tests
                 ai.JumpSpeed = 20f;
                 ai.InfluencerDuration = 1f;
                 ai.DestroyProjectile = new GameObject("Destroy Projectiles");
-                ai.CenterPoint = Point(0f);
-                ai.InPortalPoints = new[] { Point(-8f, 4f), Point(8f, 4f) };
-                ai.OutPortalPoints = new[] { Point(10f, 5f), Point(-10f, 5f) };
-                ai.SidePortals = new[] { Point(-14f, 4f), Point(-14f, 1f), Point(14f, 4f), Point(14f, 1f) };
-                ai.LandingPoints = new[] { Point(-6f), Point(6f) };
+                ai.CenterPoint = Scene.Point(0f);
+                ai.InPortalPoints = new[] { Scene.Point(-8f, 4f), Scene.Point(8f, 4f) };
+                ai.OutPortalPoints = new[] { Scene.Point(10f, 5f), Scene.Point(-10f, 5f) };
+                ai.SidePortals = new[] { Scene.Point(-14f, 4f), Scene.Point(-14f, 1f), Scene.Point(14f, 4f), Scene.Point(14f, 1f) };
+                ai.LandingPoints = new[] { Scene.Point(-6f), Scene.Point(6f) };
                 ai.Portals = Enumerable.Range(0, 4).Select(i => new GameObject("Portal " + i).AddComponent<Teleporter>()).ToArray();
                 ai.LeftHazards = Hazards("Left Wave", 3);
                 ai.RightHazards = Hazards("Right Wave", 3);
@@ -457,7 +450,7 @@ namespace Tests
                 ai.TeleportDuration = 0.3f;
                 ai.AttackDistance = 1.5f;
                 ai.AttackCount = 2;
-                ai.RestingArea = new[] { Point(8f), Point(-8f) };
+                ai.RestingArea = new[] { Scene.Point(8f), Scene.Point(-8f) };
                 ai.AttackPuffVFX = Puff("event:/Wolf/Puff");
                 ai.GroundTeleportFeedback = Puff("event:/Wolf/Ground");
                 ai.SoundObjects = Scene.Emitters(ai, 4);

@@ -43,21 +43,9 @@ namespace Tests
         }
 
         /// <summary>Plays frames until the condition holds, for at most the given seconds; says whether it held.</summary>
-        static bool Until(Func<bool> condition, float seconds)
-        {
-            for (float end = Time.time + seconds; Time.time < end; EngineLoop.Step()) if (condition()) return true;
-            return condition();
-        }
-
-        static Transform Point(float x, float y) { return new GameObject("Point") { transform = { position = new Vector3(x, y) } }.transform; }
 
         static AnimationCurve Flat(float value) { return AnimationCurve.Linear(0f, value, 1f, value); }
 
-        static float Param(FMODUnity.StudioEventEmitter emitter, string name)
-        {
-            emitter.EventInstance.getParameterByName(name, out float value);
-            return value;
-        }
 
         [Fact]
         public void JimsBrotherWakesRunsToThePlayerAndHitsHim()
@@ -91,8 +79,8 @@ namespace Tests
             Scene.Block(new Vector2(0f, 1f), new Vector2(1f, 2f), "Wall");
             player.transform.position = new Vector3(-1.5f, 0.5f);
             var character = brother.GetComponent<Character>();
-            Assert.True(Until(() => !character.IsFacingRight, 3f));
-            Assert.True(Until(() => character.IsFacingRight, 3f));
+            Assert.True(Scene.Until(() => !character.IsFacingRight, 3f));
+            Assert.True(Scene.Until(() => character.IsFacingRight, 3f));
             Assert.Equal(1f, brother.transform.position.x, 1);
             EngineLoop.Run(0.3f);
             Assert.True(brother.transform.position.x > 1.5f);
@@ -114,7 +102,7 @@ namespace Tests
                 ai.JumpHeight = 3f;
                 ai.BlockObjectPooler = Pool("Block");
                 ai.GroundLayer = Scene.Platforms;
-                ai.JumpPoints = new[] { Point(-6f, 0.5f), Point(0f, 0.5f) };
+                ai.JumpPoints = new[] { Scene.Point(-6f, 0.5f), Scene.Point(0f, 0.5f) };
                 ai.JumpHeightCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
                 ai.LandHeightCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
                 ai.JumpSpeedCurve = ai.LandSpeedCurve = Flat(1f);
@@ -130,12 +118,12 @@ namespace Tests
             {
                 EngineLoop.Step();
                 top = Mathf.Max(top, spawner.transform.position.y);
-                if (spawner.transform.position.y > 1f) Assert.Equal(1f, Param(spawner.SoundObjects[2], "Airborne"));
+                if (spawner.transform.position.y > 1f) Assert.Equal(1f, Scene.Param(spawner.SoundObjects[2], "Airborne"));
             }
             Assert.True(top > 3f);
             Assert.True(HealthOf(spawner).ImmuneToKnockback);
             Assert.Equal(new Vector3(-6f, 0.5f), spawner.transform.position);
-            Assert.Equal(0f, Param(spawner.SoundObjects[2], "Airborne"));
+            Assert.Equal(0f, Scene.Param(spawner.SoundObjects[2], "Airborne"));
             Assert.True(spawner.SoundObjects[2].IsPlaying());
             Assert.Contains(Active("Block"), b => b.transform.position.x == 0f);
 
@@ -143,9 +131,9 @@ namespace Tests
             Assert.Empty(Active("Block"));
 
             player.transform.position = new Vector3(-3f, 0.5f);
-            Assert.True(Until(() => Active("Block").Any(), 2f));
+            Assert.True(Scene.Until(() => Active("Block").Any(), 2f));
             player.transform.position = new Vector3(20f, 0.5f);
-            Assert.True(Until(() => spawner.transform.position.x == 0f, 3f));
+            Assert.True(Scene.Until(() => spawner.transform.position.x == 0f, 3f));
             Assert.Equal(new[] { -6f, -3f }, Active("Block").Select(b => b.transform.position.x).OrderBy(x => x));
         }
 
@@ -194,7 +182,7 @@ namespace Tests
             EngineLoop.Run(1.2f);
             Assert.True(shooter.transform.position.y > y + 3.5f);
 
-            Assert.True(Until(() => shooter.transform.localScale.x == 2f, 2f));
+            Assert.True(Scene.Until(() => shooter.transform.localScale.x == 2f, 2f));
             shooter.gameObject.SetActive(false);
             shooter.gameObject.SetActive(true);
             EngineLoop.Step(2);
@@ -231,12 +219,12 @@ namespace Tests
 
             EngineLoop.Run(0.5f);
             Assert.Equal(0.2f, vampire.GetComponent<SpriteRenderer>().color.a, 2);
-            Assert.Equal(0f, Param(vampire.SoundObjects[0], "Visibility"));
-            Assert.True(Until(() => thrown() != null, 3f));
+            Assert.Equal(0f, Scene.Param(vampire.SoundObjects[0], "Visibility"));
+            Assert.True(Scene.Until(() => thrown() != null, 3f));
             Assert.True(vampire.transform.position.y > 4.5f && Mathf.Abs(vampire.transform.position.x - 4f) < 3f);
             Assert.False(animator.GetBool("HasSword"));
             Assert.True(vampire.SoundObjects[1].IsPlaying() && vampire.SoundObjects[4].IsPlaying());
-            Assert.Equal(1f, Param(vampire.SoundObjects[0], "Visibility"));
+            Assert.Equal(1f, Scene.Param(vampire.SoundObjects[0], "Visibility"));
 
             GameObject first = thrown();
             EngineLoop.Step(3);
@@ -251,7 +239,7 @@ namespace Tests
             Assert.True(vampire.SoundObjects[2].IsPlaying());
             Assert.True(animator.GetBool("HasSword"));
 
-            Assert.True(Until(() => thrown() != null, 4f));
+            Assert.True(Scene.Until(() => thrown() != null, 4f));
             EngineLoop.Run(1f);
             Assert.True(HealthOf(player).CurrentHealth < health);
             GameObject second = thrown();
@@ -278,17 +266,17 @@ namespace Tests
                 ai.AttackDuration = 0.3f;
                 ai.AttackEndDuration = 0.1f;
                 ai.AttackDistance = 2f;
-                ai.LeftWallHang1 = Point(-8f, 6f);
-                ai.LeftWallHang2 = Point(-8f, 2f);
-                ai.RightWallHang1 = Point(8f, 6f);
-                ai.RightWallHang2 = Point(8f, 2f);
+                ai.LeftWallHang1 = Scene.Point(-8f, 6f);
+                ai.LeftWallHang2 = Scene.Point(-8f, 2f);
+                ai.RightWallHang1 = Scene.Point(8f, 6f);
+                ai.RightWallHang2 = Scene.Point(8f, 2f);
                 ai.WallHangDuration = 0.6f;
                 ai.WolvesPool = Pool("Wolf");
                 ai.WaitBeforeSpawn = ai.WaitAfterSpawn = ai.IntervalSpawn = 0.1f;
                 ai.WolvesCount = 2;
-                ai.FlyPoints = new[] { Point(-5f, 6f), Point(5f, 6f) };
+                ai.FlyPoints = new[] { Scene.Point(-5f, 6f), Scene.Point(5f, 6f) };
                 ai.takeOffSmoke = Scene.Prefab("Take-off Smoke");
-                ai.BlockPoints = new[] { Point(-3f, 0f), Point(3f, 0f) };
+                ai.BlockPoints = new[] { Scene.Point(-3f, 0f), Scene.Point(3f, 0f) };
                 ai.BlockPool = Pool("Tombstone");
                 ai.FlyStartTime = 0.1f;
                 ai.LevitateDuration = 0.3f;
@@ -317,23 +305,23 @@ namespace Tests
             var animator = william.GetComponent<Animator>();
             int health = HealthOf(kid).CurrentHealth;
 
-            Assert.True(Until(() => HealthOf(kid).CurrentHealth < health, 2f));
+            Assert.True(Scene.Until(() => HealthOf(kid).CurrentHealth < health, 2f));
             Assert.True(william.transform.position.x < kid.transform.position.x && william.GetComponent<Character>().IsFacingRight);
             Assert.True(william.SoundObjects[2].IsPlaying());
-            Assert.True(Until(() => Active("Shot").Any(), 3f));
+            Assert.True(Scene.Until(() => Active("Shot").Any(), 3f));
             Assert.Equal(8f, Mathf.Abs(william.transform.position.x));
             Assert.True(animator.GetBool("WallHang"));
-            Assert.Equal(1f, Param(william.SoundObjects[5], "Airborne"));
-            Assert.True(Until(() => animator.GetBool("Levitate"), 3f));
+            Assert.Equal(1f, Scene.Param(william.SoundObjects[5], "Airborne"));
+            Assert.True(Scene.Until(() => animator.GetBool("Levitate"), 3f));
             Assert.Equal(2, Active("Wolf").Length);
             Assert.All(Active("Wolf"), w => Assert.True(Mathf.Abs(w.transform.position.x) <= 2f));
-            Assert.True(Until(() => Active("Arm-").Length == 2, 3f));
+            Assert.True(Scene.Until(() => Active("Arm-").Length == 2, 3f));
             Assert.Single(Active("Take-off Smoke"));
             Assert.Equal(new[] { -3f, 3f }, Active("Tombstone").Select(t => t.transform.position.x).OrderBy(x => x));
             Assert.Equal(2, william.GroupCam.m_Targets.Count);
             health = HealthOf(kid).CurrentHealth;
-            Assert.True(Until(() => HealthOf(kid).CurrentHealth < health, 1.6f));
-            Assert.True(Until(() => !animator.GetBool("Levitate"), 1f));
+            Assert.True(Scene.Until(() => HealthOf(kid).CurrentHealth < health, 1.6f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Levitate"), 1f));
             Assert.Empty(Active("Arm-"));
             Assert.Empty(william.GroupCam.m_Targets);
             Assert.Equal(4, Active("Arm Smoke").Length);
@@ -358,10 +346,10 @@ namespace Tests
                 ai.AirSlashHeight = 5f;
                 ai.PauseBeforeAirSlash = ai.PauseBeforeDashSlash = ai.DelayCombo = ai.DelayAfterFirstHit = 0.2f;
                 ai.DashSlashDistance = 6f;
-                ai.DashMidPoint = Point(0f, 0.5f);
-                ai.EmailBarragePoints = new[] { Point(-8f, 6f), Point(8f, 6f) };
-                ai.MeleeComboSide = new[] { Point(-6f, 0.5f), Point(6f, 0.5f) };
-                ai.endPoint = Point(0f, 0.5f);
+                ai.DashMidPoint = Scene.Point(0f, 0.5f);
+                ai.EmailBarragePoints = new[] { Scene.Point(-8f, 6f), Scene.Point(8f, 6f) };
+                ai.MeleeComboSide = new[] { Scene.Point(-6f, 0.5f), Scene.Point(6f, 0.5f) };
+                ai.endPoint = Scene.Point(0f, 0.5f);
                 ai.MeleeGroundFeedback = Feedback("event:/Slam");
                 ai.MeleeComboGroundFeedback = Feedback("event:/Combo");
                 ai.AfterBetrayalFeedback = Feedback("event:/Betrayal");
@@ -396,11 +384,11 @@ namespace Tests
 
             EngineLoop.Run(1f);
             Assert.False(francis.GetComponent<SpriteRenderer>().enabled);
-            Assert.True(Until(() => animator.GetBool("AirSlash"), 1f));
+            Assert.True(Scene.Until(() => animator.GetBool("AirSlash"), 1f));
             Assert.True(francis.GetComponent<SpriteRenderer>().enabled && animator.GetBool("TeleportAppear"));
             Assert.Equal(-2f, francis.transform.position.x);
             Assert.Equal(5.5f, francis.transform.position.y, 1);
-            Assert.True(Until(() => played.Contains("event:/Slam"), 1f));
+            Assert.True(Scene.Until(() => played.Contains("event:/Slam"), 1f));
             Assert.Equal(0.5f, francis.transform.position.y, 2);
             Assert.True(HealthOf(player).CurrentHealth < 10);
             play(3f);
@@ -445,7 +433,7 @@ namespace Tests
                 ai.IdleDuration = 0.3f;
                 ai.DeadZone = 2f;
                 ai.MoveSpeed = ai.SpeedtoFly = 20f;
-                ai.FlyingPoints = new System.Collections.Generic.List<Transform> { Point(-10f, 8f), Point(0f, 2f), Point(10f, 8f), Point(5f, 2f) };
+                ai.FlyingPoints = new System.Collections.Generic.List<Transform> { Scene.Point(-10f, 8f), Scene.Point(0f, 2f), Scene.Point(10f, 8f), Scene.Point(5f, 2f) };
                 ai.ShootAnim = "Shoot";
                 ai.SlamAnim = "Slam";
                 ai.InfluencerAnim = "Influencer";
@@ -479,25 +467,25 @@ namespace Tests
             Assert.True(at().x < -2f);
             Assert.Equal(new[] { 40f, -40f, 30f, -30f, 20f, -20f, 10f, -10f }, influencer.Cast<Transform>().Select(c => c.localPosition.x));
             Assert.False(influencer.gameObject.activeSelf || laser.gameObject.activeSelf || machine.ArmCollider.activeSelf);
-            Assert.True(Until(() => laser.gameObject.activeSelf, 1f));
+            Assert.True(Scene.Until(() => laser.gameObject.activeSelf, 1f));
             Vector2 aim = player.transform.position - machine.laserStart.position;
             Assert.Equal(Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg + 360f, machine.laserStart.rotation.eulerAngles.z, 0);
             Assert.True(animator.GetBool("Shoot"));
-            Assert.True(Until(() => Active("Wave(Clone)").Any(), 3f));
+            Assert.True(Scene.Until(() => Active("Wave(Clone)").Any(), 3f));
             Assert.Equal(new Vector3(0f, 2f), at());
             Assert.True(animator.GetBool("Slam") && animator.GetBool("ReachSmash") && machine.ArmCollider.activeSelf && machine.PlatformCollider.activeSelf);
-            Assert.True(Until(() => Active("Intern(Clone)").Any(), 2f));
+            Assert.True(Scene.Until(() => Active("Intern(Clone)").Any(), 2f));
             Assert.True(machine.SoundObjects[0].IsPlaying());
             Assert.True(HealthOf(player).CurrentHealth < 10);
-            Assert.True(Until(() => influencer.gameObject.activeSelf, 3f));
+            Assert.True(Scene.Until(() => influencer.gameObject.activeSelf, 3f));
             Assert.Equal(new Vector3(5f, 2f), at());
             Assert.True(machine.InfluencerBodyCollider.activeSelf && animator.GetBool("Influencer"));
-            Assert.True(Until(() => influencer.Cast<Transform>().All(c => !c.gameObject.activeSelf), 3f));
+            Assert.True(Scene.Until(() => influencer.Cast<Transform>().All(c => !c.gameObject.activeSelf), 3f));
             Assert.Equal(22f, influencer.position.y);
-            Assert.True(Until(() => at().y == 8f, 2f));
+            Assert.True(Scene.Until(() => at().y == 8f, 2f));
             Assert.False(machine.InfluencerBodyCollider.activeSelf);
 
-            Assert.True(Until(() => machine.ArmCollider.activeSelf, 4f));
+            Assert.True(Scene.Until(() => machine.ArmCollider.activeSelf, 4f));
             player.RespawnAt(player.transform, Character.FacingDirections.Right);
             Assert.False(machine.ArmCollider.activeSelf || machine.PlatformCollider.activeSelf);
             HealthOf(machine).Kill();
@@ -509,10 +497,10 @@ namespace Tests
         {
             TCM_Player kid = LevelTests.Kid(Vector2.zero);
             var william = William(new Vector2(-6f, 0f));
-            Assert.True(Until(() => Active("Tombstone").Any(), 6f));
+            Assert.True(Scene.Until(() => Active("Tombstone").Any(), 6f));
             HealthOf(william).Damage(1, kid.gameObject, 0f, 0f);
-            Assert.True(Until(() => william.GetComponent<CorgiController>().Speed.y < -1f, 0.4f));
-            Assert.True(Until(() => Active("Arm-").Length == 2, 3f));
+            Assert.True(Scene.Until(() => william.GetComponent<CorgiController>().Speed.y < -1f, 0.4f));
+            Assert.True(Scene.Until(() => Active("Arm-").Length == 2, 3f));
 
             HealthOf(william).Kill();
             Assert.Empty(Active("Tombstone"));
@@ -530,7 +518,7 @@ namespace Tests
             FmodAudioEvent.Delegate listen = (e, at, delay) => played.Add(e);
             FmodAudioEvent.Register(listen);
             var francis = Francis(player);
-            Assert.True(Until(() => played.Contains("event:/Slam"), 3f));
+            Assert.True(Scene.Until(() => played.Contains("event:/Slam"), 3f));
 
             francis.DeathBetrayal();
             EngineLoop.Run(1f);

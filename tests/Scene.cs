@@ -177,5 +177,27 @@ namespace Tests
             weapon.TimeBetweenUses = 0.5f;
             return weapon;
         }
+
+        /// <summary>Plays frames until the condition holds, for at most the given seconds; whether it holds.</summary>
+        public static bool Until(Func<bool> condition, float seconds = 5f)
+        {
+            for (int frames = (int)(seconds * 60f); frames > 0 && !condition(); frames--) EngineLoop.Step();
+            return condition();
+        }
+
+        /// <summary>A point of a level (a spawn, a destination) where a scene puts an empty object.</summary>
+        public static Transform Point(float x, float y = 0.5f)
+        {
+            var point = new GameObject("Point");
+            point.transform.position = new Vector3(x, y);
+            return point.transform;
+        }
+
+        /// <summary>A parameter of an emitter's playing event.</summary>
+        public static float Param(StudioEventEmitter emitter, string name)
+        {
+            emitter.EventInstance.getParameterByName(name, out float value);
+            return value;
+        }
     }
 }
