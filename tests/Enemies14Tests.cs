@@ -254,6 +254,10 @@ namespace Tests
             Assert.Equal(90f, colleague.transform.eulerAngles.z, 0.5f);
             Assert.True(fart.IsPlaying() && Scene.Param(fart, "Turning") == 0f);
 
+            // it climbs the wall's face: x held there while y rises, not lifted onto the top
+            Assert.True(Scene.Until(() => colleague.transform.position.y > 2f, 1f));
+            Assert.InRange(colleague.transform.position.y, 2f, 2.2f);
+            Assert.Equal(2.5f, colleague.transform.position.x, 0.05f);
             Assert.True(Scene.Until(() => colleague.transform.eulerAngles.z < 1f));
             Assert.Equal(2.5f, colleague.transform.position.x, 0.05f);
             Assert.InRange(colleague.transform.position.y, 4.4f, 5f);

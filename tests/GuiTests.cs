@@ -251,6 +251,7 @@ namespace Tests
 
             Assert.Equal(Empty, images[4].sprite);
             Assert.NotEqual(Color.black, images[4].color);
+            Assert.True(images[4].transform.localScale.x > 1f, "the changed heart grows: " + images[4].transform.localScale.x);
             Assert.Equal(Full, images[3].sprite);
 
             EngineLoop.Run(0.5f);
@@ -258,6 +259,7 @@ namespace Tests
             Assert.Equal(new[] { Full, Full, Full, Empty, Empty }, Array.ConvertAll(images, h => h.sprite));
             Assert.Equal(Color.black, images[3].color);
             Assert.Equal(Color.black, images[4].color);
+            Assert.Equal(Vector3.one, images[4].transform.localScale);
 
             hearts.UpdateHearts(0f, 0f, 10f, "Player2");
             Assert.Equal(Full, images[0].sprite);

@@ -82,6 +82,39 @@ namespace Tests
             Press(KeyCode.X);
             Assert.Equal(health - 1, enemy.CurrentHealth);
         }
+
+        [Fact]
+        public void ShootKeyFiresTheEnergyBlasterWhileItsEnergyLasts()
+        {
+            Manager();
+            Scene.Managers();
+            Scene.Floor();
+            Character player = Scene.Player(Vector2.zero, go =>
+            {
+                var stock = go.AddComponent<TCM_Energy>();
+                stock.InitialEnergy = stock.DefaultMaxEnergy = 3;
+                stock.RecoveryActive = false;
+                TCM_ProjectileWeapon blaster = Scene.Gun(Scene.Shot<Projectile>());
+                blaster.EnergyBased = true;
+                blaster.EnergyConsumption = 2;
+                go.AddComponent<CharacterHandleWeapon>().InitialWeapon = blaster;
+            });
+            EngineLoop.Step();
+            TCM_Energy energy = player.GetComponent<TCM_Energy>();
+
+            Press(KeyCode.C);
+            EngineLoop.Step(2);
+            Projectile shot = Object.FindObjectOfType<Projectile>();
+            Assert.Equal(1, energy.CurrentEnergy);
+            Assert.True(shot != null && X(shot) > X(player), "C fires a shot ahead of the player");
+
+            shot.gameObject.SetActive(false);
+            EngineLoop.Run(1f);
+            Press(KeyCode.C);
+            EngineLoop.Step(2);
+            Assert.Equal(1, energy.CurrentEnergy);
+            Assert.Null(Object.FindObjectOfType<Projectile>());
+        }
     
         [Fact]
         public void RebindingPageBindsThePressedKeyShowsItAndTheSettingsKeepIt()

@@ -261,6 +261,14 @@ namespace Tests
 
             Assert.Equal("2.0", SceneManager.GetActiveScene().name);
             Assert.True(progress.GetLevelData("1.4").LevelComplete);
+
+            // the chosen level is not paused: its player walks
+            Scene.Floor();
+            Character player = Scene.Player(Vector2.zero);
+            Input.SetKey(KeyCode.RightArrow, true);
+            EngineLoop.Step(20);
+            Assert.True(player.transform.position.x > 0.5f, "the player walks: " + player.transform.position.x);
+            Assert.False(GameManager.Instance.Paused);
         }
     }
 }

@@ -122,7 +122,7 @@ namespace MoreMountains.CorgiEngine
         {
             if (amount == 0f) return;
             Vector3 start = transform.position;
-            float previousBottom = _boxCollider.Center.y - _boxCollider.Extents.y;
+            float previousBottom = _boxCollider.Center.y - _boxCollider.Extents.y, previousTop = previousBottom + 2f * _boxCollider.Extents.y;
             transform.position = start + (horizontal ? new Vector3(amount, 0f) : new Vector3(0f, amount));
             Vector2 center = _boxCollider.Center, half = _boxCollider.Extents;
 
@@ -135,6 +135,8 @@ namespace MoreMountains.CorgiEngine
                 // ground that rose into the feet (a platform going up) is stood on, not bumped into
                 bool underFeet = b.max.y <= previousBottom + 0.05f;
                 if (horizontal && underFeet) continue;
+                // a platform beside the box is neither ground for the still-frame probe nor a ceiling
+                if (!horizontal && (probe || amount > 0f) && !underFeet && b.min.y < previousTop - 0.05f) continue;
 
                 Vector3 p = transform.position;
                 if (horizontal)

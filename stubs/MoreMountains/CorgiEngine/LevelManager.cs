@@ -83,6 +83,8 @@ namespace MoreMountains.CorgiEngine
         {
             CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelEnd);
             MMGameEvent.Trigger("Save");
+            // as Corgi's, the game is unpaused before the level loads
+            CorgiEngineEvent.Trigger(CorgiEngineEventTypes.UnPause);
             LoadingSceneManager.LoadScene(levelName, loadingScene);
         }
 

@@ -305,6 +305,13 @@ namespace MoreMountains.CorgiEngine
             if (InitialWeapon != null) ChangeWeapon(InitialWeapon, null);
         }
 
+        /// <summary>Shoot going down starts shooting; going up stops it.</summary>
+        protected override void HandleInput()
+        {
+            if (_inputManager.ShootButton.State.CurrentState == MMInput.ButtonStates.ButtonDown) ShootStart();
+            if (_inputManager.ShootButton.State.CurrentState == MMInput.ButtonStates.ButtonUp) ShootStop();
+        }
+
         public virtual void ShootStart()
         {
             if (!CanAct || CurrentWeapon == null) return;
