@@ -83,6 +83,16 @@ namespace Tests
         }
 
         [Fact]
+        public void APressWhileALineIsTypedTypesTheNextLineInItsPlace()
+        {
+            Level(null, "Lobby_01", "Lobby_02");
+            TCM_DialogueBox box = WalkIn();
+            EngineLoop.Step(10);
+            Press();
+            Assert.Equal(Thought, box.DialogueText.text);
+        }
+
+        [Fact]
         public void TheBoxTypesEachLineWithTheSpeakersPortraitOnItsSideThenFadesOut()
         {
             Level(null, "Lobby_01", "Lobby_02", "Lobby_03");

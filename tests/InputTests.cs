@@ -170,15 +170,7 @@ namespace Tests
         {
             TCM_InputManager manager = Manager();
             EngineLoop.Step();
-            var go = new GameObject("Melee Guide");
-            go.SetActive(false);
-            var guide = go.AddComponent<TCM_GUIButtonGuide>();
-            guide.InputID = TCM_InputDatabase.InputID.Melee;
-            guide.InputIcons = Icons();
-            guide.Image = go.AddComponent<Image>();
-            guide.Text = Scene.Child(go.transform, "Label").AddComponent<Text>();
-            go.SetActive(true);
-            EngineLoop.Step();
+            TCM_GUIButtonGuide guide = Guide(TCM_InputDatabase.InputID.Melee);
             Assert.Equal("Key X", guide.Image.sprite.name);
 
             Press(KeyCode.Joystick1Button0);
@@ -190,6 +182,43 @@ namespace Tests
             EngineLoop.Step();
             Assert.Equal("L. Shift", guide.Text.text);
             Assert.Equal("Blank Key", guide.Image.sprite.name);
+        }
+
+        /// <summary>A button guide for the action, with its image and label.</summary>
+        static TCM_GUIButtonGuide Guide(TCM_InputDatabase.InputID action)
+        {
+            var go = new GameObject(action + " Guide");
+            go.SetActive(false);
+            var guide = go.AddComponent<TCM_GUIButtonGuide>();
+            guide.InputID = action;
+            guide.InputIcons = Icons();
+            guide.Image = go.AddComponent<Image>();
+            guide.Text = Scene.Child(go.transform, "Label").AddComponent<Text>();
+            go.SetActive(true);
+            EngineLoop.Step();
+            return guide;
+        }
+
+        [Fact]
+        public void HiddenButtonGuideShowsAgainWhenItsActionGetsAKey()
+        {
+            TCM_InputManager manager = Manager();
+            EngineLoop.Step();
+            TCM_GUIButtonGuide reload = Guide(TCM_InputDatabase.InputID.Reload), grab = Guide(TCM_InputDatabase.InputID.Grab);
+            EngineLoop.Run(0.5f);
+            Assert.Equal("R", reload.Text.text);
+            Assert.Equal(Color.white, reload.Image.color);
+            Assert.Equal(0f, grab.Image.color.a);
+
+            Press(KeyCode.Joystick1Button0);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(0f, reload.Image.color.a);
+            Press(KeyCode.Space);
+            manager.InputDatabase.SetKeyboardInput(TCM_InputDatabase.InputID.Grab, KeyCode.G);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(Color.white, reload.Image.color);
+            Assert.Equal("G", grab.Text.text);
+            Assert.Equal(Color.white, grab.Image.color);
         }
 
         [Fact]

@@ -159,6 +159,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewGameAtTheTitleKeepsTheKeyMapSavedInALevel()
+        {
+            _game.Scene("1-1");
+            EngineLoop.Step(2);
+            _game.Input.InputDatabase.SetKeyboardInput(TCM_InputDatabase.InputID.Jump, KeyCode.J);
+            _game.Progress.SaveGameSettings();
+            Application.Quit();
+
+            Title().NewGameSlot(1);
+            _game.Scene("1-1");
+            EngineLoop.Step(2);
+            Assert.Equal(KeyCode.J, _game.Input.InputDatabase.Jump.KeyboardID);
+        }
+
+        [Fact]
         public void ALevelWithoutASaveKeepsThePlayersValuesAndASlotWithoutAFileLoadsNothing()
         {
             _game.Scene("1-1");
@@ -280,12 +295,15 @@ namespace Tests
         {
             Play("1-1", 0, 1f);
             TCM_SaveLoadMenu menu = Title();
+            _game.Progress.SaveGRoundEmail("kid@office.example");
             _game.Progress.DeleteEverything();
             menu.SetupLoadGameMenu();
 
             foreach (TCM_SaveLoadMenu.SlotInfo slot in menu.LoadGameSlots) Assert.False(slot.SlotButton.interactable);
             Assert.Equal("", _game.Infos[0].SaveData.CurrentGameLevel);
             Assert.Equal(0f, _game.Infos[0].SaveData.PlayTime);
+            Application.Quit();
+            Assert.Equal("", _game.Scene("Title", player: false).Progress.GetGRoundEmail());
         }
 
         [Fact]
@@ -306,7 +324,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LastHitInvulnerabilityShieldsTheLastHeartsAndTheElevatorTakesTheInput()
+        public void LastHitInvulnerabilityShieldsTheLastHeartsBesideTheInvulnerableDashAndTheElevatorTakesTheInput()
         {
             _game.Scene("1-1", playerSetup: go => go.GetComponent<Health>().MaximumHealth = go.GetComponent<Health>().InitialHealth = 12);
             Image shield = FindGui().LastHealthShield = new GameObject("Shield").AddComponent<Image>();
@@ -317,7 +335,7 @@ namespace Tests
                 ai.GetComponent<TCM_DamageOnTouch>().DamageCausedKnockbackType = DamageOnTouch.KnockbackStyles.NoKnockback;
             });
             EngineLoop.Step(2);
-            _game.Player.LastHitInvulnerability = true;
+            _game.Player.LastHitInvulnerability = _game.Player.InvulnerableDash = true;
             enemy.transform.position = new Vector2(0.5f, 0.5f);
 
             EngineLoop.Run(2f);
@@ -326,6 +344,11 @@ namespace Tests
             EngineLoop.Run(3.1f);
             Assert.Equal(6, _game.Player.Health);
             Assert.False(shield.gameObject.activeSelf);
+            _game.Player.GetComponent<CharacterDash>().InitiateDash();
+            EngineLoop.Step();
+            Assert.True(_game.Player.GetComponent<Health>().Invulnerable);
+            EngineLoop.Run(1f);
+            Assert.False(_game.Player.GetComponent<Health>().Invulnerable);
 
             _game.Player.EnterElevator();
             Assert.True(_game.Player.GetComponent<Animator>().GetBool("EnterDoor"));

@@ -150,6 +150,7 @@ namespace SyviNo
 
         protected bool LandedSoundPlayed;
         protected bool _cacheInvulnerability;
+        protected bool _dashInvulnerable;
         protected TCM_DamageOnTouch _meleeDamage;
         protected CharacterPause _pauseAbility;
         protected Coroutine _lastHitCoroutine;
@@ -223,10 +224,12 @@ namespace SyviNo
                 if (_character.MovementState.CurrentState == CharacterStates.MovementStates.Dashing)
                 {
                     _health.Invulnerable = true;
+                    _dashInvulnerable = true;
                 }
-                else
+                else if (_dashInvulnerable)
                 {
                     _health.Invulnerable = _cacheInvulnerability;
+                    _dashInvulnerable = false;
                 }
             }
         }

@@ -16,12 +16,15 @@ public class TCM_DialogueBox : DialogueBox
     [MMReadOnly]
     public DialogueInfo DialogueInfo;
 
+    protected Coroutine _animateTextCoroutine;
+
     /// <summary>
     /// Overrides the ChangeText method to use text scrolling
     /// </summary>
     public override void ChangeText(string newText)
     {
-        StartCoroutine(AnimateText(newText));
+        if (_animateTextCoroutine != null) StopCoroutine(_animateTextCoroutine);
+        _animateTextCoroutine = StartCoroutine(AnimateText(newText));
     }
 
     

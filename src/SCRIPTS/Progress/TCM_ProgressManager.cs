@@ -617,6 +617,7 @@ namespace SyviNo
             {
                 ResetSlotProgress(i);
             }
+            ResetGameSettings();
 
             // log
             Debug.Log("TCM_Progress Manager : Deleted All Saves & Game Settings!");
@@ -693,7 +694,7 @@ namespace SyviNo
             {
                 _savedInputKeys = _inputManager.InputDatabase.Clone();
             }
-            else
+            else if (_savedInputKeys?.InputList == null)
             {
                 _savedInputKeys = DefaultInput.Inputs.Clone();
             }

@@ -111,13 +111,6 @@ namespace SyviNo
 		}
 
 		/// <summary>
-		/// Sets the new health value to be displayed
-		/// </summary>
-		/// <param name="currentHealth"></param>
-		/// <param name="minHealth"></param>
-		/// <param name="maxHealth"></param>
-		/// <param name="playerID"></param>
-		/// <summary>
 		/// Shows a count (the coupons) on all the hearts of this display
 		/// </summary>
 		public virtual void UpdateHearts(float count)
@@ -125,6 +118,13 @@ namespace SyviNo
 			UpdateHearts(count, 0f, HeartProvision * UnitsPerHeart, PlayerID);
 		}
 
+		/// <summary>
+		/// Sets the new health value to be displayed
+		/// </summary>
+		/// <param name="currentHealth"></param>
+		/// <param name="minHealth"></param>
+		/// <param name="maxHealth"></param>
+		/// <param name="playerID"></param>
 		public virtual void UpdateHearts(float currentHealth, float minHealth, float maxHealth, string playerID)
 		{			
 			if (PlayerID != playerID)

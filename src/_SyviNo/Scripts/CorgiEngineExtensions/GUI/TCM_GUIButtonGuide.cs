@@ -28,7 +28,7 @@ namespace SyviNo
 
 		protected virtual void Update()
 		{
-			if (_inputManager != null && _isShowing)
+			if (_inputManager != null)
 			{
 				if (_currentInputDevice != _inputManager.LastInputDevice)
 				{
@@ -46,6 +46,7 @@ namespace SyviNo
 
 		public virtual void Show()
 		{
+			_currentInputDevice = _inputManager.LastInputDevice;
 			if (_inputManager.LastInputDevice == TCM_InputDevice.Controller)
 			{
 				_keyCode = GetKeyCode(TCM_InputDevice.Controller);

@@ -201,7 +201,7 @@ namespace SyviNo
                     {
                         if (ItemSlots[i].RefItem.ItemName == item.ItemName)
                         {
-                            ItemSlots[i].Item = (TCM_UpgradeItem)item;
+                            ItemSlots[i].Item = item;
                             ItemSlots[i].SlotImage.sprite = item.Icon;
                             ItemSlots[i].QuantityText.text = "x" + item.Quantity;
                             ItemSlots[i].PurchaseButton.interactable = item.Quantity > 0;
