@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using MoreMountains.CorgiEngine;
 using SyviNo;
@@ -123,6 +124,29 @@ namespace Tests
             Assert.Equal(0f, box.RightPortrait.color.a);
             EngineLoop.Run(0.3f);
             Assert.Null(Box());
+        }
+
+        [Fact]
+        public void LinesReadTheSameOnACommaDecimalSystemAndASpeakerWithoutPortraitHidesTheLastOne()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Level(null, "Lobby_01", "Lobby_03", "Lobby_02");
+                TCM_DialogueBox box = WalkIn();
+                box.PortraitsContainer.GetPortraits().RemoveAt(1);   // the Kid has no portrait
+                EngineLoop.Run(1.5f);
+                Press();
+                Assert.Equal(Reply, box.DialogueText.text);
+                Assert.Equal(0f, box.LeftPortrait.color.a);
+                Assert.Equal(0f, box.RightPortrait.color.a);
+                Press();
+                Assert.Equal(Thought, box.DialogueText.text);
+                Assert.Equal(0.8f, box.DialogueInfo.Color.r);
+                Assert.Equal(0.02f, box.DialogueInfo.ReadTime);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]

@@ -57,6 +57,9 @@ public class TCM_DialogueBox : DialogueBox
                     RightPortrait.sprite = portrait.Image;
                     StartCoroutine(MMFade.FadeImage(RightPortrait, duration, _backgroundColor));
                 }
+            } else {
+                LeftPortrait.color = Color.clear;
+                RightPortrait.color = Color.clear;
             }
             
         } else {

@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using MoreMountains.Tools;
 using MoreMountains.CorgiEngine;
 using System;
+using System.Globalization;
 
 public class TCM_DialogueZone : DialogueZone
 {
@@ -84,13 +85,13 @@ public class TCM_DialogueZone : DialogueZone
                 }
 
                 // Get the color
-                float _R = float.Parse(dialogueXmlNode.Attributes["R"].Value);
-                float _G = float.Parse(dialogueXmlNode.Attributes["G"].Value);
-                float _B = float.Parse(dialogueXmlNode.Attributes["B"].Value);
+                float _R = float.Parse(dialogueXmlNode.Attributes["R"].Value, CultureInfo.InvariantCulture);
+                float _G = float.Parse(dialogueXmlNode.Attributes["G"].Value, CultureInfo.InvariantCulture);
+                float _B = float.Parse(dialogueXmlNode.Attributes["B"].Value, CultureInfo.InvariantCulture);
                 dialogue.Color = new Color(_R, _G, _B, 1.0f);
 
                 dialogue.PortraitId = dialogueXmlNode.Attributes["face"].Value;
-                dialogue.ReadTime = float.Parse(dialogueXmlNode.Attributes["readtime"].Value);
+                dialogue.ReadTime = float.Parse(dialogueXmlNode.Attributes["readtime"].Value, CultureInfo.InvariantCulture);
             }
         }
         

@@ -49,7 +49,7 @@ namespace SyviNo
 		[MMCondition("ChangeColorWhenBumping", true)]
 		public Color BumpColor = Color.white;	
 		[MMCondition("BumpScaleOnChange", true)]
-		public AnimationCurve BumpAnimationCurve = new AnimationCurve(new Keyframe(1f,1f), new Keyframe(0.3f,1.05f), new Keyframe(1f,1f)); 
+		public AnimationCurve BumpAnimationCurve = new AnimationCurve(new Keyframe(0f,1f), new Keyframe(0.3f,1.05f), new Keyframe(1f,1f)); 
 		[MMCondition("BumpScaleOnChange", true)]
 		public AnimationCurve BumpColorAnimationCurve = new AnimationCurve(new Keyframe(0f,0f), new Keyframe(0.3f,1f), new Keyframe(1f,0f)); 
 		protected bool WarningBumpInProgress = false;
@@ -163,6 +163,8 @@ namespace SyviNo
 
 			float maxHealth = (float)Params[2] / UnitsPerHeart;
 
+			float previousHealth = _health;
+			_health = currentHealth;
 
 			float waitDuration = BumpDuration / 2;
 
@@ -176,7 +178,7 @@ namespace SyviNo
 						Hearts[i].color = ActiveColor;
 
 						// if this is the first turned on or off heart, we make it bump
-						if ((i >= _health) && BumpScaleOnChange && BumpOnIncrease)
+						if ((i >= previousHealth) && BumpScaleOnChange && BumpOnIncrease)
 						{
 							StartCoroutine(BumpCoroutine(Hearts[i]));
 						}
@@ -187,7 +189,7 @@ namespace SyviNo
 						Hearts[i].color = InactiveColor;
 
 						// if this is the first turned on or off heart, we make it bump
-						if ((i < _health) && BumpScaleOnChange)
+						if ((i < previousHealth) && BumpScaleOnChange)
 						{
 							StartCoroutine(BumpCoroutine(Hearts[i]));
 
@@ -209,8 +211,6 @@ namespace SyviNo
 					Hearts[i].color = PreUpgradedColor;
 				}
 			}
-
-			_health = currentHealth;
 		}
 
 		/// <summary>
@@ -226,12 +226,12 @@ namespace SyviNo
 			if (rectTransform == null) { yield break; }
 
 			float journey = 0f;
-			float currentDeltaTime = (TimeScale == TimeScales.Time) ? Time.deltaTime : Time.unscaledDeltaTime;
 
 			_initialColor = heartImage.color;
 			_initialScale = Vector3.one;
 			while (journey <= BumpDuration)
 			{
+				float currentDeltaTime = (TimeScale == TimeScales.Time) ? Time.deltaTime : Time.unscaledDeltaTime;
 				journey += currentDeltaTime;
 				float percent = Mathf.Clamp01(journey / BumpDuration);
 
@@ -308,11 +308,11 @@ namespace SyviNo
 			if (rectTransform == null) { yield break; }
 
 			float journey = 0f;
-			float currentDeltaTime = (TimeScale == TimeScales.Time) ? Time.deltaTime : Time.unscaledDeltaTime;
 
 			_initialScale = Vector3.one;
 			while (journey <= BumpDuration)
 			{
+				float currentDeltaTime = (TimeScale == TimeScales.Time) ? Time.deltaTime : Time.unscaledDeltaTime;
 				journey += currentDeltaTime;
 				float percent = Mathf.Clamp01(journey / BumpDuration);
 

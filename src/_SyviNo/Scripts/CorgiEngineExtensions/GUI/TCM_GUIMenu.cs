@@ -216,11 +216,10 @@ namespace SyviNo
 		public virtual void Submit()
 		{
 			var go = EventSystem.current.currentSelectedGameObject;
-			PointerEventData pData = new PointerEventData(EventSystem.current);
 			
 			if (go != null)
 			{
-				go.GetComponent<Button>().OnPointerClick(pData);
+				PressButton(go);
 			}
 		}
 

@@ -67,6 +67,7 @@ namespace SyviNo
         protected bool _isSetup;
 
         protected Coroutine dialogueTyping;
+        protected Coroutine blackboardTyping;
 
         protected TCM_InputManager _inputManager;
 
@@ -294,12 +295,12 @@ namespace SyviNo
 
                 if (info.Item != null)
                 {
-                    StopAllCoroutines();
+                    if (blackboardTyping != null) StopCoroutine(blackboardTyping);
 
                     string[] texts = { info.Item.ItemName, info.Item.Description };
                     if (BlackboardScrollDelay > 0)
                     {
-                        StartCoroutine(AnimateBlackboardText(texts));
+                        blackboardTyping = StartCoroutine(AnimateBlackboardText(texts));
                     }
                     else
                     {
@@ -320,7 +321,7 @@ namespace SyviNo
             if (!_isSetup)
                 return;
 
-            StopAllCoroutines();
+            if (blackboardTyping != null) StopCoroutine(blackboardTyping);
             BlackboardTitle.text = "";
             BlackboardDesc.text = "";
             BlackboardImage.enabled = false;                                   
