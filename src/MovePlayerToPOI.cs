@@ -34,7 +34,10 @@ namespace SyviNo
 
         protected void OnTriggerEnter2D(Collider2D collider)
         {
-            _character = collider.GetComponent<Character>();
+            if (collider.GetComponent<TCM_Player>() != null)
+            {
+                _character = collider.GetComponent<Character>();
+            }
         }
 
         protected virtual void MovetoPoi()
@@ -55,7 +58,7 @@ namespace SyviNo
 
             //Let's calculate the destination
             var POI_x = PointOfInterest.position.x;
-            Vector2 destination = new Vector3(POI_x, player.transform.position.y, player.transform.position.z);
+            Vector3 destination = new Vector3(POI_x, player.transform.position.y, player.transform.position.z);
 
 
             Vector3 initialPos = player.transform.position;

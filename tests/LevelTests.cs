@@ -121,7 +121,7 @@ namespace Tests
             SceneManager.LoadScene("1.0");
             TCM_ProgressManager progress = Progress("1.0", "1.1");
             Kid(Vector2.zero);
-            var load = new GameObject("Next").AddComponent<TCM_MMLoadScene>();
+            var load = new GameObject("Next").AddComponent<TCM_LoadLevel>();
             load.SceneName = "1.1";
             var button = load.gameObject.AddComponent<Button>();
             button.onClick.AddListener(load.LoadScene);

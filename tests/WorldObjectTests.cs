@@ -146,6 +146,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoLeverForAnyoneIgnoresACrateAndWorksForThePlayer()
+        {
+            var door = new GameObject("Door");
+            TCM_Lever lever = Lever(door);
+            lever.OnlyAffectsPlayer = false;
+            lever.AutoActivation = true;
+            Scene.Block(new Vector2(0.8f, 1.8f), new Vector2(0.2f, 0.2f), "Crate");
+            EngineLoop.Step();
+
+            LevelTests.Kid(new Vector2(-2.5f, 0f));
+            Input.SetKey(KeyCode.RightArrow, true);
+            EngineLoop.Run(2f);
+            Assert.False(door.activeSelf);
+        }
+
+        [Fact]
         public void TimedLeverOpensAndResetsAfterItsDuration()
         {
             StudioEventEmitter sound = null;
@@ -217,6 +233,8 @@ namespace Tests
                 walk.FaceRight = false;
             });
             EngineLoop.Run(0.2f);
+            Scene.Block(new Vector2(0.4f, 1.4f), new Vector2(0.2f, 0.2f), "Crate");
+            EngineLoop.Step();
 
             Press(KeyCode.Space);
             EngineLoop.Run(0.5f);

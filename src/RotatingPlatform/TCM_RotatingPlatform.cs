@@ -16,6 +16,7 @@ namespace SyviNo
         protected override void LateUpdate() 
         {
             transform.rotation = Quaternion.identity;
+            if (Time.deltaTime <= 0f) return;
 
             // we compute the platform's speed from its movement since last frame
             _newSpeed = (transform.position - _positionLastFrame) / Time.deltaTime;

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace SyviNo
 {
-    public class TCM_MMLoadScene : MMLoadScene
+    public class TCM_LoadLevel : MMLoadScene
     {
         public bool LoadThroughLevelManager = true;
         public int LoadLevelScene = 0;

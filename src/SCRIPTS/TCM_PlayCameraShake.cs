@@ -12,7 +12,6 @@ namespace SyviNo
 
         private void Start()
         {
-            StartCoroutine(ApplyCameraShake());
         }
 
         private void Update()

@@ -25,7 +25,10 @@ namespace SyviNo
 
         protected virtual void OnDisable()
         {
-
+            if (_steamworksFoundation)
+            {
+                _steamworksFoundation.onOverlayActivated.RemoveListener(OnSteamOverlayActivated);
+            }
         }
 
         protected virtual void OnSteamOverlayActivated(bool activated)

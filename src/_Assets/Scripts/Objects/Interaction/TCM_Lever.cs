@@ -92,7 +92,7 @@ namespace SyviNo
 
         protected override void OnTriggerEnter2D(Collider2D collider)
         {
-            if (collider.GetComponent<Character>() != null)
+            if (collider.GetComponent<TCM_Player>() != null)
             {
                 _character = collider.GetComponent<Character>();
             }
@@ -101,7 +101,7 @@ namespace SyviNo
             {
                 base.OnTriggerEnter2D(collider);
             }
-            else
+            else if (collider.GetComponent<TCM_Player>() != null)
             {
                 ActivateEvents();
             }
@@ -129,7 +129,7 @@ namespace SyviNo
             x = transform.position.x + Offset.x;
             y = transform.position.y + Offset.y;
 
-            Vector2 newPosition = new Vector3(x, y, _player.transform.position.z);
+            Vector3 newPosition = new Vector3(x, y, _player.transform.position.z);
             Vector3 originalPosition = _player.transform.position;
             float moveStartTime = 0;
 
@@ -226,6 +226,10 @@ namespace SyviNo
                 _player.PlayAnimation(false, PullLeverAnimation);
                 _player.PlayAnimation(true, CancelLeverAnimation);
                 _player.EnableInput();
+                if (_health)
+                {
+                    _health.OnHit -= CancelLeverPull;
+                }
                 _canCancelLeverPull = false;
                 leverRoutine = null;
             }

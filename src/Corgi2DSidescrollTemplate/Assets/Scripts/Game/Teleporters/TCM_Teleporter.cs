@@ -37,7 +37,7 @@ namespace SyviNo
                 _player = collider.GetComponent<Character>();
             }
 
-            if (_player != null)
+            if (collider.GetComponent<Character>() != null)
             {
                 // Disable delay change scene if is not hit                
                 if (ApplyDelayOnlyIfNotHitBefore)
