@@ -146,6 +146,8 @@ namespace Tests
             boomerang.MinSpeed = boomerang.MaxSpeed = 100f;
             boomerang.SpinDuration = 0.2f;
             boomerang.SpeedCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            boomerang.WallLayers = Scene.Platforms;
+            boomerang.WallCheckDistance = 1f;
             TCM_EntityAI enemy = Shooter(boomerang, true);
 
             Projectile shot = Fire(enemy);
@@ -154,6 +156,69 @@ namespace Tests
             Assert.Equal(4.5f, path.Max(p => p.x), 0.1f);
             Assert.False(shot.gameObject.activeSelf);
             Assert.True(Vector2.Distance(path.Last(), enemy.transform.position) < 2.2f);
+
+            // aimed up at 45 degrees, facing its aim or not, it flies along the aim and turns below a ceiling
+            Scene.Block(new Vector2(0f, 3.5f), new Vector2(20f, 1f), "Ceiling");
+            enemy.GetComponent<CharacterHandleWeapon>().CurrentWeapon.transform.rotation = Quaternion.Euler(0f, 0f, 45f);
+            foreach (bool faceDirection in new[] { false, true })
+            {
+                shot.FaceDirection = faceDirection;
+                path = Track(Fire(enemy), 180);
+                Vector3 top = path.OrderBy(p => p.y).Last();
+                Assert.InRange(top.y, 1.5f, 2.5f);
+                Assert.True(top.x > 1f);
+                Assert.False(shot.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void DelayedShotLeavesTheWeaponWhereItIsAndRecoilEndsWhenTheWeaponIsPutAway()
+        {
+            Scene.Floor();
+            Scene.Player(new Vector2(-20f, 0f));
+            TCM_EntityAI enemy = Shooter(Scene.Shot<TCM_Projectile>(1f), true, weapon =>
+            {
+                weapon.SpawnDelay = 0.2f;
+                weapon.RecoilOnShoot = true;
+                weapon.MaxRecoilDistance = 1f;
+            });
+            var controller = enemy.GetComponent<CorgiController>();
+            float slopeAngle = controller.Parameters.MaximumSlopeAngle;
+
+            enemy.StartShoot();
+            EngineLoop.Step(3);
+            enemy.transform.position += new Vector3(3f, 0f);    // carried on during the wind-up
+            EngineLoop.Run(0.25f);
+            Assert.Equal(3.5f, UnityEngine.Object.FindObjectOfType<Projectile>().transform.position.x, 0.2f);
+
+            // put away in the middle of the recoil: the character falls and takes slopes again
+            enemy.GetComponent<CharacterHandleWeapon>().ChangeWeapon(null, null);
+            enemy.transform.position += new Vector3(0f, 2f);
+            EngineLoop.Run(1f);
+            Assert.Equal(0.5f, enemy.transform.position.y, 0.05f);
+            Assert.Equal(slopeAngle, controller.Parameters.MaximumSlopeAngle);
+        }
+
+        [Fact]
+        public void PhysicsOverrideLastsItsFullTimeAfterTheLatestShot()
+        {
+            Scene.Floor();
+            Scene.Player(new Vector2(-20f, 0f));
+            TCM_EntityAI enemy = Shooter(Scene.Shot<TCM_Projectile>(), true, weapon =>
+            {
+                weapon.ShouldOverrideParameters = true;
+                weapon.OverrideParameters = new CorgiControllerParameters { Gravity = -5f };
+                weapon.TimeBetweenUses = 0.2f;
+            });
+            var controller = enemy.GetComponent<CorgiController>();
+
+            Fire(enemy);
+            EngineLoop.Run(0.3f);
+            Fire(enemy);
+            EngineLoop.Run(0.3f);
+            Assert.Equal(-5f, controller.Parameters.Gravity);
+            EngineLoop.Run(0.3f);
+            Assert.Equal(controller.DefaultParameters.Gravity, controller.Parameters.Gravity);
         }
 
         [Fact]

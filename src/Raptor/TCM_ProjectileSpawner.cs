@@ -277,7 +277,7 @@ namespace SyviNo
             {
                 ParticleSystem temporaryVfx = Instantiate(vfxPrefab, spawnTransform.position, spawnTransform.rotation) as ParticleSystem;
                 yield return new WaitForSeconds(lifespan);
-                Destroy(temporaryVfx);
+                Destroy(temporaryVfx.gameObject);
             }
         }
     }

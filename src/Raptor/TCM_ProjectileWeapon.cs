@@ -32,6 +32,8 @@ namespace SyviNo
         protected CorgiControllerParameters _storedParameters;
         protected bool _resetParameters;
         protected Coroutine _parametersCoroutine;
+        protected bool _recoiling;
+        protected float _slopeAngleSave;
         protected CharacterJump _characterJump;
         protected TCM_Energy _energy;
 
@@ -49,6 +51,12 @@ namespace SyviNo
         
         protected virtual void OnDisable()
         {
+            if (_recoiling)
+            {
+                _controller.Parameters.MaximumSlopeAngle = _slopeAngleSave;
+                _controller.GravityActive(true);
+                _recoiling = false;
+            }
             if (_parametersCoroutine != null)
             {
                 StopCoroutine(_parametersCoroutine);
@@ -61,6 +69,7 @@ namespace SyviNo
                     }
                 }
                 _resetParameters = false;
+                _parametersCoroutine = null;
             }
         }
         
@@ -107,16 +116,12 @@ namespace SyviNo
             {
                 StartCoroutine(RecoilBackward());
             }
-
-            if (ApplyCameraShakeOnShoot)
-            {
-                Thinksquirrel.CShake.CameraShake.ShakeAll(CameraShakeOnShoot.GetCameraShakeInfoWithFalloff2D(transform.position, Camera.main.transform.position));
-            }
         }
 
         IEnumerator ShootProjectiles()
         {
             yield return new WaitForSeconds(SpawnDelay);
+            DetermineSpawnPosition();
 
             if (ApplyCameraShakeOnShoot && CameraShakeOnShoot)
             {
@@ -230,8 +235,9 @@ namespace SyviNo
             float distanceTraveled = 0;
             var attackDuration = Mathf.Min(TimeBetweenUses - SpawnDelay, MaxRecoilDuration);
 
-            float slopeAngleSave = _controller.Parameters.MaximumSlopeAngle;
+            _slopeAngleSave = _controller.Parameters.MaximumSlopeAngle;
             _controller.Parameters.MaximumSlopeAngle = 0;
+            _recoiling = true;
 
             while (distanceTraveled < MaxRecoilDistance && currentTime - startTime < attackDuration)
             {
@@ -258,9 +264,10 @@ namespace SyviNo
                 
                 yield return null;
             }
-            _controller.DefaultParameters.MaximumSlopeAngle = slopeAngleSave;
-            _controller.Parameters.MaximumSlopeAngle = slopeAngleSave;
+            _controller.DefaultParameters.MaximumSlopeAngle = _slopeAngleSave;
+            _controller.Parameters.MaximumSlopeAngle = _slopeAngleSave;
             _controller.GravityActive(true);
+            _recoiling = false;
         }
         
         /// <summary>
@@ -299,6 +306,10 @@ namespace SyviNo
                     _controller.SetForce(Vector2.zero);   
                 }
                 _resetParameters = true;
+                if (_parametersCoroutine != null)
+                {
+                    StopCoroutine(_parametersCoroutine);
+                }
                 _parametersCoroutine = StartCoroutine(ResetParamaters());
             }
             
@@ -322,6 +333,7 @@ namespace SyviNo
                 }
             }
             _resetParameters = false;
+            _parametersCoroutine = null;
         }
 
         protected override void ShootRequest()

@@ -51,7 +51,7 @@ public class TCM_DamageOnTouch : DamageOnTouch
 
     protected virtual void OnDisable()
     {
-        base.OnEnable();
+        base.OnDisable();
         _dotTimer = 0f;
         _dotCollders.Clear();
     }
@@ -217,17 +217,19 @@ public class TCM_DamageOnTouch : DamageOnTouch
             }
 
             _knockbackForce.y = DamageCausedKnockbackForce.y;
+            CorgiController colliderCorgiController = _colliderCorgiController;
+            Vector2 knockbackForce = _knockbackForce;
             
             // wait for duration
             yield return new WaitForSecondsRealtime(FreezeFramesOnHitDuration + 0.1f);
 
             if (DamageCausedKnockbackType == KnockbackStyles.SetForce)
             {
-                _colliderCorgiController.SetForce(_knockbackForce);
+                colliderCorgiController.SetForce(knockbackForce);
             }
             if (DamageCausedKnockbackType == KnockbackStyles.AddForce)
             {
-                _colliderCorgiController.AddForce(_knockbackForce);
+                colliderCorgiController.AddForce(knockbackForce);
             }
         }
         

@@ -94,7 +94,7 @@ namespace SyviNo
                 case State.THROW:
                     // calculate movement
                     _movement = Direction * (Speed / 10f) * Time.deltaTime;
-                    this.transform.Translate(_movement);
+                    this.transform.Translate(_movement, Space.World);
 
                     // calculate speed
                     distancePercentage = Vector2.Distance(transform.position, _destination);
@@ -108,8 +108,7 @@ namespace SyviNo
                         _spinTimer = Time.time;
                         _state = State.SPIN;
                     }
-                    else if ((Direction.x > 0f && transform.position.x > _destination.x) ||
-                            (Direction.x < 0f && transform.position.x < _destination.x))
+                    else if (Vector3.Dot(_destination - transform.position, Direction) < 0f)
                     {
                         _spinTimer = Time.time;
                         _state = State.SPIN;
@@ -132,6 +131,11 @@ namespace SyviNo
                     break;
 
                 case State.RETURN:
+                    if (_owner == null)
+                    {
+                        Destroy();
+                        break;
+                    }
                     // calculate speed
                     distancePercentage = Vector2.Distance(transform.position, _owner.transform.position);
                     speedPercentage = 1f - Mathf.Clamp01(distancePercentage / TravelDistance);    // percentage along travel distance: 0 is start of arc, 1 is end
@@ -143,7 +147,7 @@ namespace SyviNo
 
                     // calculate movement
                     _movement = Direction * (Speed / 10f) * Time.deltaTime;
-                    this.transform.Translate(_movement);
+                    this.transform.Translate(_movement, Space.World);
 
                     if (distancePercentage < 2f)
                     {
@@ -167,7 +171,7 @@ namespace SyviNo
 
             raycastDirection = (Vector2)Direction;
             raycastOrigin = transform.position + new Vector3(raycastDirection.x * Mathf.Abs(_boxCollider.radius) / 2 + detectionOffset.x, raycastDirection.y * Mathf.Abs(_boxCollider.radius) / 2 + detectionOffset.y, 0);
-            hit = MMDebug.RayCast(raycastOrigin, (Vector2)transform.right * raycastDirection, raycastLength, WallLayers, Color.red, true);
+            hit = MMDebug.RayCast(raycastOrigin, raycastDirection, raycastLength, WallLayers, Color.red, true);
 
             return hit;
         }
