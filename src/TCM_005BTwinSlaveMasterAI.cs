@@ -200,7 +200,7 @@ namespace SyviNo
                         RaycastHit2D hit = Physics2D.Raycast(_player.transform.position, Vector2.down, 100f, GroundLayer);
                         groundPoint = hit ? hit.point : new Vector2(_player.transform.position.x, _player.transform.position.y);
                         Vector2 start = new Vector2(groundPoint.x, groundPoint.y + AppearDisappearHeight);
-                        float xOffset = UnityEngine.Random.Range(-2, 2);
+                        float xOffset = UnityEngine.Random.Range(-2f, 2f);
                         Vector2 end = groundPoint + new Vector2(xOffset, 2.7f);
                         Appear(start, end, AppearDisappearSpeed);
 

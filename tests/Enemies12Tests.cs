@@ -103,7 +103,7 @@ namespace Tests
             Assert.Equal(5.5f, Y(twin), 0.01f);
 
             Assert.True(Scene.Until(() => Bool(twin, "Warning")));
-            Assert.InRange(X(twin) - X(player), -2.5f, 1.5f);
+            Assert.InRange(X(twin) - X(player), -2.5f, 2.5f);
             Assert.Equal(0.5f, Y(twin), 0.01f);
             Assert.True(twin.soundObjects[0].IsPlaying() && twin.soundObjects[4].IsPlaying());
             Assert.Equal(X(player) > X(twin), FacingRight(twin));
@@ -201,6 +201,27 @@ namespace Tests
             Assert.False(FacingRight(coworker));
             EngineLoop.Run(1f);
             Assert.True(X(coworker) < 2.5f);
+        }
+
+        [Fact]
+        public void ExplosiveCoworkerDeactivatedStandsSilentUntilActivated()
+        {
+            Scene.Floor();
+            Character player = Scene.Player(new Vector2(-20f, 0f));
+            var coworker = Foe<TCM_006ExplosiveCoworkerAI>(0f, 3, ai =>
+            {
+                ai.TopFireFx = Scene.Child(ai, "Top Fire").AddComponent<ParticleSystem>();
+                ai.BottomFireFx = Scene.Child(ai, "Bottom Fire").AddComponent<ParticleSystem>();
+            });
+            EngineLoop.Step(2);
+            coworker.Deactivate();
+            player.transform.position = new Vector3(-4f, 0.5f);
+            EngineLoop.Run(1f);
+            Assert.False(coworker.soundObjects[1].IsPlaying());
+            Assert.Equal(0f, X(coworker), 0.01f);
+
+            coworker.Activate();
+            Assert.True(Scene.Until(() => coworker.soundObjects[1].IsPlaying(), 0.5f));
         }
 
         [Fact]
@@ -367,6 +388,29 @@ namespace Tests
             Assert.True(Scene.Until(() => fish.GetComponent<Health>().Invulnerable, 0.1f));
             Assert.True(Scene.Until(() => !fish.gameObject.activeSelf, 1f));
             Assert.True(Bool(fish, "Death"));
+        }
+
+        [Fact]
+        public void PaperSwimmerDeactivatedStaysThenSwimsLeftFacingLeftAndHangsForItsHangTime()
+        {
+            var fish = Pond(out Character player);
+            fish.transform.position = new Vector3(8f, 0.5f);
+            fish.JumpHangTime = 2f;
+            player.transform.position = new Vector3(-15f, 0.5f);
+            EngineLoop.Step(2);
+            fish.Deactivate();
+            player.transform.position = new Vector3(4.5f, 0.5f);
+            EngineLoop.Run(1f);
+            Assert.Equal(8f, X(fish), 0.01f);
+            Assert.False(fish.soundObjects[1].IsPlaying() || fish.soundObjects[3].IsPlaying());
+
+            fish.Activate();
+            Assert.True(Scene.Until(() => X(fish) < 7.5f, 1f));
+            Assert.False(FacingRight(fish));
+            Assert.True(Scene.Until(() => Y(fish) >= 3.5f));
+            float top = Time.time;
+            Assert.True(Scene.Until(() => Y(fish) < 3.3f));
+            Assert.InRange(Time.time - top, 1.9f, 2.2f);
         }
 
         [Fact]

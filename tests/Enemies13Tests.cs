@@ -72,6 +72,28 @@ namespace Tests
             Assert.True(ai.GetComponent<Character>().IsFacingRight);
         }
 
+        [Fact]
+        public void SurfingColleagueLandingShortOfItsTargetEndsItsJump()
+        {
+            Scene.Floor();
+            Scene.Player(new Vector2(-3f, 0f));
+            var ai = Scene.Enemy<TCM_012SurfingColleagueAI>(Vector2.zero, e =>
+            {
+                e.TargetLayer = Scene.PlayerMask;
+                e.SurfDuration = 0.3f;
+                e.JumpRadius = 4f;
+                e.soundObjects = Scene.Emitters(e, 3);
+                e.gameObject.AddComponent<CharacterJump>();
+                e.GetComponent<CharacterHorizontalMovement>().MovementSpeed = 0.5f;
+            });
+            var animator = ai.GetComponent<Animator>();
+
+            Assert.True(Scene.Until(() => animator.GetBool("Jump"), 1f));
+            Assert.True(Scene.Until(() => !animator.GetBool("Jump"), 2f));
+            Assert.False(ai.soundObjects[1].IsPlaying());
+            Assert.False(HealthOf(ai).ImmuneToKnockback);
+        }
+
         /// <summary>Excel Team hopping between two points on the floor, with a gun.</summary>
         static TCM_021ExcelTeamAI ExcelTeam()
         {
@@ -315,6 +337,24 @@ namespace Tests
             Assert.Equal(HealthOf(player).InitialHealth, HealthOf(player).CurrentHealth);
         }
 
+        [Fact]
+        public void GiantAccountantDeactivatedDoesNotChargeUntilActivated()
+        {
+            Scene.Floor();
+            Character player = Scene.Player(new Vector2(-20f, 0f));
+            TCM_019GiantAccountantAI ai = Giant();
+            var animator = ai.GetComponent<Animator>();
+            EngineLoop.Step(2);
+            ai.Deactivate();
+            player.transform.position = new Vector3(-5f, 0.5f);
+            EngineLoop.Run(1f);
+            Assert.Equal(0f, animator.GetFloat("FrontBack"));
+            Assert.Equal(0f, ai.transform.position.x, 0.01f);
+
+            ai.Activate();
+            Assert.True(Scene.Until(() => animator.GetFloat("FrontBack") == 1f, 1f));
+        }
+
         /// <summary>An Accounts Digger clinging under a ceiling whose bottom is at y = 6, between its patrol points.</summary>
         static TCM_018AccountsDiggerAI Digger()
         {
@@ -380,6 +420,24 @@ namespace Tests
             Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 1f, 1f));
             Assert.True(ai.transform.position.y > 4.8f);
             Assert.Equal(0f, Airborne(ai.SoundObjects[0]));
+        }
+
+        [Fact]
+        public void AccountsDiggerDeactivatedStaysOnTheCeiling()
+        {
+            Scene.Floor();
+            Character player = Scene.Player(new Vector2(15f, 0f));
+            TCM_018AccountsDiggerAI ai = Digger();
+            ai.StartActivated = false;
+            ai.DetectRadius = 10f;
+            EngineLoop.Step(2);
+            ai.Activate();
+            EngineLoop.Run(0.5f);
+            ai.Deactivate();
+            player.transform.position = new Vector3(-1.8f, 0.5f);
+            EngineLoop.Run(2f);
+            Assert.Equal(5.5f, ai.transform.position.y, 0.05f);
+            Assert.Equal(HealthOf(player).InitialHealth, HealthOf(player).CurrentHealth);
         }
 
         static TCM_ProjectileSpawner Spawner(float x)

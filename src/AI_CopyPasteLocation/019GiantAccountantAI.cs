@@ -128,7 +128,9 @@ namespace SyviNo
                 if (!_isInit || !IsActivated())
                 {
                     behavior = AIBehavior.IDLE;
+                    Move(Vector2.zero);
                     yield return null;
+                    continue;
                 }
 
                 float currentTime = Time.time;
@@ -370,7 +372,7 @@ namespace SyviNo
                         break;
 
                     case AIBehavior.ATTACK:
-                        PlayAnimation(true, "Stuck");
+                        PlayAnimation(true, StuckAnim);
                         StartMelee();
                         Move(Vector2.zero, true);
                         if (currentTime - meleeTime > MeleeDuration)
@@ -388,7 +390,7 @@ namespace SyviNo
                     case AIBehavior.STUCK:
                         Move(Vector2.zero, true);
                         Vector2 faceDirection = _player.transform.position.x < transform.position.x ? Vector2.left : Vector2.right;
-                        PlayAnimation(true, "Stuck");
+                        PlayAnimation(true, StuckAnim);
                         if (faceDirection == Vector2.right && !_character.IsFacingRight || faceDirection == Vector2.left && _character.IsFacingRight)
                         {
                             _animator.SetBool("FaceBack", true);
@@ -398,7 +400,7 @@ namespace SyviNo
                             if (faceDirection == Vector2.right && _character.IsFacingRight || faceDirection == Vector2.left && !_character.IsFacingRight)
                             {
                                 _animator.SetBool("FaceBack", false);
-                                PlayAnimation(false, "Stuck");
+                                PlayAnimation(false, StuckAnim);
                                 SoundObjects[1].SetParameter("019_Stuck", 0);
                                 yield return new WaitForSeconds(StuckRecoveryDuration);
                                 behavior = AIBehavior.SOCIALDISTANCING;

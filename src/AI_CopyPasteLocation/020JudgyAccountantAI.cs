@@ -100,7 +100,9 @@ namespace SyviNo
                 if (!_isInit || !IsActivated())
                 {
                     behavior = AIBehavior.IDLE;
+                    Move(Vector2.zero, true);
                     yield return null;
+                    continue;
                 }
 
                 float currentTime = Time.time;

@@ -46,6 +46,7 @@ namespace SyviNo
 		protected Vector3		_RightPoint;
 		protected Vector2		_StepDirection;
 		private bool GetHitBool;
+		private Coroutine GetHitRoutine;
 
 		protected override void Initialization ()
 		{
@@ -111,6 +112,7 @@ namespace SyviNo
 				if (!_isInit || !IsActivated ())
 				{
 					yield return null;
+					continue;
 				}
 
 				float time = Time.time;
@@ -330,7 +332,11 @@ namespace SyviNo
 			if(behavior == AIBehavior.CLIMB_UP || behavior == AIBehavior.PATROL)
             {
 				GetHitBool = true;
-				StartCoroutine(DelayRecoverGetHit());
+				if (GetHitRoutine != null)
+				{
+					StopCoroutine(GetHitRoutine);
+				}
+				GetHitRoutine = StartCoroutine(DelayRecoverGetHit());
 			}
         }
 

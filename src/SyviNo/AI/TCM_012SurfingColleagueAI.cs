@@ -141,6 +141,8 @@ namespace SyviNo
                     case AIBehavior.JUMP:
                         if (IsGrounded())
                         {
+                            ImmuneToKnockback(false);
+                            PlayAnimation(false, JumpAnim);
                             behavior = AIBehavior.IDLE;
                         }
                         else if (Mathf.Abs(transform.position.x - JumpLocal.x) < StompRadius)

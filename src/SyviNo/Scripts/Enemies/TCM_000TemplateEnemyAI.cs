@@ -37,7 +37,9 @@ namespace SyviNo
 				if (!_isInit || !IsActivated())
 				{
 					behavior = AIBehavior.IDLE;
+					Move(Vector2.zero);
 					yield return null;
+					continue;
 				}
 				var currentTime = Time.time;
 				switch (behavior)

@@ -129,7 +129,9 @@ namespace SyviNo
                 if (!_isInit || !IsActivated())
                 {
                     behavior = AIBehavior.IDLE;
+                    Move(Vector2.zero);
                     yield return null;
+                    continue;
                 }
 
                 float leftSide = 0f;
@@ -159,6 +161,7 @@ namespace SyviNo
                             PlayAnimation(true, FlopAnim);
                             _animator.SetTrigger("Damage");
                             behavior = AIBehavior.FLOP;
+                            break;
                         }
 
                         ImmuneFromDamage(true);
@@ -182,6 +185,7 @@ namespace SyviNo
                             if (_player.transform.position.x > leftside.x && _player.transform.position.x < rightside.x)
                             {
                                 moveTarget = _player.transform.position;
+                                currentPlayerDirection = moveTarget.x < transform.position.x ? Vector2.left : Vector2.right;
                                 break;
                             }
 
@@ -273,6 +277,7 @@ namespace SyviNo
                             }
 
                             //Drop from the jump
+                            f_elapsedTime = 1.0f;
                             while (f_elapsedTime >= 0.0f && IsFlopping == false)
                             {
                                 f_elapsedTime -= Time.deltaTime / JumpHeight * JumpDownSpeed;

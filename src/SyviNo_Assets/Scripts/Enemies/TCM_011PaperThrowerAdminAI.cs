@@ -105,6 +105,7 @@ namespace SyviNo
                 {
                     behavior = AIBehavior.IDLE;
                     yield return null;
+                    continue;
                 }
 
                 float currentTime = Time.time;

@@ -94,6 +94,7 @@ namespace SyviNo
                 {
                     behavior = AIBehavior.IDLE;
                     yield return null;
+                    continue;
                 }
 
                 var curTime = Time.time;

@@ -119,7 +119,9 @@ namespace SyviNo
                 if (!_isInit || !IsActivated())
                 {
                     behavior = AIBehavior.IDLE;
+                    Move(Vector2.zero);
                     yield return null;
+                    continue;
                 }
 
                 var curTime = Time.time;

@@ -96,7 +96,9 @@ namespace SyviNo
 				if (!_isInit || !IsActivated())
 				{
 					behavior = AIBehavior.IDLE;
+					Move(Vector2.zero);
 					yield return null;
+					continue;
 				}
 
 				var time = Time.time;

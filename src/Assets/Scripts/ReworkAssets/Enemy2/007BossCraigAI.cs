@@ -380,7 +380,7 @@ namespace SyviNo
 
 		private IEnumerator MetoerIntern()
 		{
-			var spawnCount = Random.Range(MeteorInternSpawnMin, MeteorInternSpawnMax);
+			var spawnCount = Random.Range(MeteorInternSpawnMin, MeteorInternSpawnMax + 1);
 			for (var i = 0; i < spawnCount; i++)
 			{
 				PathedProjectile meteorIntern = Instantiate(MeteorInternPrefab);
