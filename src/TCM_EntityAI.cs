@@ -282,7 +282,7 @@ namespace SyviNo
                 {
                     inputManager.InputDetectionActive = false;
 
-                    var tcmInputManager = (TCM_InputManager)inputManager;
+                    var tcmInputManager = inputManager as TCM_InputManager;
                     if (tcmInputManager)
                     {
                         tcmInputManager.ResetAllButtonStates();
@@ -615,7 +615,7 @@ namespace SyviNo
         public virtual Vector3 GetPointOnGround(Vector3 location, float raycastLength)
         {
             RaycastHit2D hit = MMDebug.RayCast(
-                new Vector2(transform.position.x, transform.position.y + (raycastLength / 2)), 
+                new Vector2(location.x, location.y + (raycastLength / 2)), 
                 -transform.up, 
                 raycastLength, 
                 _controller.PlatformMask | _controller.MovingPlatformMask | _controller.OneWayPlatformMask | _controller.MovingOneWayPlatformMask, 
@@ -635,7 +635,7 @@ namespace SyviNo
         public virtual float GetDistanceToGround(Vector3 location, float raycastLength)
         {
             RaycastHit2D hit = MMDebug.RayCast(
-                new Vector2(transform.position.x, transform.position.y + (raycastLength / 2)), 
+                new Vector2(location.x, location.y + (raycastLength / 2)), 
                 -transform.up, 
                 raycastLength, 
                 _controller.PlatformMask | _controller.MovingPlatformMask | _controller.OneWayPlatformMask | _controller.MovingOneWayPlatformMask, 
@@ -882,7 +882,7 @@ namespace SyviNo
                 }
                 else
                 {
-                    hit = Physics2D.BoxCast(origin - (Vector2.up * originOffset.x / 2), originOffset, 0f, Vector2.up, detectionDistance, targetLayer);
+                    hit = Physics2D.BoxCast(origin - (Vector2.up * originOffset.x / 2), new Vector2(rayWidth, originOffset.x), 0f, Vector2.up, detectionDistance, targetLayer);
                     MMDebug.RayCast(origin + (Vector2.right * rayWidth / 2), Vector2.up, detectionDistance, targetLayer, Color.red, true);
                     MMDebug.RayCast(origin - (Vector2.right * rayWidth / 2), Vector2.up, detectionDistance, targetLayer, Color.red, true);
                     MMDebug.RayCast(origin - (Vector2.right * rayWidth / 2) + (Vector2.up * detectionDistance), Vector2.right, rayWidth, targetLayer, Color.red, true);
@@ -903,7 +903,7 @@ namespace SyviNo
                 }
                 else
                 {
-                    hit = Physics2D.BoxCast(origin - (Vector2.down * originOffset.x / 2), originOffset, 0f, Vector2.down, detectionDistance, targetLayer);
+                    hit = Physics2D.BoxCast(origin - (Vector2.down * originOffset.x / 2), new Vector2(rayWidth, originOffset.x), 0f, Vector2.down, detectionDistance, targetLayer);
                     MMDebug.RayCast(origin + (Vector2.right * rayWidth / 2), Vector2.down, detectionDistance, targetLayer, Color.red, true);
                     MMDebug.RayCast(origin - (Vector2.right * rayWidth / 2), Vector2.down, detectionDistance, targetLayer, Color.red, true);
                     MMDebug.RayCast(origin - (Vector2.right * rayWidth / 2) + (Vector2.down * detectionDistance), Vector2.right, rayWidth, targetLayer, Color.red, true);
@@ -966,11 +966,11 @@ namespace SyviNo
             }
             if (DetectUp) // Up
             {
-                Gizmos.DrawCube((Vector3)origin + Vector3.up * detectionDistance / 2, new Vector3(detectionDistance, rayWidth, 1f));
+                Gizmos.DrawCube((Vector3)origin + Vector3.up * detectionDistance / 2, new Vector3(rayWidth, detectionDistance, 1f));
             }
             if (DetectDown) // Down
             {
-                Gizmos.DrawCube((Vector3)origin + Vector3.down * detectionDistance / 2, new Vector3(detectionDistance, rayWidth, 1f));
+                Gizmos.DrawCube((Vector3)origin + Vector3.down * detectionDistance / 2, new Vector3(rayWidth, detectionDistance, 1f));
             }
         }
 
@@ -992,7 +992,7 @@ namespace SyviNo
 
                 yield return new WaitForSeconds(vfxLifeSpan);
 
-                Destroy(particleSystem);
+                Destroy(particleSystem.gameObject);
             }
         }
 

@@ -37,6 +37,21 @@ namespace Tests
             Assert.False(ai.IsActivated());
             ai.Activate();
             Assert.True(ai.IsActivated());
+
+            ai.PlayVfx(Scene.Prefab("Dust").AddComponent<ParticleSystem>(), ai.transform, 0.5f);
+            GameObject dust = Object.FindObjectOfType<ParticleSystem>().gameObject;
+            EngineLoop.Run(0.6f);
+            Assert.True(dust == null, "the effect's object is gone after its lifespan");
+        }
+
+        [Fact]
+        public void EntityTurnsOffTheInputOfCorgisOwnInputManager()
+        {
+            var input = new GameObject("Input Manager").AddComponent<InputManager>();
+            var ai = Scene.Player(Vector2.zero, go => go.AddComponent<TCM_EntityAI>()).GetComponent<TCM_EntityAI>();
+            EngineLoop.Step(2);
+            ai.DisableInput();
+            Assert.False(input.InputDetectionActive);
         }
 
         [Fact]
@@ -53,6 +68,9 @@ namespace Tests
             Assert.True(ai.DetectTargetLine(1f, 6f, offset, TCM_EntityAI.DetectRayMethod.RAY, true, false, false, false, Scene.PlayerMask, Scene.Platforms));
             Assert.True(ai.DetectTargetLine(1f, 6f, offset, TCM_EntityAI.DetectRayMethod.WIDE_RAY, true, false, false, false, Scene.PlayerMask, Scene.Platforms));
             Assert.False(ai.DetectTargetLine(1f, 6f, offset, TCM_EntityAI.DetectRayMethod.RAY, false, false, true, false, Scene.PlayerMask, Scene.Platforms));
+            var above = new Vector2(0f, 4f);
+            Assert.True(ai.DetectTargetLine(9f, 4f, above, TCM_EntityAI.DetectRayMethod.WIDE_RAY, false, false, false, true, Scene.PlayerMask, Scene.Platforms));
+            Assert.False(ai.DetectTargetLine(1f, 4f, above, TCM_EntityAI.DetectRayMethod.WIDE_RAY, false, false, false, true, Scene.PlayerMask, Scene.Platforms));
 
             Scene.Block(new Vector2(2f, 1f), new Vector2(0.5f, 2f), "Wall");
             EngineLoop.Step();
@@ -71,6 +89,10 @@ namespace Tests
 
             Assert.True(ai.DetectHole(true, false, new Vector2(1f, 0f), 1f));
             Assert.False(ai.DetectHole(false, true, new Vector2(1f, 0f), 1f));
+            Assert.Equal(new Vector3(-1f, 0f), ai.GetPointOnGround(new Vector3(-1f, 3f), 8f));
+            Assert.Equal(new Vector3(3f, 3f), ai.GetPointOnGround(new Vector3(3f, 3f), 8f));
+            Assert.Equal(3f, ai.GetDistanceToGround(new Vector3(-1f, 3f), 8f), 3);
+            Assert.Equal(-1f, ai.GetDistanceToGround(new Vector3(3f, 3f), 8f));
         }
 
         [Fact]

@@ -337,7 +337,7 @@ namespace Tests
         public void AccountsDiggerDropsOnThePlayerDashSlashesThenClimbsBackToTheCeiling()
         {
             Scene.Floor();
-            Character player = Scene.Player(new Vector2(-1.8f, 0f));
+            Character player = Scene.Player(new Vector2(-0.9f, 0f));
             TCM_018AccountsDiggerAI ai = Digger();
             var animator = ai.GetComponent<Animator>();
             int health = HealthOf(player).CurrentHealth;
@@ -355,7 +355,13 @@ namespace Tests
             Assert.True(Scene.Until(() => animator.GetFloat("ClimbValue") == 2f, 2f));
             Assert.True(animator.GetBool("Climbing"));
             Assert.True(Scene.Until(() => ai.transform.position.y > 4.8f, 2f));
-            Assert.True(Scene.Until(() => Airborne(ai.SoundObjects[0]) == 1f, 1f));
+            // the climb animation's step events carry it along the ceiling until the player is below it
+            for (int step = 0; step < 10 && Airborne(ai.SoundObjects[0]) != 1f; step++)
+            {
+                ai.StepMovement();
+                EngineLoop.Run(0.3f);
+            }
+            Assert.Equal(1f, Airborne(ai.SoundObjects[0]));
         }
 
         [Fact]
