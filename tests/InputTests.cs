@@ -62,8 +62,10 @@ namespace Tests
         [Fact]
         public void KeysOfTheDefaultMapMoveThePlayerAndMakeItJumpDashAndHit()
         {
-            Character player = Level(out _);
+            Character player = Level(out TCM_InputManager manager);
             Health enemy = Scene.Character("Enemy", new Vector2(6f, 0f), Scene.EnemyLayer, Character.CharacterTypes.AI).GetComponent<Health>();
+            int releases = 0;
+            manager.JumpButton.ButtonUpMethod += () => releases++;
 
             Press(KeyCode.RightArrow, 20);
             Assert.True(X(player) > 0.5f, "right arrow walks right: " + X(player));
@@ -72,6 +74,7 @@ namespace Tests
             Press(KeyCode.Space, 10);
             Assert.True(Y(player) > ground + 1f, "space jumps: " + Y(player));
             EngineLoop.Run(1f);
+            Assert.Equal(1, releases);
 
             float before = X(player);
             Press(KeyCode.Z);

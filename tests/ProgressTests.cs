@@ -344,11 +344,18 @@ namespace Tests
             EngineLoop.Run(3.1f);
             Assert.Equal(6, _game.Player.Health);
             Assert.False(shield.gameObject.activeSelf);
-            _game.Player.GetComponent<CharacterDash>().InitiateDash();
-            EngineLoop.Step();
-            Assert.True(_game.Player.GetComponent<Health>().Invulnerable);
+            Health health = _game.Player.GetComponent<Health>();
+            var dash = _game.Player.GetComponent<CharacterDash>();
+            dash.InitiateDash();
             EngineLoop.Run(1f);
-            Assert.False(_game.Player.GetComponent<Health>().Invulnerable);
+            Assert.True(health.Invulnerable, "the dash leaves the shield of the hit at 6 on");
+            EngineLoop.Run(4.5f);
+            Assert.False(health.Invulnerable);
+            dash.InitiateDash();
+            EngineLoop.Step();
+            Assert.True(health.Invulnerable);
+            EngineLoop.Run(1f);
+            Assert.False(health.Invulnerable);
 
             _game.Player.EnterElevator();
             Assert.True(_game.Player.GetComponent<Animator>().GetBool("EnterDoor"));
@@ -397,6 +404,21 @@ namespace Tests
             _game.Player.TCM_FallSoundLoop_End();
             emitters[8].EventInstance.getParameterByName("Airborne", out airborne);
             Assert.Equal(0f, airborne);
+        }
+
+        [Fact]
+        public void APlayerWithoutSoundEventsLandsAndDashesInvulnerable()
+        {
+            _game.Scene("1-1", playerSetup: go => UnityEngine.Object.DestroyImmediate(go.GetComponent<TCM_SoundEvents>()));
+            _game.Player.transform.position = new Vector2(0f, 3f);
+            Tests.Scene.Floor();
+            EngineLoop.Step(2);
+            _game.Player.InvulnerableDash = true;
+            EngineLoop.Run(1f);
+            _game.Player.GetComponent<CharacterDash>().InitiateDash();
+            EngineLoop.Step();
+            Assert.Equal(0.5f, _game.Player.transform.position.y, 2);
+            Assert.True(_game.Player.GetComponent<Health>().Invulnerable);
         }
     }
 }

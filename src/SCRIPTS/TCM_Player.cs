@@ -159,7 +159,7 @@ namespace SyviNo
         {
             base.Initialization();
             _gameManager = (TCM_GameManager) MMPersistentSingleton<GameManager>.Instance;
-            _guiManager = (TCM_GUIManager)MMSingleton<GUIManager>.Instance;
+            _guiManager = MMSingleton<GUIManager>.Instance as TCM_GUIManager;
             MainInventory = _gameManager.MainInventory;
             WeaponInventory = _gameManager.WeaponInventory;
             
@@ -211,7 +211,10 @@ namespace SyviNo
                 if (!LandedSoundPlayed)
                 {
                     LandedSoundPlayed = true;
-                    soundEvent.FmodSoundEmitter(4);
+                    if (soundEvent != null)
+                    {
+                        soundEvent.FmodSoundEmitter(4);
+                    }
                 }
             }
             else
@@ -228,7 +231,7 @@ namespace SyviNo
                 }
                 else if (_dashInvulnerable)
                 {
-                    _health.Invulnerable = _cacheInvulnerability;
+                    _health.Invulnerable = _cacheInvulnerability || _lastHitCoroutine != null;
                     _dashInvulnerable = false;
                 }
             }
@@ -341,6 +344,7 @@ namespace SyviNo
             if (_lastHitCoroutine != null)
             {
                 StopCoroutine(_lastHitCoroutine);
+                _lastHitCoroutine = null;
             }
             
             _health.Invulnerable = false;
@@ -363,6 +367,7 @@ namespace SyviNo
                 yield return new WaitForSeconds(LastHitInvulnerabilityDuration);
                 myHealth.Invulnerable = false;
                 myHealth.LastHitInvulnerability = false;
+                _lastHitCoroutine = null;
 
                 if (_health.CurrentHealth <= 10)
                 {

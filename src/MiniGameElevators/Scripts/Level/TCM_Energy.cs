@@ -31,7 +31,7 @@ namespace SyviNo
 		public int MaximumEnergy { get { return _maximumEnergy; }  set 
 				{ 
 					_maximumEnergy = value;
-					_currentEnergy = Mathf.Clamp(value, 0, _maximumEnergy);
+					_currentEnergy = Mathf.Clamp(_currentEnergy, 0, _maximumEnergy);
 					UpdateEnergyDisplay();
 				} 
 			}
@@ -62,9 +62,9 @@ namespace SyviNo
 
 		protected virtual void Initialization()
 		{
-			CurrentEnergy = InitialEnergy;
 			MaximumEnergy = DefaultMaxEnergy;
-			_guiManager = (TCM_GUIManager)TCM_GUIManager.Instance;
+			CurrentEnergy = InitialEnergy;
+			_guiManager = TCM_GUIManager.Instance as TCM_GUIManager;
 			_character = GetComponent<Character>();
 			UpdateEnergyDisplay();
 		}

@@ -182,7 +182,7 @@ namespace SyviNo
 				switch (HighestValue)
 				{
 					case 0f:
-						button.TriggerButtonUp();
+						if (button.State.CurrentState != MMInput.ButtonStates.Off) button.TriggerButtonUp();
 						break;
 					case 1f:
 						button.TriggerButtonPressed();

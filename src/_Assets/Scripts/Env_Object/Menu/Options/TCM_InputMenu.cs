@@ -283,12 +283,12 @@ namespace SyviNo
         /// <param name="inputButtonInfo">The assigned input's Button info</param>
         public virtual IEnumerator AssignKeyboardInputCoroutine(InputButtonInfo inputButtonInfo)
         {
+            _assigningKey = true;
+            SelectionMenu.PauseSelection(true);
             // One frame delay, as for the controller: the key that chose this entry is still going down
             yield return null;
-            _assigningKey = true;
             _waitingForKey = true;
             _pressedKey = KeyCode.None;
-            SelectionMenu.PauseSelection(true);
             inputButtonInfo.Button.interactable = false;
 
             string t = "Change '" + InputIcons.InputToText(inputButtonInfo.InputID) + "' button now.\n" + "Press any key now or ESC / START to Cancel ";
