@@ -275,6 +275,7 @@ namespace SyviNo
                             yield return new WaitForEndOfFrame();
                         }
                         PlayAnimation(false, ShootAnim);
+                        laserStart.GetChild(0).gameObject.SetActive(false);
 
 
 
@@ -505,7 +506,7 @@ namespace SyviNo
             {
                 TempLocale = Random.Range(FlyingPoints[0].position.x, FlyingPoints[2].position.x);
 
-                tempDuration += 0.3f;
+                tempDuration += ShootIntervals;
 
                 TergetLocale.x = TempLocale;
                 TergetLocale.y = InternSpawner.transform.position.y;

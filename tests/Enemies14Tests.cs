@@ -287,7 +287,7 @@ namespace Tests
                 ai.FlyHeight = 3f;
                 ai.IdleDuration = 0.5f;
                 ai.SteerInfluence = 30f;
-                ai.NumbersOfKick = 1;
+                ai.NumbersOfKick = 2;
                 ai.LandingLocale = new[] { Scene.Point(-10f, 0.5f) };
                 ai.LaunchFeedback = Feedback(ai, "Launch");
                 ai.LandingFeedback = Feedback(ai, "Landing");
@@ -314,11 +314,22 @@ namespace Tests
 
             Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 2));
             Assert.Equal(0f, mechanic.transform.eulerAngles.z);
+            // it relaunches back up the way it dived
+            Assert.True(Scene.Until(() => mechanic.transform.position.y > 1.5f, 1f));
+            Assert.Equal(0f, mechanic.transform.position.x, 0.5f);
             Assert.True(Scene.Until(() => Plays(mechanic.LandingFeedback) == 2));
             Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 3));
             Assert.True(Scene.Until(() => Anim(mechanic).GetBool("KickStart") && mechanic.transform.position.x < -8.5f));
             Assert.True(Scene.Until(() => mechanic.IsGrounded() && mechanic.transform.eulerAngles.z == 0f));
             Assert.Equal(-10f, mechanic.transform.position.x, 1.5f);
+
+            // deactivated in flight, it comes down and launches no more
+            player.transform.position = new Vector3(-6f, 0.5f);
+            Assert.True(Scene.Until(() => Plays(mechanic.LaunchFeedback) == 4 && mechanic.transform.position.y > 2f));
+            mechanic.Deactivate();
+            EngineLoop.Run(2f);
+            Assert.True(mechanic.IsGrounded());
+            Assert.Equal(4, Plays(mechanic.LaunchFeedback));
         }
 
         const int IceLayer = 10;

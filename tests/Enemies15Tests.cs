@@ -166,6 +166,7 @@ namespace Tests
                 ai.HoleOffsetCheck = 0.5f;
                 ai.TurnDuration = 0.3f;
                 ai.CloseAttackDuration = 0.4f;
+                ai.CloseAttackInterval = 0.2f;
                 ai.SoundObjects = Scene.Emitters(ai, 5);
             });
         }
@@ -307,7 +308,7 @@ namespace Tests
             Animator animator = boss.GetComponent<Animator>();
             bool tossed = false;
 
-            List<string> phases = Phases(14f, () =>
+            List<string> phases = Phases(13.5f, () =>
             {
                 tossed |= Object.FindObjectOfType<TCM_Boomerang>() != null;
                 if (HealthOf(boss).Invulnerable) return "dash";
@@ -323,6 +324,11 @@ namespace Tests
             Assert.True(animator.GetBool("Notice"));
             Assert.True(boss.SoundObjects[4].IsPlaying());
             Assert.Equal(0f, Parameter(boss.SoundObjects[1], "Airborne"));
+
+            // just taken off again after the toss, she flies her FlyDuration before smashing the player below
+            player.transform.position = new Vector3(boss.transform.position.x, 0.5f);
+            EngineLoop.Run(0.3f);
+            Assert.False(animator.GetBool("Smash"));
         }
 
         // ---- 035 boss Barrett ----

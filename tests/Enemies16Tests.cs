@@ -471,6 +471,7 @@ namespace Tests
             Vector2 aim = player.transform.position - machine.laserStart.position;
             Assert.Equal(Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg + 360f, machine.laserStart.rotation.eulerAngles.z, 0);
             Assert.True(animator.GetBool("Shoot"));
+            Assert.True(Scene.Until(() => !laser.gameObject.activeSelf, 1f));
             Assert.True(Scene.Until(() => Active("Wave(Clone)").Any(), 3f));
             Assert.Equal(new Vector3(0f, 2f), at());
             Assert.True(animator.GetBool("Slam") && animator.GetBool("ReachSmash") && machine.ArmCollider.activeSelf && machine.PlatformCollider.activeSelf);
@@ -501,6 +502,10 @@ namespace Tests
             HealthOf(william).Damage(1, kid.gameObject, 0f, 0f);
             Assert.True(Scene.Until(() => william.GetComponent<CorgiController>().Speed.y < -1f, 0.4f));
             Assert.True(Scene.Until(() => Active("Arm-").Length == 2, 3f));
+            // the player revives while the arms fly: they go, and William's flight still ends
+            HealthOf(kid).Revive();
+            Assert.Empty(Active("Arm-"));
+            Assert.True(Scene.Until(() => !william.GetComponent<Animator>().GetBool("Levitate"), 2f));
 
             HealthOf(william).Kill();
             Assert.Empty(Active("Tombstone"));

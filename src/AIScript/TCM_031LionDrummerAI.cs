@@ -68,6 +68,7 @@ namespace SyviNo
                 {
                     behavior = AIBehavior.IDLE;
                     yield return null;
+                    continue;
                 }
                 float currentTime = Time.time;
                 switch (behavior)

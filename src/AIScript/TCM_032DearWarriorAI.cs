@@ -163,7 +163,7 @@ namespace SyviNo
                             StopMelee();
                             PlayAnimation(false, CloseAttackAnim);
                             chargeAttackCount++;
-                            yield return null;
+                            yield return new WaitForSeconds(CloseAttackInterval);
                         }
                         behavior = AIBehavior.PATROL;
                         break;

@@ -126,7 +126,7 @@ namespace SyviNo
                             MovementDirection = Vector2.left;
                         }
 
-                        while (behavior == AIBehavior.FLY)
+                        while (behavior == AIBehavior.FLY && IsActivated())
                         {
                             // Ray Local Space is Unity World Normal Space
                             if (_character.IsFacingRight && _controller.State.IsCollidingRight)

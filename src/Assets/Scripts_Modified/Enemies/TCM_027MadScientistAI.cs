@@ -268,7 +268,7 @@ namespace SyviNo
                         loopDirection = -1;
                         _flightPointID = FlightPoints.Length - 1;
                     }
-                    _flightPointID += loopDirection;
+                    _flightPointID = Mathf.Clamp(_flightPointID + loopDirection, 0, FlightPoints.Length - 1);
                     break;
 
                 case LoopType.RANDOM:

@@ -119,7 +119,7 @@ namespace SyviNo
                         _flyAbility.AlwaysFlying = false;
                         if (currentTime - idleTimer > IdleDuration)
                         {
-                            if (IsGrounded() && DetectTargetRadius(DetectRadius, DetectionOriginOffset, TargetLayer))
+                            if (IsActivated() && IsGrounded() && DetectTargetRadius(DetectRadius, DetectionOriginOffset, TargetLayer))
                             {
                                 SoundObjects[0].SetParameter("Airborne", 1f, false);
                                 SoundObjects[0].SetParameter("Charging", 1f, false);
@@ -194,7 +194,7 @@ namespace SyviNo
                         break;
                     case AIBehavior.KICKSTART:
 
-                        AimDirection = transform.position;
+                        AimDirection = (_player.transform.position - transform.position).normalized;
                         SoundObjects[0].SetParameter("Airborne", 0f, false);
                         GravityActive(false);
                         Move(Vector2.zero);
@@ -237,7 +237,7 @@ namespace SyviNo
                         Quaternion rotation2 = Quaternion.identity;
                         this.transform.rotation = rotation2;
                         yield return new WaitForSeconds(DelayAnimationTiming);
-                        if (kickamount < NumbersOfKick)
+                        if (kickamount < NumbersOfKick - 1)
                         {
                             kickamount += 1;
                             yield return new WaitUntil(() => DetectTargetRadius(DetectRadius, DetectionOriginOffset, TargetLayer));

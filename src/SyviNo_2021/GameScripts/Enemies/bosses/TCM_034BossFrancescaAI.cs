@@ -293,6 +293,7 @@ namespace SyviNo
 						NumberOfAttack = Random.Range(0, 2);
 						NumberOfAttackPerformed = 0;
 						behavior = AIBehavior.FLY;
+						elapsedTime = Time.time;
 						SoundObjects[4].Play();
 						_animator.SetTrigger("Notice");
 						break;

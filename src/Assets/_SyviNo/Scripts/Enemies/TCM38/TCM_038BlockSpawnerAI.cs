@@ -139,7 +139,7 @@ namespace SyviNo
                             {
                                 behavior = AIBehavior.JUMP;
                             }
-                            else
+                            else if (ray.collider)
                             {
                                 attackTime = Time.time;
                             }

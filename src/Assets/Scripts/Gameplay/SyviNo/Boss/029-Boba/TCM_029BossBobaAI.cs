@@ -540,13 +540,13 @@ namespace SyviNo
 						transform.position = destination;
 						_animator.SetBool("Landed",true);
 						SoundObjects[4].Play();
-						yield return new WaitForSecondsRealtime(LandingDuration);
+						yield return new WaitForSeconds(LandingDuration);
 						_animator.SetTrigger("ThrowPlunger");
 						SoundObjects[5].Play();
 						StartShoot();
 						yield return new WaitForEndOfFrame();
 						StopShoot();
-						yield return new WaitForSecondsRealtime(AfterShootDelay);
+						yield return new WaitForSeconds(AfterShootDelay);
 						_animator.SetBool("Landed",false);
 						Startlocale = destination;
 						destination = GetClosestPoint(ThrowBombPoint,transform.position).position;

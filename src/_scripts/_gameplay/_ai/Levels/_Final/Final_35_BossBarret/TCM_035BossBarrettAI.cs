@@ -772,7 +772,7 @@ namespace SyviNo
             else if (BehaviourNumber == 5)
             {
                 behavior = AIBehavior.INFLUENCER_ATTACK;
-                BehaviourNumber = 0;
+                BehaviourNumber = -1;
             }
             else
             {

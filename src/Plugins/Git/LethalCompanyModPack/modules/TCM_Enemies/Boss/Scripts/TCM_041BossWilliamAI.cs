@@ -439,11 +439,11 @@ namespace SyviNo
 
                         if (isRightWall)
                         {
-                            _controller.SetHorizontalForce(JumpOffForce);
+                            _controller.SetHorizontalForce(-JumpOffForce);
                         }
                         else
                         {
-                            _controller.SetHorizontalForce(-JumpOffForce);
+                            _controller.SetHorizontalForce(JumpOffForce);
                         }
 
                         behavior = AIBehavior.HIDE;
@@ -655,12 +655,12 @@ namespace SyviNo
                             yield return null;
                         }
 
-                        if (GroupCam.FindMember(LeftRocketArm.transform) != -1)
+                        if (LeftRocketArm && GroupCam.FindMember(LeftRocketArm.transform) != -1)
                         {
                             GroupCam.RemoveMember(LeftRocketArm.transform);
                         }
 
-                        if (GroupCam.FindMember(RightRocketArm.transform) != -1)
+                        if (RightRocketArm && GroupCam.FindMember(RightRocketArm.transform) != -1)
                         {
                             GroupCam.RemoveMember(RightRocketArm.transform);
                         }
