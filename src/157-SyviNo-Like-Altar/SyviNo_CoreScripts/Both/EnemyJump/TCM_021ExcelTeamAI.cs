@@ -94,7 +94,6 @@ namespace SyviNo
                 {
                     behavior = AIBehavior.IDLE;
                     yield return null;
-                    continue;
                 }
 
                 var curTime = Time.time;
