@@ -440,7 +440,7 @@ namespace Tests
             ai.Activate();
             EngineLoop.Run(0.5f);
             ai.Deactivate();
-            player.transform.position = new Vector3(-1.8f, 0.5f);
+            player.transform.position = new Vector3(ai.transform.position.x, 0.5f);
             EngineLoop.Run(2f);
             Assert.Equal(5.5f, ai.transform.position.y, 0.05f);
             Assert.Equal(HealthOf(player).InitialHealth, HealthOf(player).CurrentHealth);
