@@ -391,6 +391,22 @@ namespace Tests
         }
 
         [Fact]
+        public void PaperSwimmerStrandedOnTheBankWhileDeactivatedFlopsAndDiesOnceActivated()
+        {
+            var fish = Pond(out Character player);
+            Assert.True(Scene.Until(() => Y(fish) >= 3.5f));
+            player.GetComponent<TCM_CharacterMeleeAttack>().StartMeleeAttack();
+            EngineLoop.Step(2);
+            fish.Deactivate();
+            Assert.True(Scene.Until(() => fish.GetComponent<CorgiController>().State.IsGrounded));
+            EngineLoop.Run(1f);
+            Assert.True(fish.gameObject.activeSelf && X(fish) < 2f);
+
+            fish.Activate();
+            Assert.True(Scene.Until(() => !fish.gameObject.activeSelf, 1.5f));
+        }
+
+        [Fact]
         public void PaperSwimmerDeactivatedStaysThenSwimsLeftFacingLeftAndHangsForItsHangTime()
         {
             var fish = Pond(out Character player);

@@ -363,7 +363,7 @@ namespace SyviNo
                             b_PlayerReturn = false;
                             meleeTime = Time.time;
                         }
-                        else if (Vector2.Distance(transform.position, _player.transform.position) > DetectRadius || DetectHole(true, false, new Vector2(HoleRange, 0f), HoleDetectDistance))
+                        else if (behavior == AIBehavior.CHASE && (Vector2.Distance(transform.position, _player.transform.position) > DetectRadius || DetectHole(true, false, new Vector2(HoleRange, 0f), HoleDetectDistance)))
                         {
                             b_PlayerReturn = false;
                             behavior = AIBehavior.SOCIALDISTANCING;
