@@ -264,7 +264,7 @@ namespace SyviNo
                             direction = (_player.transform.position - laserStart.position);
                             positionAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 
-                            positionAngle = (PrevAngle < positionAngle) ? PrevAngle + LaserRotateSpeed * Time.deltaTime : PrevAngle - LaserRotateSpeed * Time.deltaTime;
+                            positionAngle = (Mathf.DeltaAngle(PrevAngle, positionAngle) > 0f) ? PrevAngle + LaserRotateSpeed * Time.deltaTime : PrevAngle - LaserRotateSpeed * Time.deltaTime;
 
                             PrevAngle = positionAngle;
 

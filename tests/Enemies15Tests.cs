@@ -513,5 +513,17 @@ namespace Tests
             Assert.True(wolf.SoundObjects[2].IsPlaying());
             Assert.Equal(new Vector3(6f, 0.5f), Heard("event:/Wolf/Ground").Single());
         }
+
+        [Fact]
+        public void WerewolfStrikingFromBeyondItsDetectRadiusStillStrikesItsAttackCount()
+        {
+            LevelTests.Kid(Vector2.zero);
+            TCM_036WerewolfAI wolf = Werewolf();
+            wolf.AttackDistance = 10f;
+
+            Until(() => Heard("event:/Wolf/Ground").Any(), 8f);
+            Assert.Equal(5, Heard("event:/Wolf/Puff").Count);     // out and in for each of its two strikes, then off to rest
+            Assert.Equal(8f, Mathf.Abs(Heard("event:/Wolf/Ground").Single().x));
+        }
     }
 }

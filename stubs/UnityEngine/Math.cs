@@ -28,6 +28,11 @@ namespace UnityEngine
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (target - current) % 360f;
+            return delta > 180f ? delta - 360f : delta < -180f ? delta + 360f : delta;
+        }
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;

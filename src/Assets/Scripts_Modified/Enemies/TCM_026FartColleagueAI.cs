@@ -205,7 +205,7 @@ namespace SyviNo
                         while (ElapsedTime < 1)
                         {
                             transform.localEulerAngles = Vector3.Lerp(startAngle, TargetRotation, ElapsedTime);
-                            ElapsedTime += Time.deltaTime * SpinSpeed / 180;
+                            ElapsedTime += Time.deltaTime * SpinSpeed / 90;
                             yield return new WaitForEndOfFrame();
                         }
 

@@ -202,6 +202,7 @@ namespace SyviNo
 						float lookOffset = _character.IsFacingRight ? 0f : 180f;
 						Vector3 lookDirection = _player.transform.position - transform.position;
 						yield return new WaitForSeconds(ShootDelay);
+						if (behavior != AIBehavior.SHOOT) break;
 						StartShoot();
 						if (_shootAbility)
 						{
@@ -212,6 +213,7 @@ namespace SyviNo
 						yield return new WaitForSeconds(ShootDuration);
 						StopShoot();
 						yield return new WaitForSeconds(ShootCooldown);
+						if (behavior != AIBehavior.SHOOT) break;
 						behavior = AIBehavior.FLY;
 						flyTime = Time.time;
 						break;
@@ -221,6 +223,7 @@ namespace SyviNo
 						FaceTarget(_player.transform.position);
 						_animator.SetTrigger(TurnAnim);
 						yield return new WaitForSeconds(TurnDuration);
+						if (behavior != AIBehavior.TURN) break;
 						behavior = AIBehavior.FLY;
 						break;
 				}

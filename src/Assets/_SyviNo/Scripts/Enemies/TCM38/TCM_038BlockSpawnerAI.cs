@@ -49,11 +49,20 @@ namespace SyviNo
         public enum AIBehavior { IDLE, ATTACK, JUMP, FALL }
         protected AIBehavior behavior;
 
+        protected virtual void OnDestroy()
+        {
+            if (_player)
+            {
+                _player.GetComponent<Health>().OnRevive -= OnPlayerRespawn;
+            }
+        }
+
         protected override void Initialization()
         {
             base.Initialization();
             Health playerHealth = _player.GetComponent<Health>();
             _blocks = new HashSet<GameObject>();
+            playerHealth.OnRevive -= OnPlayerRespawn;
             playerHealth.OnRevive += OnPlayerRespawn;
         }
 

@@ -129,7 +129,7 @@ namespace SyviNo
                         Disappear(transform.position, TeleportDuration);
                         yield return new WaitForSeconds(TeleportDuration);
 
-                        if (Vector3.Distance(transform.position, _player.transform.position) < DetectRadius)
+                        if (Vector3.Distance(transform.position, _player.transform.position) < DetectRadius + (attackNum > 0 ? AttackDistance : 0f))
                         {
                             teleportPoint = GetLocationNearPlayer();
                             transform.position = teleportPoint;
