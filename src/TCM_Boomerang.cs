@@ -32,7 +32,7 @@ namespace SyviNo
         protected State _state;
         protected Vector3 _destination;
         protected float _spinTimer;
-        protected CircleCollider2D _boxCollider;
+        protected CircleCollider2D _circleCollider;
         protected RaycastHit ray;
         
 
@@ -42,7 +42,7 @@ namespace SyviNo
         protected override void Awake()
         {
             base.Awake();
-            _boxCollider = GetComponent<CircleCollider2D>();
+            _circleCollider = GetComponent<CircleCollider2D>();
         }
 
         protected override void OnEnable()
@@ -170,7 +170,7 @@ namespace SyviNo
             RaycastHit2D hit;
 
             raycastDirection = (Vector2)Direction;
-            raycastOrigin = transform.position + new Vector3(raycastDirection.x * Mathf.Abs(_boxCollider.radius) / 2 + detectionOffset.x, raycastDirection.y * Mathf.Abs(_boxCollider.radius) / 2 + detectionOffset.y, 0);
+            raycastOrigin = transform.position + new Vector3(raycastDirection.x * Mathf.Abs(_circleCollider.radius) / 2 + detectionOffset.x, raycastDirection.y * Mathf.Abs(_circleCollider.radius) / 2 + detectionOffset.y, 0);
             hit = MMDebug.RayCast(raycastOrigin, raycastDirection, raycastLength, WallLayers, Color.red, true);
 
             return hit;
