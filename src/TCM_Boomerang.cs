@@ -82,7 +82,7 @@ namespace SyviNo
 
         public override void Movement()
         {
-            float distancePercentage = 0f;
+            float distance = 0f;
             float speedPercentage = 0f;
             switch (_state)
             {
@@ -97,12 +97,12 @@ namespace SyviNo
                     this.transform.Translate(_movement, Space.World);
 
                     // calculate speed
-                    distancePercentage = Vector2.Distance(transform.position, _destination);
-                    speedPercentage = 1f - Mathf.Clamp01(distancePercentage / TravelDistance);    // percentage along travel distance: 0 is start of arc, 1 is end
+                    distance = Vector2.Distance(transform.position, _destination);
+                    speedPercentage = 1f - Mathf.Clamp01(distance / TravelDistance);    // percentage along travel distance: 0 is start of arc, 1 is end
                     speedPercentage = SpeedCurve.Evaluate(speedPercentage);               // use curve to set speed for time percentage
                     Speed = Mathf.Lerp(MinSpeed, MaxSpeed, speedPercentage);                    // set speed
 
-                    if (distancePercentage < 1f)
+                    if (distance < 1f)
                     {
                         transform.position = _destination;
                         _spinTimer = Time.time;
@@ -114,8 +114,8 @@ namespace SyviNo
                         _state = State.SPIN;
                     }
 
-                    var ret = CheckWall(Vector2.zero, WallCheckDistance);
-                    if (ret && ret.collider)
+                    var wallHit = CheckWall(Vector2.zero, WallCheckDistance);
+                    if (wallHit && wallHit.collider)
                     {
                         _spinTimer = Time.time;
                         _state = State.SPIN;
@@ -137,8 +137,8 @@ namespace SyviNo
                         break;
                     }
                     // calculate speed
-                    distancePercentage = Vector2.Distance(transform.position, _owner.transform.position);
-                    speedPercentage = 1f - Mathf.Clamp01(distancePercentage / TravelDistance);    // percentage along travel distance: 0 is start of arc, 1 is end
+                    distance = Vector2.Distance(transform.position, _owner.transform.position);
+                    speedPercentage = 1f - Mathf.Clamp01(distance / TravelDistance);    // percentage along travel distance: 0 is start of arc, 1 is end
                     speedPercentage = SpeedCurve.Evaluate(speedPercentage);               // use curve to set speed for time percentage
                     Speed = Mathf.Lerp(MinSpeed, MaxSpeed, speedPercentage);                    // set speed
 
@@ -149,7 +149,7 @@ namespace SyviNo
                     _movement = Direction * (Speed / 10f) * Time.deltaTime;
                     this.transform.Translate(_movement, Space.World);
 
-                    if (distancePercentage < 2f)
+                    if (distance < 2f)
                     {
                         _state = State.IDLE;
                         Destroy();
