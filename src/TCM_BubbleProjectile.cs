@@ -9,15 +9,15 @@ namespace SyviNo
         public float YAmplitude;
         public float YSpeed;
         
-        private Vector3 tempLocale = Vector3.zero;
+        private Vector3 waveOffset = Vector3.zero;
         
         private float elapsedTime = 0;
         
         public override void Movement()
         {
             elapsedTime += (Time.deltaTime * YSpeed);
-            tempLocale.y = ((YAmplitude / 10f) * Mathf.Sin(elapsedTime));
-            _movement = (Direction + tempLocale) * (Speed / 10f) * Time.deltaTime;
+            waveOffset.y = ((YAmplitude / 10f) * Mathf.Sin(elapsedTime));
+            _movement = (Direction + waveOffset) * (Speed / 10f) * Time.deltaTime;
             transform.Translate(_movement);
             Speed += Acceleration * Time.deltaTime;
         }
