@@ -228,9 +228,9 @@ namespace SyviNo
             var initialPosition = transform.position;
             var shouldKeepDashing = true;
 
-            float facingDirection = Owner.IsFacingRight ? -1 : 1;
+            float recoilDirection = Owner.IsFacingRight ? -1 : 1;
 
-            float computedDashForce = RecoilForce * facingDirection;
+            float computedDashForce = RecoilForce * recoilDirection;
 
             float distanceTraveled = 0;
             var attackDuration = Mathf.Min(TimeBetweenUses - SpawnDelay, MaxRecoilDuration);
