@@ -223,7 +223,7 @@ namespace SyviNo
             PreSpawnFXPrefab?.PlayFeedbacks(this.transform.position, this.transform.localScale);
             
             yield return new WaitForSeconds(spawnDelay);
-            PathedProjectile projectile = Instantiate(ProjectilePrefab, SpawnPoint.position, SpawnPoint.rotation) as PathedProjectile;
+            PathedProjectile projectile = Instantiate(ProjectilePrefab, SpawnPoint.position, SpawnPoint.rotation);
             projectile.transform.localScale = new Vector3(
                 projectile.transform.localScale.x * SpawnPoint.transform.localScale.x,
                 projectile.transform.localScale.y * SpawnPoint.transform.localScale.y,
@@ -275,7 +275,7 @@ namespace SyviNo
 
             if (vfxPrefab)
             {
-                ParticleSystem temporaryVfx = Instantiate(vfxPrefab, spawnTransform.position, spawnTransform.rotation) as ParticleSystem;
+                ParticleSystem temporaryVfx = Instantiate(vfxPrefab, spawnTransform.position, spawnTransform.rotation);
                 yield return new WaitForSeconds(lifespan);
                 Destroy(temporaryVfx.gameObject);
             }
