@@ -82,7 +82,7 @@ namespace SyviNo
 						break;
 					
 					case AIBehavior.RUSH:
-						var raycastAbove = Physics2D.Raycast(transform.position, Vector2.up, 50f, (int)TargetLayer);
+						var raycastAbove = Physics2D.Raycast(transform.position, Vector2.up, 50f, TargetLayer);
 						if (raycastAbove.collider != null)
 						{
 							behavior = AIBehavior.DRIFT;
@@ -115,11 +115,11 @@ namespace SyviNo
 
 							if (_character.IsFacingRight)
 							{
-								raycastHorizontal = Physics2D.Raycast(transform.position, Vector2.right, DriftFromWallDistance, (int)GroundLayer);
+								raycastHorizontal = Physics2D.Raycast(transform.position, Vector2.right, DriftFromWallDistance, GroundLayer);
 							}
 							else
 							{
-								raycastHorizontal = Physics2D.Raycast(transform.position, Vector2.left, DriftFromWallDistance, (int)GroundLayer);
+								raycastHorizontal = Physics2D.Raycast(transform.position, Vector2.left, DriftFromWallDistance, GroundLayer);
 							}
 
 							if (raycastHorizontal.collider != null)

@@ -121,7 +121,7 @@ namespace SyviNo
                         if (now - surfTime > SurfDuration)
                         {
                             //GOTO : Jump
-                            if (IsFacingTarget((Vector2)_player.transform.position) && Vector2.Distance(transform.position, _player.transform.position) < JumpRadius)
+                            if (IsFacingTarget(_player.transform.position) && Vector2.Distance(transform.position, _player.transform.position) < JumpRadius)
                             {
                                 JumpLocal = _player.transform.position;
                                 soundObjects[0].Play();

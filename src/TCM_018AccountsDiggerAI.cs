@@ -143,7 +143,7 @@ namespace SyviNo
 
 					case AIBehavior.DASH_SLASH:
 						GravityActive (true);
-						FaceTarget((Vector2) _player.transform.position);
+						FaceTarget(_player.transform.position);
 						_animator.SetTrigger ("StartDash");
 						SoundObjects[3].Play();
 						yield return new WaitForSeconds (DashSlashStartDelay);
@@ -192,7 +192,7 @@ namespace SyviNo
                             _controller.SetForce(Vector2.zero);
                             transform.position 		+= Vector3.up * ClimbSpeed * Time.deltaTime / 2f;
 
-							ceilingHit = DetectTargetLine (_boxCollider.size.x, 1f, (Vector2)_boxCollider.size * Vector2.up / 2f, DetectRayMethod.WIDE_RAY, false, false, false, true, ObstacleLayer);
+							ceilingHit = DetectTargetLine (_boxCollider.size.x, 1f, _boxCollider.size * Vector2.up / 2f, DetectRayMethod.WIDE_RAY, false, false, false, true, ObstacleLayer);
 
 							yield return new WaitForEndOfFrame();
 						}
@@ -225,7 +225,7 @@ namespace SyviNo
 
 							while (true && LoopPatrol)
 							{
-								if (!DetectTargetLine (_boxCollider.size.x, 1f, (Vector2)_boxCollider.size * Vector2.up / 2f, DetectRayMethod.WIDE_RAY, false, false, false, true, ObstacleLayer) &&
+								if (!DetectTargetLine (_boxCollider.size.x, 1f, _boxCollider.size * Vector2.up / 2f, DetectRayMethod.WIDE_RAY, false, false, false, true, ObstacleLayer) &&
 									transform.position.y < _startLocation.y)
 								{
 									behavior			= AIBehavior.CLIMB_UP;
