@@ -172,7 +172,6 @@ namespace SyviNo
 						if (time - walkTime > WalkDuration)
 						{
 							behavior = AIBehavior.EXPLODE;
-							var explodeTime = Time.time;
 						}
 
 						if (time - walkTime > (WalkDuration/3)*2)

@@ -286,7 +286,7 @@ namespace SyviNo
 						PlayAnimation(true, SingAnim);
 						SoundObjects[3].Play();
 						yield return new WaitForSeconds(ExplosionDelay);
-						GameObject explosion = Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);
+						Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);
 						yield return new WaitForSeconds(ExplosionDuration);
 						PlayAnimation(false, SingAnim);
 						behavior = AIBehavior.TIRED;
