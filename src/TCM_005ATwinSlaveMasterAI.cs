@@ -53,7 +53,7 @@ namespace SyviNo
         private float attackTime;
         private float currentTime;
         
-        protected Vector3 _boxColliderExtents;
+        protected Vector3 _boxColliderSize;
 
         protected override void Initialization()
         {
@@ -154,7 +154,7 @@ namespace SyviNo
 
                 if (_boxCollider && _boxCollider.enabled)
                 {
-                    _boxColliderExtents = new Vector3(Mathf.Abs(_boxCollider.bounds.size.x),
+                    _boxColliderSize = new Vector3(Mathf.Abs(_boxCollider.bounds.size.x),
                         Mathf.Abs(_boxCollider.bounds.size.y), 0f);
                 }
                 switch (behavior)
@@ -228,7 +228,7 @@ namespace SyviNo
                             _player.transform.position.y + AppearDisappearHeight);
                         RaycastHit2D hit = Physics2D.Raycast(_player.transform.position, Vector2.down, 100f, GroundLayer);
                         groundPoint = hit ? hit.point : new Vector2(_player.transform.position.x, _player.transform.position.y);
-                        float extend = _boxCollider ? _boxColliderExtents.y / 2f : 0f;
+                        float extend = _boxCollider ? _boxColliderSize.y / 2f : 0f;
                         Vector2 start = groundPoint + new Vector2(0f, extend + 0.2f);
                         
                         Appear(end, start, AppearDisappearSpeed);

@@ -50,7 +50,7 @@ namespace SyviNo
         protected AIBehavior behavior;
         private bool Hidden;
         
-        protected Vector3 _boxColliderExtents;
+        protected Vector3 _boxColliderSize;
 
         protected override void Initialization()
         {
@@ -151,7 +151,7 @@ namespace SyviNo
                 
                 if (_boxCollider && _boxCollider.enabled)
                 {
-                    _boxColliderExtents = new Vector3(Mathf.Abs(_boxCollider.bounds.size.x),
+                    _boxColliderSize = new Vector3(Mathf.Abs(_boxCollider.bounds.size.x),
                         Mathf.Abs(_boxCollider.bounds.size.y), 0f);
                 }
 
