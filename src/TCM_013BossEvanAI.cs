@@ -356,8 +356,8 @@ namespace SyviNo
                             TCM_ProjectileSpawner spawner = null;
                             if (projectileSpawners.Length > 0)
                             {
-                                var maxDistance = Mathf.Min(3, projectileSpawners.Length);
-                                spawner = projectileSpawners[Random.Range(0, maxDistance)];
+                                var nearestCount = Mathf.Min(3, projectileSpawners.Length);
+                                spawner = projectileSpawners[Random.Range(0, nearestCount)];
                             }
 
                             if (spawner)
@@ -430,8 +430,8 @@ namespace SyviNo
                                 Splash.GenerateImpulse();
                                 PlayAnimation(false, DiveDownAnim);
                                 {
-                                Vector3 move = transform.position;
-                                Vector3 moveTarget = move;
+                                Vector3 moveStart = transform.position;
+                                Vector3 moveTarget = moveStart;
                                 moveTarget.y += DiveJumpHeight;
                                 var f_elapsedTime = 0f;
                                 while (f_elapsedTime <= 1)
@@ -439,7 +439,7 @@ namespace SyviNo
                                     GravityActive(false);
                                     // Move the object on the Y axis over Time.deltaTime * DiveJumpSpeed / 10 seconds
                                     f_elapsedTime += Time.deltaTime * DiveJumpSpeed / 10;
-                                    transform.position = Vector3.Lerp(move, moveTarget, f_elapsedTime);
+                                    transform.position = Vector3.Lerp(moveStart, moveTarget, f_elapsedTime);
                                     yield return new WaitForEndOfFrame();
                                 }
 
@@ -454,12 +454,12 @@ namespace SyviNo
                                     GravityActive(false);
                                     // Move the object on the Y axis over Time.deltaTime * DiveJumpSpeed / 10 seconds
                                     f_elapsedTime += Time.deltaTime * DiveJumpSpeed / 10;
-                                    transform.position = Vector3.Lerp(moveTarget, move, f_elapsedTime);
+                                    transform.position = Vector3.Lerp(moveTarget, moveStart, f_elapsedTime);
                                     yield return new WaitForEndOfFrame();
                                 }
 
                                 // Make sure that the object reaches its intended position
-                                transform.position = move;
+                                transform.position = moveStart;
 
                                 // Detect ground
                                 rayHit = Physics2D.Raycast(transform.position, Vector2.down, 40f,
@@ -640,7 +640,7 @@ namespace SyviNo
         private IEnumerator platformRoutine()
         {
             var ElapsedTime = 0f;
-            float PrevNumber = 0;
+            float previousMovement = 0;
             PlatformList[0].transform.position = new Vector3(70,25,0);
             var platStart = PlatformList[0].transform.position;
             while (true)
@@ -648,9 +648,9 @@ namespace SyviNo
                 platStart = PlatformList[0].transform.position;
                 while (true)
                 {
-                    if (i_Movement != PrevNumber)
+                    if (i_Movement != previousMovement)
                     {
-                        PrevNumber = i_Movement;
+                        previousMovement = i_Movement;
                         break;
                     }
                     yield return null;
