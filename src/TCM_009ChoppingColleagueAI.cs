@@ -125,8 +125,8 @@ namespace SyviNo
                                 moveDirection = _player.transform.position.x < this.transform.position.x ? Vector2.left : Vector2.right;
                             }
 
-                            Vector2 faceDirection = new Vector2(this.transform.position.x, this.transform.position.y) + moveDirection;
-                            FaceTarget(faceDirection);
+                            Vector2 targetPosition = new Vector2(this.transform.position.x, this.transform.position.y) + moveDirection;
+                            FaceTarget(targetPosition);
                         }
                         else
                         {

@@ -83,7 +83,7 @@ namespace SyviNo
             behavior = AIBehavior.IDLE;
 
             Vector2 moveDirection = Vector2.right;
-            Vector2 detectDirection = Vector2.right;
+            Vector2 detectPoint = Vector2.right;
 
             float idleTime = Time.time;
             float meleeTime = Time.time;
@@ -149,17 +149,17 @@ namespace SyviNo
                             }
                         }
 
-                        detectDirection = transform.position;
-                        detectDirection.y -= 5;
+                        detectPoint = transform.position;
+                        detectPoint.y -= 5;
 
                         if (_character.IsFacingRight)
                         {
-                            if (Physics2D.Raycast(detectDirection, Vector2.right, DetectRadius, playerLayer))
+                            if (Physics2D.Raycast(detectPoint, Vector2.right, DetectRadius, playerLayer))
                                 b_PlayerReturn = true;
                         }
                         else
                         {
-                            if (Physics2D.Raycast(detectDirection, Vector2.left, DetectRadius, playerLayer))
+                            if (Physics2D.Raycast(detectPoint, Vector2.left, DetectRadius, playerLayer))
                                 b_PlayerReturn = true;
                         }
                         break;
@@ -307,17 +307,17 @@ namespace SyviNo
 
                             Move(moveDirection);
 
-                            detectDirection = transform.position;
-                            detectDirection.y -= 5;
+                            detectPoint = transform.position;
+                            detectPoint.y -= 5;
 
                             if (_character.IsFacingRight)
                             {
-                                if (Physics2D.Raycast(detectDirection, Vector2.right, DetectRadius, playerLayer))
+                                if (Physics2D.Raycast(detectPoint, Vector2.right, DetectRadius, playerLayer))
                                     b_PlayerReturn = true;
                             }
                             else
                             {
-                                if (Physics2D.Raycast(detectDirection, Vector2.left, DetectRadius, playerLayer))
+                                if (Physics2D.Raycast(detectPoint, Vector2.left, DetectRadius, playerLayer))
                                     b_PlayerReturn = true;
                             }
                         }
@@ -325,9 +325,9 @@ namespace SyviNo
                         break;
 
                     case AIBehavior.CHASE:
-                        detectDirection = _player.transform.position;
+                        detectPoint = _player.transform.position;
 
-                        if (detectDirection.x > transform.position.x && _character.IsFacingRight)
+                        if (detectPoint.x > transform.position.x && _character.IsFacingRight)
                         {
                             moveDirection = Vector2.right;
                             Move(moveDirection);
@@ -337,7 +337,7 @@ namespace SyviNo
                             if (Physics2D.Raycast(origin, Vector2.right, 5, IceBlockLayer))
                                 Physics2D.Raycast(origin, Vector2.right, 5, IceBlockLayer).collider.gameObject.GetComponent<TCM_Health>().Kill();
                         }
-                        else if (detectDirection.x < transform.position.x && !_character.IsFacingRight)
+                        else if (detectPoint.x < transform.position.x && !_character.IsFacingRight)
                         {
                             moveDirection = Vector2.left;
                             Move(moveDirection);
