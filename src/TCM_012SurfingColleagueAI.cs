@@ -164,10 +164,10 @@ namespace SyviNo
                             PlayAnimation(false, JumpAnim);
                             if (SplashEffect != null)
                             {
-                                RaycastHit2D raycastHit2D = Physics2D.Raycast(transform.position, Vector2.down, 10, groundLayer);
-                                if (raycastHit2D.collider != null)
+                                RaycastHit2D groundHit = Physics2D.Raycast(transform.position, Vector2.down, 10, groundLayer);
+                                if (groundHit.collider != null)
                                 {
-                                    Instantiate(SplashEffect, raycastHit2D.point, Quaternion.identity);
+                                    Instantiate(SplashEffect, groundHit.point, Quaternion.identity);
                                 }
                             }
                             StopMelee();

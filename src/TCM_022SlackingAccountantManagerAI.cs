@@ -225,8 +225,8 @@ namespace SyviNo
                         break;
                     case AIBehavior.THROW_FISH:
                         GravityActive(true);
-                        var furthestPoint2 = GetFurthestPoint(FishBasketPoints, transform.position);
-                        FaceTarget(furthestPoint2.transform.position);
+                        var furthestBasketPoint = GetFurthestPoint(FishBasketPoints, transform.position);
+                        FaceTarget(furthestBasketPoint.transform.position);
                         _spriteRenderer.flipX = true;
                         yield return null;
                         PlayAnimation(true, ThrowFishAnim);
