@@ -177,9 +177,9 @@ namespace Example
                 var touch = go.AddComponent<TCM_DamageOnTouch>();
                 touch.TargetLayerMask = 1 << PlayerLayer;
                 touch.DamageCaused = 1;
-                TCM_CharacterMeleeAttack strike = Melee(go, 1 << PlayerLayer, 10);
-                strike.MeleeCooldown = 1f;
-                strike.GetDamageOnTouch().DamageCausedKnockbackType = DamageOnTouch.KnockbackStyles.NoKnockback;
+                TCM_CharacterMeleeAttack melee = Melee(go, 1 << PlayerLayer, 10);
+                melee.MeleeCooldown = 1f;
+                melee.GetDamageOnTouch().DamageCausedKnockbackType = DamageOnTouch.KnockbackStyles.NoKnockback;
                 var health = go.GetComponent<TCM_Health>();
                 health.InitialHealth = 6;
                 GameObject feedbacks = Child(go, "Death Feedbacks");
@@ -212,17 +212,17 @@ namespace Example
             elevator.SetActive(false);
             elevator.transform.position = new Vector3(15f, 0f);
             elevator.AddComponent<Animator>();
-            var doors = elevator.AddComponent<TCM_ElevatorMiniGame>();
-            doors.MinElevatorArriveDelay = doors.MaxElevatorArriveDelay = 0.5f;
-            doors.ElevatorOpenDuration = 30f;
-            doors.Crowd = Child(elevator, "Crowd");
+            var miniGame = elevator.AddComponent<TCM_ElevatorMiniGame>();
+            miniGame.MinElevatorArriveDelay = miniGame.MaxElevatorArriveDelay = 0.5f;
+            miniGame.ElevatorOpenDuration = 30f;
+            miniGame.Crowd = Child(elevator, "Crowd");
             GameObject door = Child(elevator, "Door");
             door.transform.localPosition = new Vector3(0f, 1f);
-            doors.LoadNextLevelTrigger = door.AddComponent<BoxCollider2D>();
-            doors.LoadNextLevelTrigger.size = new Vector2(2f, 2f);
-            doors.LoadNextLevelTrigger.isTrigger = true;
+            miniGame.LoadNextLevelTrigger = door.AddComponent<BoxCollider2D>();
+            miniGame.LoadNextLevelTrigger.size = new Vector2(2f, 2f);
+            miniGame.LoadNextLevelTrigger.isTrigger = true;
             var exit = door.AddComponent<TCM_ElevatorFinishLevel>();
-            exit.ElevatorMiniGame = doors;
+            exit.ElevatorMiniGame = miniGame;
             exit.LevelName = NextLevel;
             elevator.SetActive(true);
         }
