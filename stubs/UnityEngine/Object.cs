@@ -238,8 +238,7 @@ namespace UnityEngine
             if (_activeSelf == value || _destroyed) return;
             if (!value)
             {
-                bool wasActive = activeInHierarchy;
-                if (wasActive) EngineLoop.Deactivate(this);
+                if (activeInHierarchy) EngineLoop.Deactivate(this);
                 _activeSelf = false;
             }
             else
