@@ -98,13 +98,13 @@ namespace UnityEngine
             root._name = source.name + "(Clone)";
             foreach (var pair in map.ToList())
                 if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
-            Transform rt = root.transform;
+            Transform rootTransform = root.transform;
             if (parent != null)
             {
-                if (worldSpace) { rt.SetParent(parent, true); }
-                else { rt._parent = parent; parent._children.Add(rt); }
+                if (worldSpace) { rootTransform.SetParent(parent, true); }
+                else { rootTransform._parent = parent; parent._children.Add(rootTransform); }
             }
-            place?.Invoke(rt);
+            place?.Invoke(rootTransform);
             EngineLoop.Register(root);
             EngineLoop.Activate(root);
             return (T)map[original];
@@ -136,9 +136,9 @@ namespace UnityEngine
             }
             foreach (Transform child in source.transform._children.ToList())
             {
-                GameObject cc = CloneObject(child.gameObject, map);
-                cc.transform._parent = go.transform;
-                go.transform._children.Add(cc.transform);
+                GameObject childCopy = CloneObject(child.gameObject, map);
+                childCopy.transform._parent = go.transform;
+                go.transform._children.Add(childCopy.transform);
             }
             return go;
         }
