@@ -269,18 +269,18 @@ namespace SyviNo
 				StartCoroutine( WarningBumpCoroutine( WarningAmount, CurrentValue ) );
 		}
 
-		private IEnumerator WarningBumpCoroutine( float warningFloat, float CurerntValue  )
+		private IEnumerator WarningBumpCoroutine( float warningAmount, float currentValue  )
 		{ 
 			// Trigger That A Bump Is Currently In Progress, And Do Not Activate Hearts Again Until This Is Set To False
 			WarningBumpInProgress = true; 
 
-			for (int i = 0; i < warningFloat; i++)
+			for (int i = 0; i < warningAmount; i++)
 			{
-				if (i < CurerntValue)
+				if (i < currentValue)
 				{
 					StartCoroutine( WarningHeartBumpCoroutine( Hearts[i] ) );
 				}
-				else if (i > CurerntValue - 1)
+				else if (i > currentValue - 1)
 				{
 					StartCoroutine( WarningHeartBumpCoroutine( Hearts[i] ) );
 				}
