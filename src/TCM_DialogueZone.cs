@@ -85,10 +85,10 @@ public class TCM_DialogueZone : DialogueZone
                 }
 
                 // Get the color
-                float _R = float.Parse(dialogueXmlNode.Attributes["R"].Value, CultureInfo.InvariantCulture);
-                float _G = float.Parse(dialogueXmlNode.Attributes["G"].Value, CultureInfo.InvariantCulture);
-                float _B = float.Parse(dialogueXmlNode.Attributes["B"].Value, CultureInfo.InvariantCulture);
-                dialogue.Color = new Color(_R, _G, _B, 1.0f);
+                float red = float.Parse(dialogueXmlNode.Attributes["R"].Value, CultureInfo.InvariantCulture);
+                float green = float.Parse(dialogueXmlNode.Attributes["G"].Value, CultureInfo.InvariantCulture);
+                float blue = float.Parse(dialogueXmlNode.Attributes["B"].Value, CultureInfo.InvariantCulture);
+                dialogue.Color = new Color(red, green, blue, 1.0f);
 
                 dialogue.PortraitId = dialogueXmlNode.Attributes["face"].Value;
                 dialogue.ReadTime = float.Parse(dialogueXmlNode.Attributes["readtime"].Value, CultureInfo.InvariantCulture);
