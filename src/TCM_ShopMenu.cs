@@ -275,10 +275,10 @@ namespace SyviNo
             }
         }
 
-        public virtual void PurchaseEffect(Vector3 ImageLocale, int slotNum)
+        public virtual void PurchaseEffect(Vector3 imagePosition, int slotNum)
         {
 
-            BuyingAnimationObject.transform.position = ImageLocale;
+            BuyingAnimationObject.transform.position = imagePosition;
             BuyingAnimationObject.GetComponentsInChildren<Image>()[0].sprite = ItemSlots[slotNum].Item.Icon;
             BuyingAnimationObject.GetComponentInParent<Animator>().SetTrigger ("Buy");
 
