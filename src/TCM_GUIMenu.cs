@@ -269,8 +269,8 @@ namespace SyviNo
 					continue;
 				}
 				
-				Vector2 normal = Selectables[i].transform.position - currentGO.transform.position;
-				Vector2 dir = normal.normalized;
+				Vector2 offset = Selectables[i].transform.position - currentGO.transform.position;
+				Vector2 dir = offset.normalized;
 				float angle = Vector2.Angle(input, dir);
 
 				if (angle > MaxAngleConsideration)
