@@ -69,9 +69,9 @@ namespace SyviNo
 			// lock all scene loading buttons within level selector
 			foreach (LevelInfo level in Levels)
 			{
-				foreach (Button gameObject in level.LoadScene.GetComponentsInChildren<Button>())
+				foreach (Button button in level.LoadScene.GetComponentsInChildren<Button>())
 				{
-					gameObject.interactable = false;
+					button.interactable = false;
 				}
 			}
 
@@ -83,9 +83,9 @@ namespace SyviNo
 					if (level.LoadScene.SceneName == saveState.SceneName)
 					{
 						{
-							foreach (Button gameObject in level.LoadScene.GetComponentsInChildren<Button>())
+							foreach (Button button in level.LoadScene.GetComponentsInChildren<Button>())
 							{
-								gameObject.interactable = saveState.LevelUnlocked;
+								button.interactable = saveState.LevelUnlocked;
 							}
 						}
 					}
