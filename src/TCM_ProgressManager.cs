@@ -395,24 +395,24 @@ namespace SyviNo
             }
 
             // save inventory
-            SerializedInventory item1 = new SerializedInventory();
+            SerializedInventory mainInv = new SerializedInventory();
             if (MainInventory)
             {
-                MainInventory.FillSerializedInventory(item1);
+                MainInventory.FillSerializedInventory(mainInv);
                 MainInventory.SaveInventory();
             }
 
-            SerializedInventory item2 = new SerializedInventory();
+            SerializedInventory weaponInv = new SerializedInventory();
             if (WeaponInventory)
             {
-                WeaponInventory.FillSerializedInventory(item2);
+                WeaponInventory.FillSerializedInventory(weaponInv);
                 WeaponInventory.SaveInventory();
             }
 
-            SerializedInventory item3 = new SerializedInventory();
+            SerializedInventory shopInv = new SerializedInventory();
             if (ShopInventory)
             {
-                ShopInventory.FillSerializedInventory(item3);
+                ShopInventory.FillSerializedInventory(shopInv);
                 ShopInventory.SaveInventory();
             }
 
@@ -441,9 +441,9 @@ namespace SyviNo
             saveData.PlayTime = _savedPlayTime;
             saveData.LastSavedTime = Time.time;
 
-            saveData.MainInv = item1;
-            saveData.WeaponInv = item2;
-            saveData.ShopInv = item3;
+            saveData.MainInv = mainInv;
+            saveData.WeaponInv = weaponInv;
+            saveData.ShopInv = shopInv;
 
             // save                        
             MMSaveLoadManager.Save(saveData,  _saveFileName + " " + slot + _saveFileExtension, _saveFolderName);
