@@ -15,7 +15,7 @@ namespace SyviNo
         {
             MMTimeScaleEvent.Trigger(MMTimeScaleMethods.Unfreeze, 1f, 0f, false, 0f, false);
             CorgiEngineEvent.Trigger(CorgiEngineEventTypes.LevelComplete);
-            if (LoadThroughLevelManager && (MMSingleton<LevelManager>.Instance != (UnityEngine.Object)null)) {
+            if (LoadThroughLevelManager && (MMSingleton<LevelManager>.Instance != null)) {
                 MMSingleton<LevelManager>.Instance.GotoLevel(SceneName, LoadLevelScene);
                 return;
             }
