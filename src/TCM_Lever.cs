@@ -131,12 +131,12 @@ namespace SyviNo
 
             Vector3 newPosition = new Vector3(x, y, _player.transform.position.z);
             Vector3 originalPosition = _player.transform.position;
-            float moveStartTime = 0;
+            float moveElapsedTime = 0;
 
-            while (moveStartTime < PlayerMoveDuration)
+            while (moveElapsedTime < PlayerMoveDuration)
             {
-                _player.transform.position = Vector3.Lerp(originalPosition, newPosition, moveStartTime / PlayerMoveDuration);
-                moveStartTime += Time.deltaTime;
+                _player.transform.position = Vector3.Lerp(originalPosition, newPosition, moveElapsedTime / PlayerMoveDuration);
+                moveElapsedTime += Time.deltaTime;
                 _player.Move(Vector2.zero);
                 _player.ResetForces();
                 _player.DisableInput();
