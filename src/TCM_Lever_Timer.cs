@@ -21,7 +21,7 @@ namespace SyviNo
         protected Animator anim;
         protected bool SetUp = false;
         protected Health _health;
-        protected float ElapsedTime;
+        protected float ActivationTime;
         protected float CurrentTime;
 
         private void Awake()
@@ -68,7 +68,7 @@ namespace SyviNo
         protected virtual void Activation() {
             base.ActivateZone();
 
-            ElapsedTime = Time.time;
+            ActivationTime = Time.time;
             StartCoroutine(CoolDownDuration());
 
             if (anim != null) {
@@ -83,13 +83,13 @@ namespace SyviNo
             DisableZone();
             if(DurationToReset != 0) {
                 CurrentTime = Time.time;
-                while (CurrentTime - ElapsedTime < DurationToReset) {
+                while (CurrentTime - ActivationTime < DurationToReset) {
                     CurrentTime = Time.time;
 
-                    if (CurrentTime - ElapsedTime > DurationToReset/2f) {
+                    if (CurrentTime - ActivationTime > DurationToReset/2f) {
                         SoundObject.SetParameter("TimerMode", 2f);
                     }
-                    if (CurrentTime - ElapsedTime > DurationToReset * 3f/4f) {
+                    if (CurrentTime - ActivationTime > DurationToReset * 3f/4f) {
                         SoundObject.SetParameter("TimerMode", 3f);
                     }
                     yield return new WaitForFixedUpdate();
