@@ -1,6 +1,5 @@
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using SyviMex;
 using UnityEngine;
 using UnityEngine.UI;
 

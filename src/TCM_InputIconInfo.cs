@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace SyviMex
+namespace SyviNo
 {
 	/// <summary>
 	/// The sprite that stands for one key in the input icons

@@ -1,7 +1,6 @@
-using SyviNo;
 using UnityEngine;
 
-namespace SyviMex
+namespace SyviNo
 {
 	[CreateAssetMenu(menuName = "SyviNo/Input Icons", fileName = "Input Icons", order = 1)]
 	public class TCM_InputIcons : ScriptableObject

@@ -20,7 +20,7 @@ namespace SyviNo
         [Header("Input Settings")]
         public TCM_InputDevice DeviceType = TCM_InputDevice.Keyboard;
         public InputButtonInfo[] InputButtons = null;
-        public SyviMex.TCM_InputIcons InputIcons = null;
+        public TCM_InputIcons InputIcons = null;
 
         protected TCM_InputManager _inputManager = null;
         protected bool _assigningKey = false;

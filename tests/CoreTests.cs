@@ -1,4 +1,3 @@
-using SyviMex;
 using SyviNo;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using SyviMex;
 using SyviNo;
 using UnityEngine;
 using UnityEngine.EventSystems;
