@@ -174,7 +174,7 @@ namespace SyviNo
 
             while (ElapsedFloat < 1f)
             {
-                ElapsedFloat += ((float)appearSpeed / distanceToLocation) * Time.deltaTime;
+                ElapsedFloat += (appearSpeed / distanceToLocation) * Time.deltaTime;
                 transform.position = Vector2.Lerp(appearFrom, appearTo, ElapsedFloat);
                 yield return null;
             }
