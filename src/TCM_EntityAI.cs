@@ -384,10 +384,10 @@ namespace SyviNo
                 _character.MovementState.ChangeState(CharacterStates.MovementStates.Idle);
             }
 
-            List<int> _animatorParameters = new List<int>();
-            int _flyingDownParameter = 0;
+            List<int> animatorParameters = new List<int>();
+            int animationParameterHash = 0;
 
-            _animator.AddAnimatorParameterIfExists(animationParameter, out _flyingDownParameter, AnimatorControllerParameterType.Bool, _animatorParameters);
+            _animator.AddAnimatorParameterIfExists(animationParameter, out animationParameterHash, AnimatorControllerParameterType.Bool, animatorParameters);
 
             _animator.UpdateAnimatorBool(animationParameter, play);
         }
@@ -922,8 +922,8 @@ namespace SyviNo
             {
                 // Check whether an obstacle is closer than the target
                 float distanceWithTarget = Vector2.Distance(TargetTransform.position, origin);
-                RaycastHit2D distanceWithObstacle = MMDebug.RayCast(origin, ((Vector2)TargetTransform.position - origin).normalized, distanceWithTarget, obstacleLayer, Color.gray, true);       
-                if (distanceWithObstacle && targetDistance > distanceWithObstacle.distance)
+                RaycastHit2D obstacleHit = MMDebug.RayCast(origin, ((Vector2)TargetTransform.position - origin).normalized, distanceWithTarget, obstacleLayer, Color.gray, true);       
+                if (obstacleHit && targetDistance > obstacleHit.distance)
                 {
                     return false;
                 }
