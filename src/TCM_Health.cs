@@ -426,8 +426,7 @@ namespace SyviNo
 			while (Time.time < flickerStop)
 			{
 				float flickerLerp = flickerCurve.Evaluate(Time.time - flickerStart);
-				Color flickerColor1 = Color.Lerp(initialColor, flickerColor, flickerLerp);
-				renderer.material.color = flickerColor1;
+				renderer.material.color = Color.Lerp(initialColor, flickerColor, flickerLerp);
 				yield return null;
 			}
 			renderer.material.color = initialColor;
@@ -445,8 +444,7 @@ namespace SyviNo
 				while (Time.time < flickerStop)
 				{
 					float flickerLerp = AfterFlickerCurve.Evaluate(Time.time - flickerStart);
-					Color flickerColor1 = Color.Lerp(initialColor, AfterFlickerColor, flickerLerp);
-					renderer.material.color = flickerColor1;
+					renderer.material.color = Color.Lerp(initialColor, AfterFlickerColor, flickerLerp);
 					yield return null;
 				}
 				renderer.material.color = initialColor;
@@ -466,8 +464,7 @@ namespace SyviNo
 				while (Time.time < flickerStop)
 				{
 					float flickerLerp = LastHitFlickerCurve.Evaluate(Time.time - flickerStart);
-					Color flickerColor1 = Color.Lerp(initialColor, LastHitFlickerColor, flickerLerp);
-					renderer.material.color = flickerColor1;
+					renderer.material.color = Color.Lerp(initialColor, LastHitFlickerColor, flickerLerp);
 
 					if( !LastHitInvulnerability ) 
 						break;
