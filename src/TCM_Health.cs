@@ -492,16 +492,16 @@ namespace SyviNo
 		/// <param name="delay">Delay.</param>
 		public override IEnumerator DamageEnabled(float delay)
 		{
-		float startTIme = Time.time;
-		float elapsedTime = Time.time;
+		float startTime = Time.time;
+		float currentTime = Time.time;
 		
 		_invincibilityDuration = delay;
 		_invincibilityTimer = 0.0f;
 		
 		while( _invincibilityTimer < _invincibilityDuration )
 		{
-		elapsedTime = Time.time;
-		_invincibilityTimer = elapsedTime - startTIme;
+		currentTime = Time.time;
+		_invincibilityTimer = currentTime - startTime;
 		
 		yield return null;
 		}
