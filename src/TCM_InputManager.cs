@@ -96,26 +96,26 @@ namespace SyviNo
 
 		protected override void GetInputButtons()
 		{
-			foreach (MMInput.IMButton IMButton in ButtonList)
+			foreach (MMInput.IMButton button in ButtonList)
 			{
-				if(!(IMButton is TCM_IMButton TCM_IMButton))
+				if(!(button is TCM_IMButton tcmButton))
 				{
-					if (Input.GetButton(IMButton.ButtonID))
+					if (Input.GetButton(button.ButtonID))
 					{
-						IMButton.TriggerButtonPressed();
+						button.TriggerButtonPressed();
 					}
-					if (Input.GetButtonDown(IMButton.ButtonID))
+					if (Input.GetButtonDown(button.ButtonID))
 					{
-						IMButton.TriggerButtonDown();
+						button.TriggerButtonDown();
 					}
-					if (Input.GetButtonUp(IMButton.ButtonID))
+					if (Input.GetButtonUp(button.ButtonID))
 					{
-						IMButton.TriggerButtonUp();
+						button.TriggerButtonUp();
 					}
 				}
 				else
 				{
-					ProcessButtonState(TCM_IMButton);
+					ProcessButtonState(tcmButton);
 				}
 			}
 		}
@@ -355,8 +355,8 @@ namespace SyviNo
 
 			foreach(TCM_InputDatabase.InputID id in System.Enum.GetValues(typeof(TCM_InputDatabase.InputID)))
 			{
-				KeyCode defaultInputData = database.GetInputData(id).KeyboardID;
-				_inputDatabase.SetKeyboardInput(id, defaultInputData, false);
+				KeyCode defaultKey = database.GetInputData(id).KeyboardID;
+				_inputDatabase.SetKeyboardInput(id, defaultKey, false);
 			}
 		}
 
@@ -368,8 +368,8 @@ namespace SyviNo
 
 			foreach (TCM_InputDatabase.InputID id in System.Enum.GetValues(typeof(TCM_InputDatabase.InputID)))
 			{
-				KeyCode defaultInputData = database.GetInputData(id).ControllerID;
-				_inputDatabase.SetControllerInput(id, defaultInputData, false);
+				KeyCode defaultKey = database.GetInputData(id).ControllerID;
+				_inputDatabase.SetControllerInput(id, defaultKey, false);
 			}
 		}
 
