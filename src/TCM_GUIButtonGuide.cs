@@ -84,8 +84,7 @@ namespace SyviNo
 				}
 				else
 				{
-					var key = InputIcons.KeycodeToSymbol(_keyCode);
-					Text.text = key;
+					Text.text = InputIcons.KeycodeToSymbol(_keyCode);
 					Image.sprite = InputIcons.ButtonBackground;
 				}
 
