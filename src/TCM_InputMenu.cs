@@ -233,9 +233,7 @@ namespace SyviNo
                     // If no Sprite is available, indicate on Text
                     else
                     {
-                        string keyIndicator = "";
-                        keyIndicator = InputIcons.KeycodeToSymbol(inputData.KeyboardID);
-                        ibInfo.Text.text = keyIndicator;
+                        ibInfo.Text.text = InputIcons.KeycodeToSymbol(inputData.KeyboardID);
                         ibInfo.Button.image.sprite = InputIcons.ButtonBackground;
                     }
                 }
@@ -291,9 +289,9 @@ namespace SyviNo
             _pressedKey = KeyCode.None;
             inputButtonInfo.Button.interactable = false;
 
-            string t = "Change '" + InputIcons.InputToText(inputButtonInfo.InputID) + "' button now.\n" + "Press any key now or ESC / START to Cancel ";
+            string prompt = "Change '" + InputIcons.InputToText(inputButtonInfo.InputID) + "' button now.\n" + "Press any key now or ESC / START to Cancel ";
             if (_dialogueCoroutine != null) { StopCoroutine(_dialogueCoroutine); }
-            _dialogueCoroutine = StartCoroutine(AnimateDialogueText(t));
+            _dialogueCoroutine = StartCoroutine(AnimateDialogueText(prompt));
             DialogueBox.gameObject.SetActive(true);
 
             if (_player) { _player.EnablePause(false); }
@@ -352,9 +350,9 @@ namespace SyviNo
             SelectionMenu.PauseSelection(true);
             inputButtonInfo.Button.interactable = false;
 
-            string t = "Change '" + InputIcons.InputToText(inputButtonInfo.InputID) + "' button now.\n" + "Press any key now or ESC / START to Cancel ";
+            string prompt = "Change '" + InputIcons.InputToText(inputButtonInfo.InputID) + "' button now.\n" + "Press any key now or ESC / START to Cancel ";
             if (_dialogueCoroutine != null) { StopCoroutine(_dialogueCoroutine); }
-            _dialogueCoroutine = StartCoroutine(AnimateDialogueText(t));
+            _dialogueCoroutine = StartCoroutine(AnimateDialogueText(prompt));
             DialogueBox.gameObject.SetActive(true);
 
             if (_player) { _player.EnablePause(false); }
