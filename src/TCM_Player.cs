@@ -239,7 +239,6 @@ namespace SyviNo
 
         public virtual void OnMMEvent(MMInventoryEvent inventoryEvent)
         {
-            MMInventoryEventType inventoryEventType = inventoryEvent.InventoryEventType;
         }
 
         public void OnMMEvent(CorgiEngineEvent eventType)
