@@ -241,18 +241,18 @@ namespace SyviNo
         {
         }
 
-        public void OnMMEvent(CorgiEngineEvent eventType)
+        public void OnMMEvent(CorgiEngineEvent engineEvent)
         {
-            if (eventType.EventType == CorgiEngineEventTypes.Respawn || eventType.EventType == CorgiEngineEventTypes.PlayerDeath)
+            if (engineEvent.EventType == CorgiEngineEventTypes.Respawn || engineEvent.EventType == CorgiEngineEventTypes.PlayerDeath)
             {
                 _controller.DetachFromMovingPlatform();
                 ResetForces();
             }
-            else if (eventType.EventType == CorgiEngineEventTypes.Pause)
+            else if (engineEvent.EventType == CorgiEngineEventTypes.Pause)
             {
                 _controller.StopUpdate();
             }
-            else if (eventType.EventType == CorgiEngineEventTypes.UnPause)
+            else if (engineEvent.EventType == CorgiEngineEventTypes.UnPause)
             {
                 _controller.StartUpdate();
             }
