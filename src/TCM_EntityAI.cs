@@ -170,12 +170,12 @@ namespace SyviNo
             transform.position = appearFrom;
 
             var distanceToLocation = Vector2.Distance(transform.position, appearTo);
-            float ElapsedFloat = 0;
+            float progress = 0;
 
-            while (ElapsedFloat < 1f)
+            while (progress < 1f)
             {
-                ElapsedFloat += (appearSpeed / distanceToLocation) * Time.deltaTime;
-                transform.position = Vector2.Lerp(appearFrom, appearTo, ElapsedFloat);
+                progress += (appearSpeed / distanceToLocation) * Time.deltaTime;
+                transform.position = Vector2.Lerp(appearFrom, appearTo, progress);
                 yield return null;
             }
 
@@ -210,12 +210,12 @@ namespace SyviNo
             float disappearSpeed    = (float)Params[1];
 
             var distanceToLocation = Vector2.Distance(transform.position, disappearTo);
-            float ElapsedFloat = 0;
+            float progress = 0;
 
-            while (ElapsedFloat < 1f)
+            while (progress < 1f)
             {
-                ElapsedFloat += (disappearSpeed / distanceToLocation) * Time.deltaTime;
-                transform.position = Vector2.Lerp(disappearFrom, disappearTo, ElapsedFloat);
+                progress += (disappearSpeed / distanceToLocation) * Time.deltaTime;
+                transform.position = Vector2.Lerp(disappearFrom, disappearTo, progress);
                 yield return null;
             }
 
