@@ -170,12 +170,12 @@ namespace SyviNo
             transform.position = appearFrom;
 
             var distanceToLocation = Vector2.Distance(transform.position, appearTo);
-            float ElapsedFloat = 0;
+            float progress = 0;
 
-            while (ElapsedFloat < 1f)
+            while (progress < 1f)
             {
-                ElapsedFloat += ((float)appearSpeed / distanceToLocation) * Time.deltaTime;
-                transform.position = Vector2.Lerp(appearFrom, appearTo, ElapsedFloat);
+                progress += (appearSpeed / distanceToLocation) * Time.deltaTime;
+                transform.position = Vector2.Lerp(appearFrom, appearTo, progress);
                 yield return null;
             }
 
@@ -210,12 +210,12 @@ namespace SyviNo
             float disappearSpeed    = (float)Params[1];
 
             var distanceToLocation = Vector2.Distance(transform.position, disappearTo);
-            float ElapsedFloat = 0;
+            float progress = 0;
 
-            while (ElapsedFloat < 1f)
+            while (progress < 1f)
             {
-                ElapsedFloat += (disappearSpeed / distanceToLocation) * Time.deltaTime;
-                transform.position = Vector2.Lerp(disappearFrom, disappearTo, ElapsedFloat);
+                progress += (disappearSpeed / distanceToLocation) * Time.deltaTime;
+                transform.position = Vector2.Lerp(disappearFrom, disappearTo, progress);
                 yield return null;
             }
 
@@ -384,10 +384,10 @@ namespace SyviNo
                 _character.MovementState.ChangeState(CharacterStates.MovementStates.Idle);
             }
 
-            List<int> _animatorParameters = new List<int>();
-            int _flyingDownParameter = 0;
+            List<int> animatorParameters = new List<int>();
+            int animationParameterHash = 0;
 
-            _animator.AddAnimatorParameterIfExists(animationParameter, out _flyingDownParameter, AnimatorControllerParameterType.Bool, _animatorParameters);
+            _animator.AddAnimatorParameterIfExists(animationParameter, out animationParameterHash, AnimatorControllerParameterType.Bool, animatorParameters);
 
             _animator.UpdateAnimatorBool(animationParameter, play);
         }
@@ -922,8 +922,8 @@ namespace SyviNo
             {
                 // Check whether an obstacle is closer than the target
                 float distanceWithTarget = Vector2.Distance(TargetTransform.position, origin);
-                RaycastHit2D distanceWithObstacle = MMDebug.RayCast(origin, ((Vector2)TargetTransform.position - origin).normalized, distanceWithTarget, obstacleLayer, Color.gray, true);       
-                if (distanceWithObstacle && targetDistance > distanceWithObstacle.distance)
+                RaycastHit2D obstacleHit = MMDebug.RayCast(origin, ((Vector2)TargetTransform.position - origin).normalized, distanceWithTarget, obstacleLayer, Color.gray, true);       
+                if (obstacleHit && targetDistance > obstacleHit.distance)
                 {
                     return false;
                 }

@@ -1,6 +1,5 @@
 using MoreMountains.CorgiEngine;
 using MoreMountains.Tools;
-using SyviMex;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -85,8 +84,7 @@ namespace SyviNo
 				}
 				else
 				{
-					var key = InputIcons.KeycodeToSymbol(_keyCode);
-					Text.text = key;
+					Text.text = InputIcons.KeycodeToSymbol(_keyCode);
 					Image.sprite = InputIcons.ButtonBackground;
 				}
 

@@ -426,8 +426,7 @@ namespace SyviNo
 			while (Time.time < flickerStop)
 			{
 				float flickerLerp = flickerCurve.Evaluate(Time.time - flickerStart);
-				Color flickerColor1 = Color.Lerp(initialColor, flickerColor, flickerLerp);
-				renderer.material.color = flickerColor1;
+				renderer.material.color = Color.Lerp(initialColor, flickerColor, flickerLerp);
 				yield return null;
 			}
 			renderer.material.color = initialColor;
@@ -445,8 +444,7 @@ namespace SyviNo
 				while (Time.time < flickerStop)
 				{
 					float flickerLerp = AfterFlickerCurve.Evaluate(Time.time - flickerStart);
-					Color flickerColor1 = Color.Lerp(initialColor, AfterFlickerColor, flickerLerp);
-					renderer.material.color = flickerColor1;
+					renderer.material.color = Color.Lerp(initialColor, AfterFlickerColor, flickerLerp);
 					yield return null;
 				}
 				renderer.material.color = initialColor;
@@ -466,8 +464,7 @@ namespace SyviNo
 				while (Time.time < flickerStop)
 				{
 					float flickerLerp = LastHitFlickerCurve.Evaluate(Time.time - flickerStart);
-					Color flickerColor1 = Color.Lerp(initialColor, LastHitFlickerColor, flickerLerp);
-					renderer.material.color = flickerColor1;
+					renderer.material.color = Color.Lerp(initialColor, LastHitFlickerColor, flickerLerp);
 
 					if( !LastHitInvulnerability ) 
 						break;
@@ -495,16 +492,16 @@ namespace SyviNo
 		/// <param name="delay">Delay.</param>
 		public override IEnumerator DamageEnabled(float delay)
 		{
-		float startTIme = Time.time;
-		float elapsedTime = Time.time;
+		float startTime = Time.time;
+		float currentTime = Time.time;
 		
 		_invincibilityDuration = delay;
 		_invincibilityTimer = 0.0f;
 		
 		while( _invincibilityTimer < _invincibilityDuration )
 		{
-		elapsedTime = Time.time;
-		_invincibilityTimer = elapsedTime - startTIme;
+		currentTime = Time.time;
+		_invincibilityTimer = currentTime - startTime;
 		
 		yield return null;
 		}
