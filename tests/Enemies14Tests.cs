@@ -346,8 +346,8 @@ namespace Tests
             GameObject ice = Scene.Prefab("Ice Block");
             ice.layer = IceLayer;
             Scene.Child(ice.transform, "Bottom");
-            ice.AddComponent<DRAROVO_IceBlock>().GroundedLayerMask = Scene.Platforms;
-            ice.GetComponent<DRAROVO_IceBlock>().GroundedRaycastLength = 0.1f;
+            ice.AddComponent<TCM_IceBlock>().GroundedLayerMask = Scene.Platforms;
+            ice.GetComponent<TCM_IceBlock>().GroundedRaycastLength = 0.1f;
 
             return Scene.Enemy<TCM_023BossNadiaAI>(new Vector2(0f, 6f), ai =>
             {

@@ -269,11 +269,11 @@ namespace Tests
         }
 
         /// <summary>An ice block on the moving platforms layer: its bottom part hurts the player while it falls.</summary>
-        static DRAROVO_IceBlock IceBlock(GameObject go, Vector2 position)
+        static TCM_IceBlock IceBlock(GameObject go, Vector2 position)
         {
             go.layer = IceLayer;
             go.transform.position = position;
-            var block = go.AddComponent<DRAROVO_IceBlock>();
+            var block = go.AddComponent<TCM_IceBlock>();
             block.GroundedLayerMask = Scene.Platforms;
             block.GroundedRaycastLength = 0.1f;
             GameObject bottom = Scene.Child(block, "Bottom");
@@ -291,11 +291,11 @@ namespace Tests
             Scene.Floor();
             var placedObject = new GameObject("Placed Ice Block");
             placedObject.SetActive(false);
-            DRAROVO_IceBlock placed = IceBlock(placedObject, new Vector2(-4f, 0.5f));
+            TCM_IceBlock placed = IceBlock(placedObject, new Vector2(-4f, 0.5f));
             placedObject.SetActive(true);
             var go = new GameObject("Ice Spawner");
             go.SetActive(false);
-            var spawner = go.AddComponent<DRAROVO_IceBlockSpawner>();
+            var spawner = go.AddComponent<TCM_IceBlockSpawner>();
             spawner.ProjectilePrefab = IceBlock(Scene.Prefab("Ice Block"), Vector2.zero).GetComponent<PathedProjectile>();
             spawner.InitialIceBlocks = new[] { placed.GetComponent<PathedProjectile>() };
             spawner.SpawnPoint = Scene.Child(spawner, "Spawn", new Vector2(2f, 6f)).transform;
@@ -307,9 +307,9 @@ namespace Tests
             go.SetActive(true);
 
             EngineLoop.Run(3f);
-            DRAROVO_IceBlock[] blocks = UnityEngine.Object.FindObjectsOfType<DRAROVO_IceBlock>();
+            TCM_IceBlock[] blocks = UnityEngine.Object.FindObjectsOfType<TCM_IceBlock>();
             Assert.Equal(2, blocks.Length);
-            DRAROVO_IceBlock fallen = blocks.Single(b => b != placed);
+            TCM_IceBlock fallen = blocks.Single(b => b != placed);
             Assert.Equal(0.5f, fallen.transform.position.y, 0.12f);
             Assert.False(fallen.GetComponent<PathedProjectile>().enabled);
             Assert.False(fallen.GetComponentInChildren<DamageOnTouch>().enabled);

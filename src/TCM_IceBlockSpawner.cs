@@ -4,7 +4,7 @@ using MoreMountains.CorgiEngine;
 
 namespace SyviNo
 {
-    public class DRAROVO_IceBlockSpawner : TCM_ProjectileSpawner
+    public class TCM_IceBlockSpawner : TCM_ProjectileSpawner
     {
         [Header("Ice Block")]
         public PathedProjectile[] InitialIceBlocks;            // Used in case we need to start the spawn with existing blocks

@@ -7,7 +7,7 @@ namespace SyviNo
 {
     [RequireComponent(typeof(PathedProjectile))]
     [RequireComponent(typeof(BoxCollider2D))]
-    public class DRAROVO_IceBlock : MovingPlatformFree
+    public class TCM_IceBlock : MovingPlatformFree
     {
         [Header("GroundChecking")]
         public float GroundedRaycastOffset;                         // Used for ground checking
