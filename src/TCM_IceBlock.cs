@@ -122,8 +122,8 @@ namespace SyviNo
                 _centerColliderBounds = this.transform.position;
                 _centerColliderBounds.y = _boxCollider.bounds.min.y + GroundedRaycastOffset;
 
-                RaycastHit2D[] cc_hit = Physics2D.RaycastAll(_centerColliderBounds, Vector2.down, GroundedRaycastLength, 1 << this.gameObject.layer);
-                foreach (RaycastHit2D h in cc_hit)
+                RaycastHit2D[] centerHits = Physics2D.RaycastAll(_centerColliderBounds, Vector2.down, GroundedRaycastLength, 1 << this.gameObject.layer);
+                foreach (RaycastHit2D h in centerHits)
                 {
                     if (h && h.collider.gameObject != this.gameObject)
                     {
