@@ -6,7 +6,7 @@ using MoreMountains.Tools;
 namespace SyviNo
 {
     /// <summary>
-    /// Boss rocket arm projectile of TCM_041_BossDirector
+    /// Boss rocket arm projectile of TCM_041BossWilliamAI
     /// </summary>
     public class TCM_041RocketArm : Projectile
     {
@@ -146,22 +146,22 @@ namespace SyviNo
         /// </summary>
         protected virtual void MoveTowardsTarget(Vector3 targetPosition)
         {
-            Vector3 objectTransform;
+            Vector3 heading;
             if (_armType == ArmType.Left)
             {
                 Direction = transform.position - targetPosition;
-                objectTransform = -transform.right;
+                heading = -transform.right;
             }
             else 
             {
                 Direction = targetPosition - transform.position;
-                objectTransform = transform.right;
+                heading = transform.right;
             }
            
 			
             // we compute the next velocity
             _movement = _movement / Inertia;
-           _movement = _movement + objectTransform * Speed * Time.deltaTime;
+           _movement = _movement + heading * Speed * Time.deltaTime;
             // we make sure we don't go too fast
             if (_movement.sqrMagnitude > MaxVelocity * MaxVelocity)
             {
