@@ -101,7 +101,7 @@ namespace SyviNo
         public Vector3 DeathWilliamOffsetSpawn;
 
         private bool IntroPlayed;
-        private Coroutine pauseBossFleight;
+        private Coroutine flyCooldownRoutine;
         private bool pauseFly;
         protected TCM_041RocketArm _leftRocketArm;
         protected TCM_041RocketArm _rightRocketArm;
@@ -770,12 +770,12 @@ namespace SyviNo
         protected virtual void HoldFlying()
         {
             pauseFly = true;
-            if (pauseBossFleight != null)
+            if (flyCooldownRoutine != null)
             {
-                StopCoroutine(pauseBossFleight);
+                StopCoroutine(flyCooldownRoutine);
             }
 
-            pauseBossFleight = StartCoroutine(FlyCooldown());
+            flyCooldownRoutine = StartCoroutine(FlyCooldown());
         }
 
         private IEnumerator FlyCooldown()
