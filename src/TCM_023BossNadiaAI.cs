@@ -150,8 +150,8 @@ namespace SyviNo
                         else
                         {
                             //Check target in range
-                            var AxisDistance = Vector3.Distance(this.transform.position, _player.transform.position);
-                            if (AxisDistance < SocialDistanceRange - 1)
+                            var playerDistance = Vector3.Distance(this.transform.position, _player.transform.position);
+                            if (playerDistance < SocialDistanceRange - 1)
                             {
                                 _flyAbility.FlySpeed = BackawaySpeed;
                                 moveDirection = (this.transform.position - _player.transform.position).normalized; 
@@ -184,7 +184,7 @@ namespace SyviNo
                                 
                                 
                             }
-                            else if (AxisDistance > SocialDistanceRange + 1)
+                            else if (playerDistance > SocialDistanceRange + 1)
                             {
                                 _flyAbility.FlySpeed = ForwardSpeed;
                                 moveDirection = (_player.transform.position - this.transform.position).normalized;
@@ -377,8 +377,8 @@ namespace SyviNo
                             do
                             {
                                 _angle += ShootRotationWaveSpeed * Time.deltaTime;
-                                Quaternion rotation2 = Quaternion.AngleAxis(_angle + 12.5f, Vector3.forward);
-                                IceWaveSpawner.transform.parent.transform.rotation = Quaternion.RotateTowards(IceWaveSpawner.transform.parent.transform.rotation, rotation2, ShootRotationSpeed * Time.deltaTime);
+                                Quaternion waveRotation = Quaternion.AngleAxis(_angle + 12.5f, Vector3.forward);
+                                IceWaveSpawner.transform.parent.transform.rotation = Quaternion.RotateTowards(IceWaveSpawner.transform.parent.transform.rotation, waveRotation, ShootRotationSpeed * Time.deltaTime);
                                 yield return new WaitForEndOfFrame();
                             } while (_angle < ShootWaveAngle);
                         }
@@ -387,8 +387,8 @@ namespace SyviNo
                             do
                             {
                                 _angle -= ShootRotationWaveSpeed * Time.deltaTime;
-                                Quaternion rotation2 = Quaternion.AngleAxis(_angle + 12.5f, Vector3.forward);
-                                IceWaveSpawner.transform.parent.transform.rotation = Quaternion.RotateTowards(IceWaveSpawner.transform.parent.transform.rotation, rotation2, ShootRotationSpeed * Time.deltaTime);
+                                Quaternion waveRotation = Quaternion.AngleAxis(_angle + 12.5f, Vector3.forward);
+                                IceWaveSpawner.transform.parent.transform.rotation = Quaternion.RotateTowards(IceWaveSpawner.transform.parent.transform.rotation, waveRotation, ShootRotationSpeed * Time.deltaTime);
                                 yield return new WaitForEndOfFrame();
                             } while (_angle > -ShootWaveAngle);
                         }
