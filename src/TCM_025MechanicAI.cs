@@ -234,8 +234,7 @@ namespace SyviNo
 
                         this.transform.position += new Vector3(0f, 5f, 0f);
                         yield return null;
-                        Quaternion rotation2 = Quaternion.identity;
-                        this.transform.rotation = rotation2;
+                        this.transform.rotation = Quaternion.identity;
                         yield return new WaitForSeconds(DelayAnimationTiming);
                         if (kickamount < NumbersOfKick - 1)
                         {
@@ -316,9 +315,9 @@ namespace SyviNo
                         _flyAbility.AlwaysFlying = true;
                         yield return new WaitForSeconds(DelayAnimationTiming);
 
-                        Vector2 direction2 = LandingPosition.position - this.transform.position;
-                        Quaternion rotation3 = Quaternion.AngleAxis(Mathf.Atan2(direction2.y, direction2.x) * (180 / Mathf.PI) + 90f, Vector3.forward);
-                        this.transform.rotation = rotation3;
+                        Vector2 landingDirection = LandingPosition.position - this.transform.position;
+                        Quaternion landingRotation = Quaternion.AngleAxis(Mathf.Atan2(landingDirection.y, landingDirection.x) * (180 / Mathf.PI) + 90f, Vector3.forward);
+                        this.transform.rotation = landingRotation;
 
                         yield return null;
 
@@ -335,8 +334,7 @@ namespace SyviNo
 
                             this.transform.position += new Vector3(0f, 5f, 0f);
                             yield return null;
-                            Quaternion rotation4 = Quaternion.identity;
-                            this.transform.rotation = rotation4;
+                            this.transform.rotation = Quaternion.identity;
                             yield return new WaitForSeconds(DelayAnimationTiming);
                             yield return new WaitForSeconds(DiveKickHopDuration);
 
