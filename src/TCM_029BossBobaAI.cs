@@ -102,9 +102,9 @@ namespace SyviNo
 			Vector3 Startlocale = Vector3.zero;
 			Vector3 destination = Vector3.zero;
 			numberOfTurrestSpawned = 0;
-			foreach (var VARIABLE in spawnedTurrets)
+			foreach (var spawnedTurret in spawnedTurrets)
 			{
-				if (VARIABLE != null) Destroy(VARIABLE);
+				if (spawnedTurret != null) Destroy(spawnedTurret);
 			}
 			yield return new WaitUntil(() => _isInit);
 			destination = ThrowBombPoint[0].position;
@@ -654,9 +654,9 @@ namespace SyviNo
 		{
 			StopShoot();
 			KillProjectileBox.SetActive(true);
-			foreach (var VARIABLE in spawnedTurrets)
+			foreach (var spawnedTurret in spawnedTurrets)
 			{
-				if (VARIABLE != null) Destroy(VARIABLE);
+				if (spawnedTurret != null) Destroy(spawnedTurret);
 			}
 			
 			
@@ -689,13 +689,13 @@ namespace SyviNo
 				yield return null;
 			}
 
-			Vector3 StartPoint1 = transform.position;
-			Vector3 EndPoint1 = StartPoint1 + new Vector3(0,60,0);
-			float startelapsedTime1 = 0;
-			while (startelapsedTime1 < 1.5f)
+			Vector3 RiseStartPoint = transform.position;
+			Vector3 RiseEndPoint = RiseStartPoint + new Vector3(0,60,0);
+			float riseElapsedTime = 0;
+			while (riseElapsedTime < 1.5f)
 			{
-				startelapsedTime1 += Time.deltaTime;
-				transform.position = Vector3.Lerp(StartPoint1, EndPoint1, startelapsedTime1/1.5f);
+				riseElapsedTime += Time.deltaTime;
+				transform.position = Vector3.Lerp(RiseStartPoint, RiseEndPoint, riseElapsedTime/1.5f);
 				yield return new WaitForEndOfFrame();
 			}
 			gameObject.SetActive(false);
