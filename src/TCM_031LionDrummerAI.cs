@@ -59,7 +59,7 @@ namespace SyviNo
             });
             yield return new WaitForSeconds(.5f);
 
-            foreach(TCM_031LionDancerAI TD_I in ActiveDancers) { DrummingEvent.AddListener(TD_I.JumpOnBeat); }
+            foreach(TCM_031LionDancerAI dancer in ActiveDancers) { DrummingEvent.AddListener(dancer.JumpOnBeat); }
 
             float idleTime = Time.time;
             while (true)
@@ -89,17 +89,17 @@ namespace SyviNo
 
         protected virtual void OnDeath()
         {
-            foreach(TCM_031LionDancerAI TD_I in ActiveDancers)
+            foreach(TCM_031LionDancerAI dancer in ActiveDancers)
             {
-                if(TD_I != null)
+                if(dancer != null)
                 {
-                    DrummingEvent.RemoveListener(TD_I.JumpOnBeat);
-					Health _DancerHealth = TD_I.GetComponent<Health>();
-					if (_DancerHealth)
+                    DrummingEvent.RemoveListener(dancer.JumpOnBeat);
+					Health dancerHealth = dancer.GetComponent<Health>();
+					if (dancerHealth)
 					{
-                        _DancerHealth.Kill();
+                        dancerHealth.Kill();
 					}else
-                        TD_I.gameObject.SetActive(false);
+                        dancer.gameObject.SetActive(false);
 				}
             }
         }
