@@ -152,8 +152,8 @@ namespace SyviNo
                         break;
 
                     case AIBehavior.CLOSE_ATTACK:
-                        int chargeAttackCount = 0;
-                        while (chargeAttackCount < CloseAttackTimes)
+                        int closeAttackCount = 0;
+                        while (closeAttackCount < CloseAttackTimes)
                         {
                             Move(Vector2.zero);
                             PlayAnimation(true, CloseAttackAnim);
@@ -162,7 +162,7 @@ namespace SyviNo
                             yield return new WaitForSeconds(CloseAttackDuration);
                             StopMelee();
                             PlayAnimation(false, CloseAttackAnim);
-                            chargeAttackCount++;
+                            closeAttackCount++;
                             yield return new WaitForSeconds(CloseAttackInterval);
                         }
                         behavior = AIBehavior.PATROL;
