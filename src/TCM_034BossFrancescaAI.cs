@@ -142,14 +142,14 @@ namespace SyviNo
 						while (true)
 						{
 							_animator.SetBool("Fly", true);
-							float time2 = Time.time;
+							float time = Time.time;
 
 							aimDirection = (Flydestination.position - transform.position);
 							aimDirection = aimDirection.normalized;
 							//steering towards desired position
 							steering = (aimDirection - velocityDirection);
 
-							if (time2 - elapsedTime > FlyDuration)
+							if (time - elapsedTime > FlyDuration)
 							{
 								if (Mathf.Abs(transform.position.x - _player.transform.position.x) < SmashRadius)
 								{
