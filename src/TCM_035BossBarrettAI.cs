@@ -76,7 +76,7 @@ namespace SyviNo
         public GameObject LandingVFX;
 
         public MMObjectPooler TeleportFX;
-        private GameObject TempObj;
+        private GameObject teleportEffect;
 
         [Header("Dance")]
         public GameObject[] windObj;
@@ -193,9 +193,9 @@ namespace SyviNo
                 _spriteRenderer.enabled = true;
             }
 
-            TempObj = TeleportFX.GetPooledGameObject();
-            TempObj.transform.position = transform.position;
-            TempObj.SetActive(true);
+            teleportEffect = TeleportFX.GetPooledGameObject();
+            teleportEffect.transform.position = transform.position;
+            teleportEffect.SetActive(true);
 
             Portals[1].transform.position = OutPortalPoints[1].transform.position;
             Portals[1].gameObject.SetActive(true);
@@ -317,9 +317,9 @@ namespace SyviNo
                             _spriteRenderer.enabled = false;
                         }
 
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         yield return new WaitForSeconds(PortalDuration);
 
@@ -330,9 +330,9 @@ namespace SyviNo
                             _spriteRenderer.enabled = true;
                         }
 
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         currentLerpPoint = transform.position;
                         nextLerpPoint = GetClosestPoint(LandingPoints, _player.transform.position).position;
@@ -451,9 +451,9 @@ namespace SyviNo
                         {
                             _spriteRenderer.enabled = false;
                         }
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         yield return new WaitForSeconds(PortalDuration);
 
@@ -464,9 +464,9 @@ namespace SyviNo
                             _spriteRenderer.enabled = true;
                         }
 
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         currentLerpPoint = transform.position;
 
@@ -658,9 +658,9 @@ namespace SyviNo
                             _spriteRenderer.enabled = false;
                         }
 
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         yield return new WaitForSeconds(PortalDuration);
 
@@ -671,9 +671,9 @@ namespace SyviNo
                             _spriteRenderer.enabled = true;
                         }
 
-                        TempObj = TeleportFX.GetPooledGameObject();
-                        TempObj.transform.position = transform.position;
-                        TempObj.SetActive(true);
+                        teleportEffect = TeleportFX.GetPooledGameObject();
+                        teleportEffect.transform.position = transform.position;
+                        teleportEffect.SetActive(true);
 
                         currentLerpPoint = transform.position;
                         nextLerpPoint = GetFurthestPoint(LandingPoints, _player.transform.position).position;
