@@ -227,42 +227,42 @@ namespace SyviNo
 
         protected Vector3 GetLocationNearPlayer()
         {
-            Vector3 tp = transform.position;
-            TCM_Player p = _player.GetComponent<TCM_Player>();
-            bool leftWall = p.DetectWall(false, true, Vector2.zero, AttackDistance, "");
-            bool rightWall = p.DetectWall(true, false, Vector2.zero, AttackDistance, "");
+            Vector3 teleportPoint = transform.position;
+            TCM_Player player = _player.GetComponent<TCM_Player>();
+            bool leftWall = player.DetectWall(false, true, Vector2.zero, AttackDistance, "");
+            bool rightWall = player.DetectWall(true, false, Vector2.zero, AttackDistance, "");
 
             if (!leftWall)
             {
                 // init teleport in front of player
-                tp = p.transform.position;
+                teleportPoint = player.transform.position;
 
                 // face the aligned on left
-                if (p.transform.localScale.x > 0f)
+                if (player.transform.localScale.x > 0f)
                 {
-                    tp.x -= AttackDistance;
+                    teleportPoint.x -= AttackDistance;
                 }
                 else
                 {
-                    tp.x += AttackDistance;
+                    teleportPoint.x += AttackDistance;
                 }
             }
             else if (!rightWall)
             {
                 // init teleport in front of player
-                tp = p.transform.position;
+                teleportPoint = player.transform.position;
 
                 // faced aligned right
-                if (p.transform.localScale.x > 0f)
+                if (player.transform.localScale.x > 0f)
                 {
-                    tp.x += AttackDistance;
+                    teleportPoint.x += AttackDistance;
                 }
                 else
                 {
-                    tp.x -= AttackDistance;
+                    teleportPoint.x -= AttackDistance;
                 }
             }
-            return tp;
+            return teleportPoint;
         }
 
         protected virtual void OnDrawGizmosSelected()
