@@ -108,8 +108,8 @@ namespace SyviNo
                         Move(Vector2.zero);
 
                         float lookOffset = _character.IsFacingRight ? 0 : 180;
-                        Vector2 localVector3 = _player.transform.position - transform.position;
-                        float lookAngle = Mathf.Atan2(localVector3.y, localVector3.x) * Mathf.Rad2Deg;
+                        Vector2 toPlayer = _player.transform.position - transform.position;
+                        float lookAngle = Mathf.Atan2(toPlayer.y, toPlayer.x) * Mathf.Rad2Deg;
                         Quaternion targetRotation;
 
                         do
@@ -118,8 +118,8 @@ namespace SyviNo
                             yield return null;
 
                             lookOffset = _character.IsFacingRight ? 0 : 180;
-                            localVector3 = _player.transform.position - transform.position;
-                            lookAngle = Mathf.Atan2(localVector3.y, localVector3.x) * Mathf.Rad2Deg;
+                            toPlayer = _player.transform.position - transform.position;
+                            lookAngle = Mathf.Atan2(toPlayer.y, toPlayer.x) * Mathf.Rad2Deg;
 
                             shootSize.x = _character.IsFacingRight ? Mathf.Abs(shootSize.x) : - Mathf.Abs(shootSize.x);
                             transform.localScale = shootSize;
@@ -146,8 +146,8 @@ namespace SyviNo
                         _animator.SetTrigger("Shoot");
                         yield return new WaitForSeconds(0.33f);
 
-                        localVector3 = _player.transform.position - transform.position;
-                        lookAngle = Mathf.Atan2(localVector3.y, localVector3.x) * Mathf.Rad2Deg;
+                        toPlayer = _player.transform.position - transform.position;
+                        lookAngle = Mathf.Atan2(toPlayer.y, toPlayer.x) * Mathf.Rad2Deg;
                         targetRotation = Quaternion.AngleAxis(lookAngle + lookOffset, Vector3.forward);
                         
                         yield return null;
