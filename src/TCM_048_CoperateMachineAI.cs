@@ -494,8 +494,8 @@ namespace SyviNo
         {
 
             float tempDuration = 0;
-            Vector3 TergetLocale = Vector3.zero;
-            float TempLocale = Random.Range(FlyingPoints[0].position.x, FlyingPoints[2].position.x);
+            Vector3 spawnerPosition = Vector3.zero;
+            float spawnerX = Random.Range(FlyingPoints[0].position.x, FlyingPoints[2].position.x);
 
             if (InternSpawner != null)
             {
@@ -504,14 +504,14 @@ namespace SyviNo
 
             while (tempDuration < ShootingDuration)
             {
-                TempLocale = Random.Range(FlyingPoints[0].position.x, FlyingPoints[2].position.x);
+                spawnerX = Random.Range(FlyingPoints[0].position.x, FlyingPoints[2].position.x);
 
                 tempDuration += ShootIntervals;
 
-                TergetLocale.x = TempLocale;
-                TergetLocale.y = InternSpawner.transform.position.y;
+                spawnerPosition.x = spawnerX;
+                spawnerPosition.y = InternSpawner.transform.position.y;
 
-                InternSpawner.transform.position = TergetLocale;
+                InternSpawner.transform.position = spawnerPosition;
 
                 yield return new WaitForSeconds(ShootIntervals);
             }
