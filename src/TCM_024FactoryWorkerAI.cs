@@ -171,10 +171,10 @@ namespace SyviNo
                         Move(Vector2.zero);
                         PlayAnimation(true, ShootAnim);
 
-                        float ElapsedTime = Time.time;
+                        float shootStartTime = Time.time;
                         float DirectionKnockBack = _character.IsFacingRight ? -1 : 1;
 
-                         while (Time.time - ElapsedTime < ShootDuration)
+                         while (Time.time - shootStartTime < ShootDuration)
                          {
                              _controller.SetHorizontalForce(DirectionKnockBack * ShootKnockBackDistance);
                              yield return new WaitForEndOfFrame();
