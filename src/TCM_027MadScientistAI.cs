@@ -87,7 +87,7 @@ namespace SyviNo
             _controller.StartUpdate();
 
             // Actual thing
-            float ElapsedTime = Time.time;
+            float lastShotTime = Time.time;
             Vector2 previousDirection = Vector2.zero;
             while (true)
             {
@@ -103,7 +103,7 @@ namespace SyviNo
                         _flyAbility.AlwaysFlying = true;
                         GravityActive(true);
                         Move(Vector2.zero);
-                        if (currentTime - ElapsedTime > IdleDuration && DetectTargetRadius(DetectRadius, DetectionOriginOffset, TargetLayer))
+                        if (currentTime - lastShotTime > IdleDuration && DetectTargetRadius(DetectRadius, DetectionOriginOffset, TargetLayer))
                         {
                             behavior = AIBehavior.FLY_DROP_POTIONS;
                         }
@@ -161,7 +161,7 @@ namespace SyviNo
                                 transform.position = new Vector3(flightTransform.position.x, flightTransform.position.y, transform.position.z);
                             }
 
-                            if (currentTime - ElapsedTime > ShootCD && DetectTargetLine(_boxCollider.size.x / 2, DetectRadius, DetectionOriginOffset, DetectRayMethod.RAY, false, false, false, true, TargetLayer, ObstacleLayer))
+                            if (currentTime - lastShotTime > ShootCD && DetectTargetLine(_boxCollider.size.x / 2, DetectRadius, DetectionOriginOffset, DetectRayMethod.RAY, false, false, false, true, TargetLayer, ObstacleLayer))
                             {
                                 SoundObjects[4].Play();
                                 _animator.SetTrigger("Shoot");
@@ -169,7 +169,7 @@ namespace SyviNo
                                 StartShoot();
                                 yield return new WaitForSecondsRealtime(HoldAfterShootDuration);
                                 StopShoot();
-                                ElapsedTime = Time.time;
+                                lastShotTime = Time.time;
                             }
 
                             yield return null;
