@@ -689,13 +689,13 @@ namespace SyviNo
 				yield return null;
 			}
 
-			Vector3 RiseStartPoint = transform.position;
-			Vector3 RiseEndPoint = RiseStartPoint + new Vector3(0,60,0);
+			Vector3 riseStartPoint = transform.position;
+			Vector3 riseEndPoint = riseStartPoint + new Vector3(0,60,0);
 			float riseElapsedTime = 0;
 			while (riseElapsedTime < 1.5f)
 			{
 				riseElapsedTime += Time.deltaTime;
-				transform.position = Vector3.Lerp(RiseStartPoint, RiseEndPoint, riseElapsedTime/1.5f);
+				transform.position = Vector3.Lerp(riseStartPoint, riseEndPoint, riseElapsedTime/1.5f);
 				yield return new WaitForEndOfFrame();
 			}
 			gameObject.SetActive(false);
